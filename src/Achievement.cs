@@ -11,6 +11,9 @@ public class Achievement
     public bool m_isDone;
     public int m_achievementCoins;
 
+    // Keys of Settings.AchivementList named in code. The list holds no coins entry.
+    public enum Names { COINS = 17 }
+
     /// <summary>
     /// Progression is a percentage. The logo counts 100 or more as unlocked, whatever m_isDone
     /// says.

@@ -26,6 +26,7 @@ public class Character : Photon.MonoBehaviour
     public int Precision;
     public int CurrentHealth;
 	public Territory CurrentTerritory;
+	public int Money;
 	public Faction CurrentFaction;								//The faction of the character
 	public Weapon CurrentWeapon;								//The weapon of the character
 	public Armour CurrentBodyArmour;//The current armour of the character
@@ -615,19 +616,19 @@ public class Character : Photon.MonoBehaviour
                             if (fullsuitEquipped)
                             {
                                 // With a full suit, the other half of the outfit is shown as void.
-                                AtlasResources.UVLoad(thisCharacter.CurrentLegsArmour.transform, "Void");
+                                AtlasResources.UVLoad(thisCharacter.CurrentLegsArmour.transform, "Void", AtlasResources.AtlasType.Generic);
                             }
                             break;
                         case "Legs":
                             Item.GetUV(thisCharacter.CurrentLegsArmour, item, thisCharacter, isEditor, false, 0, Armour.ArmourType.Legs);
                             if (fullsuitEquipped)
                             {
-                                AtlasResources.UVLoad(thisCharacter.CurrentBodyArmour.transform, "Void");
+                                AtlasResources.UVLoad(thisCharacter.CurrentBodyArmour.transform, "Void", AtlasResources.AtlasType.Generic);
                             }
                             break;
                         case "FullSuit":
                             Item.GetUV(thisCharacter.CurrentBodyArmour, item, thisCharacter, isEditor);
-                            AtlasResources.UVLoad(thisCharacter.CurrentLegsArmour.transform, "Void");
+                            AtlasResources.UVLoad(thisCharacter.CurrentLegsArmour.transform, "Void", AtlasResources.AtlasType.Generic);
                             break;
                     }
                     break;

@@ -592,9 +592,9 @@ public class DataBase
 						Dictionary<int, System.Collections.Hashtable> bossnodeDict = (Dictionary<int, System.Collections.Hashtable>)faction["Boss"];
 						System.Collections.Hashtable bossnode = bossnodeDict[0];
 						
-						Faction newFaction = HCMap.GetFaction((string)faction["name"]);
+						Faction newFaction = Faction.GetFaction((string)faction["name"]);
 						bossObject.GetComponent<Character>().Name = (string)bossnode["name"];
-						bossObject.GetComponent<Character>().initialTerritory = HCMap.GetTerritory((string)bossnode["currentTerritory"]);
+						bossObject.GetComponent<Character>().CurrentTerritory = Territory.GetTerritory((string)bossnode["currentTerritory"]);
 						newFaction.Boss = bossObject.GetComponent<Character>();
 						// Only AI bosses take stats from the file here. The human player's stats
 						// were already set by LoadPlayer.
@@ -612,34 +612,7 @@ public class DataBase
 							bossObject.GetComponent<Character>().Experience = int.Parse((string)bossnode["experience"]);
 							bossObject.GetComponent<Character>().currentHairColor = (Character.HairColor)System.Enum.Parse(typeof(Character.HairColor), (string)bossnode["haircolor"]);
 							bossObject.GetComponent<Character>().CurrentHealth = int.Parse((string)bossnode["health"]);
-							if((string)bossnode["class"] == "Heavy")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Heavy;
-							}
-							else if((string)bossnode["class"] == "Medic")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Medic;
-							}
-							else if((string)bossnode["class"] == "Scout")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Scout;
-							}
-							else if((string)bossnode["class"] == "Sniper")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Sniper;
-							}                            
-							else if((string)bossnode["class"] == "Soldier")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Soldier;
-							}                            
-							else if((string)bossnode["class"] == "Chef")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Chef;
-							}                            
-							else if((string)bossnode["class"] == "Pirate")
-							{
-								bossObject.GetComponent<Character>().currentClass = Character.CharacterClass.Pirate;
-							}
+							bossObject.GetComponent<Character>().currentClass = (Character.Class)System.Enum.Parse(typeof(Character.Class), (string)bossnode["class"]);
 							string out_red;
 							string out_green;
 							string out_blue;
@@ -650,7 +623,7 @@ public class DataBase
 								out_red = (string)colors["red"];
 								out_green = (string)colors["green"];
 								out_blue = (string)colors["blue"];
-								bossObject.GetComponent<Character>().setColor(new Color(uint.Parse(out_red, System.Globalization.NumberStyles.Float), uint.Parse(out_green, System.Globalization.NumberStyles.Float), uint.Parse(out_blue, System.Globalization.NumberStyles.Float)));
+								newFaction.FactionColor = (new Color(uint.Parse(out_red, System.Globalization.NumberStyles.Float), uint.Parse(out_green, System.Globalization.NumberStyles.Float), uint.Parse(out_blue, System.Globalization.NumberStyles.Float)));
 							}
 							Dictionary<int, System.Collections.Hashtable> itemlistDict = (Dictionary<int, System.Collections.Hashtable>)faction["items"];
 							foreach(System.Collections.Hashtable item in itemlistDict.Values)
@@ -671,7 +644,7 @@ public class DataBase
 							Dictionary<int, System.Collections.Hashtable> conquestTerritoriesDict = (Dictionary<int, System.Collections.Hashtable>)faction["ConquestTerritories"];
 							foreach(System.Collections.Hashtable conquestTerritories in conquestTerritoriesDict.Values)
 							{
-								newFaction.ConquestTerritories.Add(HCMap.GetTerritory((string)conquestTerritories["name"]));
+								newFaction.ConquestTerritories.Add(Territory.GetTerritory((string)conquestTerritories["name"]));
 							}
 						}
 					}

@@ -1054,7 +1054,7 @@ public class DuelManager : UniversalManager {
 		if (player.Level < 50){
 			// The experience shown is an even share of the battle total, divided by the number of
 			// enemies registered in SetUpEnemyAndItems.
-			ParticleTextManager.SetText(position, "+" + (HCBattle.GetEarnedEXP()/m_enemiesCount).ToString(), 4f);
+			ParticleTextManager.SetText(position, "+" + (HCBattle.GetEarnedEXP()/m_enemiesCount).ToString(), 4f, false);
 		}
 		// Resets half a second before the 2-second fade ends, so the pooled body is moved while it
 		// is still almost invisible.

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 public class Faction : MonoBehaviour {
 	public List<Territory> ConquestTerritories = new List<Territory>();
+	// Each entry is {item id, amount, colour hash}.
+	public List<int[]> Inventory = new List<int[]>();
 	public string Name;
 	public Texture2D Logo;
 	public Color FactionColor;

@@ -750,7 +750,7 @@ public class HCHeader : HUDController
     /// </summary>
     private void DealHelmet()
     {
-        if( HCInventoryCharacter.GetStoreManager().m_currentStep != HCInventoryCharacter.ShopStep.BUY_INVENTORY || HCManager.s_currentMenuMode == HCManager.ModeState.CreateCharacter ) {
+        if( HCInventoryCharacter.GetStoreManager().m_currentStep != HCInventoryCharacter.Step.ShowList || HCManager.s_currentMenuMode == HCManager.ModeState.CreateCharacter ) {
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/Equip") as AudioClip, 0.5f, false, 1, false, true);
             if (m_changeHelmet == false) {
                 m_changeHelmet = true;
@@ -765,7 +765,7 @@ public class HCHeader : HUDController
 
     private void DealWear()
     {
-        if (HCInventoryCharacter.GetStoreManager().m_currentStep != HCInventoryCharacter.ShopStep.BUY_INVENTORY 
+        if (HCInventoryCharacter.GetStoreManager().m_currentStep != HCInventoryCharacter.Step.ShowList 
             || HCManager.s_currentMenuMode == HCManager.ModeState.CreateCharacter ) {
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/Equip") as AudioClip, 0.5f, false, 1, false, true);
             if (m_changeWear == false) {

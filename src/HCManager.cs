@@ -144,7 +144,7 @@ public class HCManager : UniversalManager
                     // unselected look. Only Inventory, Store, Status and Stats have highlighted
                     // buttons.
                     hcm.m_HCHeader.Inventory_Button.SetTextures(hcm.m_HCHeader.Inventory_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.InventoryStep.Character)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
                     {
                         // Leaving the inventory or store while the character step is shown starts
                         // TBMaticTM.BlendTextures on the player, at 512 for inventory and with the
@@ -155,7 +155,7 @@ public class HCManager : UniversalManager
                 if (s_currentMenuMode == HCManager.ModeState.StoreCharacter)
                 {
                     hcm.m_HCHeader.Store_Button.SetTextures(hcm.m_HCHeader.Store_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.InventoryStep.Character)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
                     {
                         hcm.StartCoroutine(TBMaticTM.BlendTextures(hcm.m_player, hcm.m_player));
                     }
@@ -177,7 +177,7 @@ public class HCManager : UniversalManager
             if (s_currentMenuMode != HCManager.ModeState.None)
             {
                 // Flurry - BEGIN
-                float fur = Settings.StatList[(int)Settings.Stats.GAM_Time].Value;
+                float fur = Settings.StatList[0].Value;
                 // GAM_Time is taken as seconds and formatted as hh:mm.ss, so 3725 seconds gives
                 // "01:02.05". Hours are not wrapped, so 100 hours gives "100".
                 int h = (int)(fur / (60 * 60));

@@ -32,7 +32,7 @@ public class HUDController : Photon.MonoBehaviour {
         // Lists are filled before SetTextures and ControllerUpdate so overrides can use the
         // collected buttons and texts.
         FillListsRecursively(this.transform);
-        SetTextures();
+        StartCoroutine(SetTextures());
         ControllerUpdate();
     }
     public virtual IEnumerator SetTextures()
@@ -123,7 +123,7 @@ public class HUDController : Photon.MonoBehaviour {
         StartCoroutine(Fade(root, ft, false, loop, time, speed,LimitMin,LimitMax, property));
         yield return 0;
     }
-    public IEnumerator Fade(Transform root, m_FadingType ft, bool overrideAlpha = false,int loop = 0, float time = 1, float speed = 1, float LimitMin = 0, float LimitMax = 1, string property = "_TintColor")
+    public IEnumerator Fade(Transform root, m_FadingType ft, bool overrideAlpha,int loop = 0, float time = 1, float speed = 1, float LimitMin = 0, float LimitMax = 1, string property = "_TintColor")
     {
         m_fading = true;
         float timeCounter = 0;

@@ -444,6 +444,84 @@ public class ItemSelector
 	}
 	
 	/// <summary>
+	/// Coroutine that sorts the item table for the current player: owned IDs go to PlayerDict at
+	/// their inventory level and every other ID to StoreInventory at the player's level. Each ID
+	/// joins the unlock list of its level, the faction rewards and the ID lists the game-complete
+	/// percentage counts against. On a new game every free standard item of level 1 is first given
+	/// to the player, unequipped, for the character creator to choose from.
+	/// </summary>
+	public static IEnumerator GetItemsList (bool firstLoad, bool newGame = false)
+	{
+		DataBase.DecryptDataFile("Items.xml");
+		if (DataBase.s_itemsXMLTable == null)
+		{
+			yield break;
+		}
+		Player player = Player.GetPlayer(false);
+		Dictionary<int, Hashtable> itemsTable = (Dictionary<int, Hashtable>)DataBase.s_itemsXMLTable["Items"];
+		Dictionary<int, Hashtable> itemNodes = (Dictionary<int, Hashtable>)itemsTable[0]["Item"];
+		if (newGame)
+		{
+			foreach (Hashtable current in itemNodes.Values)
+			{
+				int id = int.Parse((string)current["ID"]);
+				if (!bool.Parse((string)current["Premium"]) && int.Parse((string)current["UnlockableLevel"]) <= 1
+				    && int.Parse((string)current["TierValue"]) == 0 && !ItemSelector.ItemExistsInInventory(player, id))
+				{
+					player.Inventory.Add(new int[3]{id, 1, 0});
+				}
+			}
+		}
+		PlayerDict.Clear();
+		StoreInventory.Clear();
+		UnlockItems.Clear();
+		UnlockItemsFactions.Clear();
+		s_weaponsPremiumList.Clear();
+		s_weaponsBaseList.Clear();
+		s_armoursList.Clear();
+		s_aestheticItemsList.Clear();
+		foreach (Hashtable current in itemNodes.Values)
+		{
+			int id = int.Parse((string)current["ID"]);
+			string type = (string)current["type"];
+			string premium = (string)current["Premium"];
+			int unlockableLevel = int.Parse((string)current["UnlockableLevel"]);
+			int[] owned = player.Inventory.Find(item => item[0] == id);
+			if (owned != null)
+			{
+				PlayerDict[id] = owned[1];
+			}
+			else
+			{
+				StoreInventory[id] = player.Level;
+			}
+			if (!UnlockItems.ContainsKey(unlockableLevel))
+			{
+				UnlockItems.Add(unlockableLevel, new List<UnlockItem>());
+			}
+			UnlockItems[unlockableLevel].Add(new UnlockItem(id, type, premium));
+			if (HCMap.s_factionsNamesList != null && HCMap.s_factionsNamesList.Contains((string)current["TextureID"]))
+			{
+				UnlockItemsFactions.Add(id);
+			}
+			switch (type)
+			{
+				case "Weapon":
+					(bool.Parse(premium) ? s_weaponsPremiumList : s_weaponsBaseList).Add(id);
+					break;
+				case "Armour":
+					s_armoursList.Add(id);
+					break;
+				case "Accessory":
+					s_aestheticItemsList.Add(id);
+					break;
+			}
+		}
+		s_firstLoad = firstLoad;
+		yield return null;
+	}
+	
+	/// <summary>
 	/// Offers are rebuilt into a new dictionary and swapped in at the end. Entries are separated by
 	/// ';' and each is written as "ID_multiplier".
 	/// </summary>

@@ -156,7 +156,7 @@ public class OnlineManager : DuelManager
             // The base setup runs only here, after the local player exists, and not from Start.
             base.Start();
             StartCoroutine( GetOnlineBattle() );
-            SetUp( HCMap.EventMode.Online, "DesertWalkers", string.Empty, string.Empty, Territory.Type.Desert );  
+            SetUp( HCMap.EventMode.Online, "DesertWalkers", string.Empty, string.Empty, Territory.Type.Desert, HCManager.s_gameID );  
         }
         else
         {
@@ -195,8 +195,8 @@ public class OnlineManager : DuelManager
         }
 
         AudioClip[] list = new AudioClip[] { 
-                                                Resources.Load("Audio/Music/GameModes/BattleThemes/Intro/" + (s_eventMode == HCMap.EventMode.ForceABoss ? "FinalBattle" : EnemyFaction.Name ) + "_Intro") as AudioClip,
-                                                Resources.Load("Audio/Music/GameModes/BattleThemes/Loop/"  + (s_eventMode == HCMap.EventMode.ForceABoss ? "FinalBattle" : EnemyFaction.Name ) +  "_Loop") as AudioClip,
+                                                Resources.Load("Audio/Music/GameModes/BattleThemes/Intro/" + (s_eventMode == HCMap.EventMode.FinalBoss ? "FinalBattle" : EnemyFaction.Name ) + "_Intro") as AudioClip,
+                                                Resources.Load("Audio/Music/GameModes/BattleThemes/Loop/"  + (s_eventMode == HCMap.EventMode.FinalBoss ? "FinalBattle" : EnemyFaction.Name ) +  "_Loop") as AudioClip,
                                                 Resources.Load("Audio/Music/GameModes/BattleThemes/Tension/Tension") as AudioClip
                                             };
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using JsonFx.Json;
-using clientPlatform.Responses;
+using static clientPlatform.Responses;
 
 public class Platform : UniversalGUI
 {

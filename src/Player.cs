@@ -10,7 +10,6 @@ public class Player : Character {
 	public int BonusReload;
 	public int BonusAim;
 	public int BonusLuck;
-	public int Money;
 	public int GPoints;
 
 	public int skillPoints;

@@ -75,7 +75,7 @@ public class Popup : TextBox
 		// The fraction from getPercentCurrent is inverted, so the end of the 3.5–10.1 inch range
 		// that returns 0 gets the tallest pop-up. Mathf.Lerp clamps its factor to 0..1, so sizes
 		// outside the range never go past the MIN/MAX heights.
-		float localPercent = 1 - HCOptions.getPercentCurrent(INCHES_SCREEN_MIN, INCHES_SCREEN_MAX, UniversalGUI.GetInchesScreen());
+		float localPercent = 1 - HCOptions.getPercentCurrent(INCHES_SCREEN_MIN, INCHES_SCREEN_MAX, (float)UniversalGUI.GetInchesScreen());
 		
 		float locPercentHeight = Mathf.Lerp(EVENT_PERCENT_HEIGHT_POP_UP_MIN, EVENT_PERCENT_HEIGHT_POP_UP_MAX, localPercent);
 		// Event box is centred on 50 percent of the screen height. For example, localPercent 1

@@ -140,6 +140,87 @@ public class ScrollList : ButtonMesh {
             
     }
 
+    /// <summary>
+    /// Shows a new list. The visible slots are copies of parentObject, the list's own slot button,
+    /// laid out along the direction from the list centre, with the entry at index centred. A list
+    /// longer than the view gets two hidden slots more, which ScrollThroughList recycles; a shorter
+    /// one gets one slot per entry and does not scroll.
+    /// </summary>
+    public void SetUp(List<Hashtable> buttonList, Direction direction = Direction.DEFAULT, Alignment alignment = Alignment.DEFAULT, int index = 0)
+    {
+        ClearList();
+        m_buttonListArray = buttonList;
+        if (direction != Direction.DEFAULT)
+        {
+            m_currentDirection = direction;
+        }
+        if (alignment != Alignment.DEFAULT)
+        {
+            m_currentAlignment = alignment;
+        }
+        m_index = Mathf.Clamp(index, 0, Mathf.Max(0, buttonList.Count - 1));
+
+        float viewLength = (m_currentDirection == Direction.HORIZONTAL) ? m_viewArea.bounds.size.x : m_viewArea.bounds.size.y;
+        m_viewElements = (m_distanceBetweenObjects > 0) ? (int)(viewLength / m_distanceBetweenObjects) : 1;
+        // An odd count keeps one slot on the centre.
+        m_viewElements = Mathf.Max(1, m_viewElements) | 1;
+        m_actualViewElements = Mathf.Min(buttonList.Count, m_viewElements);
+        RecalculateCenter();
+
+        parentObject.gameObject.SetActive(false);
+        int slots = (buttonList.Count >= m_viewElements) ? m_viewElements + 2 : buttonList.Count;
+        Vector3 step = ((m_currentDirection == Direction.VERTICAL) ? -Vector3.up * m_multiplier : Vector3.right) * m_distanceBetweenObjects;
+        for (int i = 0; i < slots; i++)
+        {
+            int offset = (slots == buttonList.Count && slots < m_viewElements) ? i - m_index : i - slots / 2;
+            int entryIndex = ((m_index + offset) % buttonList.Count + buttonList.Count) % buttonList.Count;
+            Hashtable entry = buttonList[entryIndex];
+
+            ButtonMesh slot = (ButtonMesh)Instantiate(parentObject);
+            slot.name = parentObject.name;
+            slot.transform.parent = parentObject.transform.parent;
+            slot.transform.position = m_listCenter + step * offset;
+            slot.gameObject.SetActive(true);
+            slot.SetTextArray((string[])entry["Strings"]);
+            string textureName = (string)entry["TextureName"];
+            if (m_isOn && textureName.Equals(m_currentTextureNameButtonOn))
+            {
+                textureName += "_ON";
+            }
+            if (entry.Contains("AtlasType"))
+            {
+                slot.SetTextures(textureName, (AtlasResources.AtlasType)entry["AtlasType"]);
+            }
+            else
+            {
+                slot.SetTextures(textureName);
+            }
+            slot.m_ID = (int)entry["ButtonID"];
+            if (entry.Contains("ChildTextureName"))
+            {
+                ButtonMesh icon = slot.transform.FindChild("Icon").GetComponent<ButtonMesh>();
+                if (entry.Contains("ChildAtlasType"))
+                {
+                    icon.SetTextures((string)entry["ChildTextureName"], (AtlasResources.AtlasType)entry["ChildAtlasType"]);
+                }
+                else
+                {
+                    icon.SetTextures((string)entry["ChildTextureName"]);
+                }
+            }
+            if (entry.Contains("SecondChildTextureName"))
+            {
+                slot.transform.FindChild("Icon2").GetComponent<ButtonMesh>().SetTextures((string)entry["SecondChildTextureName"]);
+            }
+            m_actualButtonList.Add(slot);
+            if (entry.Contains("ProgressBar"))
+            {
+                UpdateProgressBar(entryIndex, slot);
+            }
+        }
+        RecalculateCenter();
+    }
+
     public List<ButtonMesh> GetVisibleButtons()
     {
         return m_actualButtonList;
@@ -328,14 +409,9 @@ public class ScrollList : ButtonMesh {
                     m_index = 0; 
                 }
                 
-               // Picks the entry half the button count ahead of m_index. An overflow of one maps
-               // to 0 and any larger overflow to 1. For example, 10 entries, 5 buttons and m_index
-               // 9 give 11, then 1.
-               int parcialIndex = m_index + m_actualButtonList.Count/2;
-               if (parcialIndex > m_buttonListArray.Count - 1)
-               {
-                   parcialIndex = (parcialIndex == m_buttonListArray.Count) ? 0 : 1;
-               }
+               // Picks the entry half the button count ahead of m_index, wrapping past the end.
+               // For example, 10 entries, 5 buttons and m_index 9 give 11, then 1.
+               int parcialIndex = (m_index + m_actualButtonList.Count/2) % m_buttonListArray.Count;
 
                 m_actualButtonList[m_actualButtonList.Count - 1].SetTextArray((string[])m_buttonListArray[parcialIndex]["Strings"]);
                 if(m_isOn && ((string)m_buttonListArray[parcialIndex]["TextureName"]).Equals(m_currentTextureNameButtonOn)) {
@@ -380,14 +456,9 @@ public class ScrollList : ButtonMesh {
                     m_index = m_buttonListArray.Count - 1; 
                 }
                 
-               // Picks the entry half the button count behind m_index. -2 maps to Count-2 and any
-               // other negative to Count-1. For example, 10 entries, 5 buttons and m_index 1 give
-               // -1, then 9.
-               int parcialIndex = m_index - m_actualButtonList.Count/2;
-                if(parcialIndex < 0)
-                {
-                    parcialIndex =  m_buttonListArray.Count - ((parcialIndex == -2) ? 2 : 1);
-                }
+               // Picks the entry half the button count behind m_index, wrapping past the start.
+               // For example, 10 entries, 5 buttons and m_index 1 give -1, then 9.
+               int parcialIndex = ((m_index - m_actualButtonList.Count/2) % m_buttonListArray.Count + m_buttonListArray.Count) % m_buttonListArray.Count;
                 m_actualButtonList[0].SetTextArray((string[])m_buttonListArray[parcialIndex]["Strings"]);
                 if(m_isOn && ((string)m_buttonListArray[parcialIndex]["TextureName"]).Equals(m_currentTextureNameButtonOn)) {
                     m_actualButtonList[0].SetTextures((string)m_buttonListArray[parcialIndex]["TextureName"]+"_ON");
@@ -519,7 +590,7 @@ public class ScrollList : ButtonMesh {
 
 
                 float currentScaleY = Mathf.Lerp(m_minScale.y, m_maxScale.y, alpha);
-                button.transform.localScale = new Vector3(currentScaleX, currentScaleY, button.transform.localScale.x);
+                button.transform.localScale = new Vector3(currentScaleX, currentScaleY, button.transform.localScale.z);
             }
         }
         HUDController.SetAlphaChildRecursively(button.transform, alpha, "_TintColor");

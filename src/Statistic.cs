@@ -8,6 +8,9 @@ public class Statistic
     public float Value;
     public bool Hidden;
 
+    // Keys of Settings.StatList named in code. The list holds no premium-money entry.
+    public enum Names { MONEY_PREM = 25 }
+
     /// <summary>
     /// Arguments come as name then id. The value starts at 0 and the entry is visible unless hidden
     /// is passed.

@@ -70,6 +70,7 @@ public class Territory : MonoBehaviour {
 		Desert,
 		Village,
 		Swamp,
-		Forest
+		Forest,
+		Industrial
 	}
 }

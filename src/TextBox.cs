@@ -333,8 +333,8 @@ public class TextBox : UniversalGUI {
             if (GUILayout.Button(
                 buttonArray[a],
                 Button != null ? Button : GUI.skin.button,
-                GetDeviceType() == DeviceType.phone ? GUILayout.Width(Screen.height * 0.24f) : GUILayout.Width(Screen.height * 0.4f),
-                GetDeviceType() == DeviceType.phone ? GUILayout.Height(Screen.height * 0.06f) : GUILayout.Height(Screen.height * 0.1f))) {
+                GetDeviceType() == TypeDevice.MOBILE ? GUILayout.Width(Screen.height * 0.24f) : GUILayout.Width(Screen.height * 0.4f),
+                GetDeviceType() == TypeDevice.MOBILE ? GUILayout.Height(Screen.height * 0.06f) : GUILayout.Height(Screen.height * 0.1f))) {
                 returnButton(buttonArray[a]);
                 // Checkbox values are reported after the button name, and only when the layout
                 // supplied them.

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class UniversalGUI : Photon.MonoBehaviour
 {
-    public enum TypeDevice { TABLET, MOBILE };
+    public enum TypeDevice { TABLET, MOBILE, PC };
 
     internal GUISkin skin = null;
     private static Dictionary<string, GUIStyle> GUIstyles = new Dictionary<string, GUIStyle>();

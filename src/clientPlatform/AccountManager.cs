@@ -2,8 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using JsonFx.Json;
-using Requests;
-using Responses;
+using static clientPlatform.Requests;
+using static clientPlatform.Responses;
 
 
 namespace clientPlatform

@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JsonFx.Json;
-using Requests;
-using Responses;
+using static clientPlatform.Requests;
+using static clientPlatform.Responses;
 
 using UnityEngine;
 

@@ -6,7 +6,7 @@ namespace clientPlatform
         //CONSTANTES DEBIDO A TEMAS DE DEBIDO Y SEGURIDAD
         public const string pathG4m3World = "G4M3World";
         //	 AES KEY COMPONENT 1
-        private const string aes1 = "<AES_KEY_PART_1>";
+        private const string aes1 = "PldQKpcm2On";
 
         //	 BASE KEY COMPONENT 1
         private const string bes1 = "<BASE_KEY_PART_1>";
@@ -15,7 +15,7 @@ namespace clientPlatform
         private const string bes4 = "<BASE_KEY_PART_4>";
 
         //	 AES KEY COMPONENT 2
-        private const string aes2 = "<AES_KEY_PART_2>";
+        private const string aes2 = "AWMOGNdhuSN";
 
         //	 BASE KEY COMPONENT 3
         private const string bes2 = "<BASE_KEY_PART_2>";
@@ -27,7 +27,7 @@ namespace clientPlatform
         private const string bes6 = "<BASE_KEY_PART_6>";
 
         //	 AES KEY COMPONENT 3
-        private const string aes3 = "<AES_KEY_PART_3>";
+        private const string aes3 = "uT2vVMCmKkC";
 
         //	 BASE KEY COMPONENT 6
         private const string bes7 = "<BASE_KEY_PART_7>";
@@ -36,7 +36,7 @@ namespace clientPlatform
         private const string bes3 = "<BASE_KEY_PART_3>";
 
         //	 AES KEY COMPONENT 4
-        private const string aes4 = "<AES_KEY_PART_4>";
+        private const string aes4 = "V+6gkGGYbU=";
 
         //	 BASE KEY COMPONENT 8
         private const string bes8 = "<BASE_KEY_PART_8>";

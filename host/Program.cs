@@ -1,0 +1,255 @@
+// The start: does the engine's part and no more. It hands the engine stand-in the scene table
+// (each scene's root scripts), fills each scene script's unset public references the way a scene
+// would, runs the frame loop and takes the device's input from standard input:
+//   tap NAME | click X Y | type TEXT | wait SECONDS | show | quit
+// Unless GAME_HOST_MAP is already set, it starts the platform server stand-in on 127.0.0.1.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Program
+{
+    static readonly Dictionary<string, Type[]> s_sceneTable = new Dictionary<string, Type[]>
+    {
+        { "Brand", new[] { typeof(Platform), typeof(Brand) } },
+        { "MainMenu", new[] { typeof(Menu) } },
+        { "WorldMap", new[] { typeof(HCManager) } },
+        { "Battle", new[] { typeof(DuelManager) } },
+        { "Online", new[] { typeof(OnlineManager), typeof(Online) } },
+    };
+
+    static List<GameObject> s_built = new List<GameObject>();
+    static int s_slot;
+
+    public static int Main(string[] args)
+    {
+        if (args.Length > 0 && args[0] == "--platform-server")
+        {
+            return RunPlatformServer(args.Length > 1 ? int.Parse(args[1]) : 0);
+        }
+        string firstScene = args.Length > 0 ? args[0] : "Brand";
+
+        PlatformStandIn.PlatformServer server = null;
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_HOST_MAP")))
+        {
+            server = NewPlatformServer();
+            int port = server.Start();
+            Environment.SetEnvironmentVariable("GAME_HOST_MAP", PlatformStandIn.PlatformServer.HostMap(port));
+        }
+
+        foreach (var scene in s_sceneTable)
+        {
+            Type[] scripts = scene.Value;
+            Engine.AddScene(scene.Key, () => BuildScene(scripts));
+        }
+        Engine.LoadScene(firstScene);
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            string[] parts = line.Split(new[] { ' ' }, 2);
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            if (parts[0] == "quit") break;
+            try
+            {
+                Run(parts[0], arg);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("host: " + e.Message);
+            }
+        }
+        Engine.Quit();
+        if (server != null) server.Stop();
+        return 0;
+    }
+
+    static PlatformStandIn.PlatformServer NewPlatformServer()
+    {
+        string items = File.ReadAllText(Path.Combine(Resources.Root, "ProjectAssets/Misc/Items/Items.xml"));
+        string ids = File.ReadAllText(Path.Combine(Resources.Root, "PlatformResources/ID.xml"));
+        return new PlatformStandIn.PlatformServer(items, ids);
+    }
+
+    static int RunPlatformServer(int port)
+    {
+        PlatformStandIn.PlatformServer server = NewPlatformServer();
+        port = server.Start(port);
+        Console.WriteLine("platform server on 127.0.0.1:" + port);
+        Console.WriteLine("GAME_HOST_MAP=" + PlatformStandIn.PlatformServer.HostMap(port));
+        while (Console.ReadLine() != null) { }
+        server.Stop();
+        return 0;
+    }
+
+    static void Run(string command, string arg)
+    {
+        switch (command)
+        {
+            case "tap":
+                GameObject target = FindActive(arg);
+                if (target == null) { Console.WriteLine("host: no active object named " + arg); return; }
+                Camera cam = Camera.main;
+                Vector3 screen = cam.WorldToScreenPoint(target.transform.position);
+                Input.Tap(new Vector2(screen.x, screen.y));
+                Frames(2);
+                break;
+            case "click":
+                string[] xy = arg.Split(' ');
+                float x = float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture);
+                float y = float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture);
+                Input.Tap(new Vector2(x, Screen.height - y));
+                Frames(2);
+                break;
+            case "type":
+                TouchScreenKeyboard.Type(arg);
+                Frames(1);
+                break;
+            case "wait":
+                Engine.Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                break;
+            case "show":
+                Show();
+                break;
+            default:
+                Console.WriteLine("host: unknown command " + command);
+                break;
+        }
+    }
+
+    static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) Engine.Frame();
+    }
+
+    static GameObject FindActive(string name)
+    {
+        GameObject found = GameObject.Find(name);
+        if (found != null) return found;
+        return Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+    }
+
+    static void Show()
+    {
+        Console.WriteLine("scene: " + Application.loadedLevelName);
+        Camera cam = Camera.main;
+        foreach (GameObject g in Engine.LiveObjects())
+        {
+            if (!g.activeInHierarchy) continue;
+            Renderer r = g.GetComponent<Renderer>();
+            if (r == null || !r.enabled) continue;
+            TextMesh text = g.GetComponent<TextMesh>();
+            string where = "";
+            if (cam != null)
+            {
+                Vector3 s = cam.WorldToScreenPoint(g.transform.position);
+                where = string.Format(System.Globalization.CultureInfo.InvariantCulture, " @ ({0:0},{1:0})", s.x, Screen.height - s.y);
+            }
+            Console.WriteLine("  " + g.name + (text != null ? " \"" + text.text + "\"" : "") + where);
+        }
+        foreach (GUIRecord rec in GUI.LastFrame)
+        {
+            Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "  gui {0} \"{1}\" ({2:0},{3:0},{4:0},{5:0})", rec.kind, rec.text, rec.rect.x, rec.rect.y, rec.rect.width, rec.rect.height));
+        }
+    }
+
+    // ---- scenes ----
+
+    static void BuildScene(Type[] scripts)
+    {
+        s_built = new List<GameObject>();
+        s_slot = 0;
+        List<GameObject> roots = new List<GameObject>();
+        roots.Add(Engine.BuildPrefab(() =>
+        {
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            Camera c = camera.AddComponent<Camera>();
+            c.orthographic = true;
+            camera.AddComponent<AudioListener>();
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            return camera;
+        }));
+        foreach (Type t in scripts)
+        {
+            roots.Add(Engine.BuildPrefab(() => { GameObject g = new GameObject(t.Name); g.AddComponent(t); return g; }));
+        }
+        s_built.AddRange(roots);
+        foreach (GameObject root in roots.ToArray())
+        {
+            foreach (Component c in root.GetComponents<Component>()) Fill(c, 0);
+        }
+        foreach (GameObject root in roots) Engine.AddToScene(root);
+    }
+
+    /// <summary>
+    /// Fills each unset public reference of a scene script as a scene would: the scene object of
+    /// that name if there is one, else a blank child named after the field (with its own required
+    /// components), each at its own place in view. Art and audio references get blank placeholders;
+    /// arrays start empty.
+    /// </summary>
+    static void Fill(Component script, int depth)
+    {
+        if (!(script is MonoBehaviour) || depth > 3) return;
+        foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
+            {
+                if (f.GetValue(script) == null) f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
+                continue;
+            }
+            if (!typeof(Object).IsAssignableFrom(t)) continue;
+            if (f.GetValue(script) as Object != null) continue;
+            object placeholder = Placeholder(t, f.Name);
+            if (placeholder != null) { f.SetValue(script, placeholder); continue; }
+            if (!typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject)) continue;
+            if (t.IsAbstract) continue;
+
+            GameObject existing = s_built.FirstOrDefault(g => g.name == f.Name);
+            if (existing != null)
+            {
+                object value = t == typeof(GameObject) ? (object)existing : existing.GetComponent(t);
+                if (value != null) { f.SetValue(script, value); continue; }
+            }
+            GameObject child = Engine.BuildPrefab(() => new GameObject(f.Name));
+            child.transform.parent = script.transform;
+            child.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            child.transform.position = NextSlot();
+            s_built.Add(child);
+            if (t == typeof(GameObject)) { f.SetValue(script, child); continue; }
+            Component added = t == typeof(Transform) ? child.transform : child.AddComponent(t);
+            f.SetValue(script, added);
+            foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
+        }
+    }
+
+    static object Placeholder(Type t, string name)
+    {
+        if (t == typeof(Texture2D) || t == typeof(Texture)) return new Texture2D(1, 1) { name = name };
+        if (t == typeof(Material)) return new Material(Shader.Find("Diffuse")) { name = name };
+        if (t == typeof(AudioClip)) return new AudioClip { name = name };
+        if (t == typeof(Font)) return new Font { name = name };
+        if (t == typeof(GUISkin)) return new GUISkin { name = name };
+        if (t == typeof(TextAsset)) return null;
+        return null;
+    }
+
+    /// <summary>A grid of places in the main camera's view, 0.6 apart, so no two colliders overlap.</summary>
+    static Vector3 NextSlot()
+    {
+        int columns = 28;
+        int i = s_slot++;
+        float x = -8.1f + (i % columns) * 0.6f;
+        float y = 4.5f - (i / columns % 16) * 0.6f;
+        float z = (i / (columns * 16)) * 2f;
+        return new Vector3(x, y, z);
+    }
+}
