@@ -8,31 +8,6 @@ public class BMManagerTests : EngineTestBase
 
     void Record(ButtonMesh button) { m_returned.Add(button); }
 
-    static Camera MainCamera()
-    {
-        GameObject go = new GameObject("Main Camera");
-        go.tag = "MainCamera";
-        Camera cam = go.AddComponent<Camera>();
-        cam.orthographic = true;
-        go.transform.position = new Vector3(0f, 0f, -10f);
-        return cam;
-    }
-
-    static ButtonMesh Button(string name, Vector3 position)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.position = position;
-        ButtonMesh button = go.AddComponent<ButtonMesh>();
-        button.m_textMeshArray = new TextMesh[0];
-        return button;
-    }
-
-    static Vector2 ScreenOf(Component c)
-    {
-        Vector3 s = Camera.main.WorldToScreenPoint(c.transform.position);
-        return new Vector2(s.x, s.y);
-    }
-
     [Fact]
     public void TapReachesTheButtonUnderTheFingerAndEmptySpaceGivesNull()
     {

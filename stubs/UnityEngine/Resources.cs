@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources (read from the Resources folder copied beside the
 // program: text files become TextAssets, art and audio files blank placeholders of their type, a
-// prefab is whatever object the host or a test handed Engine for that path; a missing path is null)
+// prefab is whatever object the host or a test handed Engine for that path, a .guiskin file lists
+// its custom style names; a missing path is null)
 // and for WWW (a real HTTP request; the setting GAME_HOST_MAP maps host names to this machine and
 // every other host is refused).
 using System;
@@ -94,7 +95,11 @@ namespace UnityEngine
                 case ".ttf":
                     return new Font { name = name };
                 case ".guiskin":
-                    return new GUISkin { name = name };
+                    // A skin file lists its custom style names, one a line.
+                    List<GUIStyle> styles = new List<GUIStyle>();
+                    foreach (string line in File.ReadAllLines(file))
+                        if (line.Trim().Length > 0) styles.Add(new GUIStyle { name = line.Trim() });
+                    return new GUISkin { name = name, customStyles = styles.ToArray() };
             }
             return null;
         }
