@@ -147,15 +147,15 @@ public class Character : Photon.MonoBehaviour
             // throw. The same holds for every random sound pick below.
             Object[] headshotSounds = Resources.LoadAll("Audio/SFX/Battle FX/Impacts/NonPlayer/Headshot");
             AudioManager.SetAudioPlay(this.gameObject, headshotSounds[Random.Range(0, headshotSounds.Length)] as AudioClip, 1.0f, false, 1.0f, true, false);
-            // Online hits on someone other than the local player go to the online stat list.
-            // Everything else goes to the offline list.
+            // Online hits on someone other than the local player go to the online stat list, offline
+            // hits to the offline list. Hits on the local player are not counted.
             if (Settings.StatList.Count > 0 && this.IsHeadshoted)
             {
                 if (OnlineManager.GetOnlineDuelManager() && this != Player.GetPlayer(false))
                 {
                     Settings.StatOnlineList[4].Value++;
                 }
-                else
+                else if (this != Player.GetPlayer(false))
                 {
                     Settings.StatList[2].Value++;
                 }

@@ -366,7 +366,8 @@ public class HCBattle : HUDController
 					LaunchLevelUp();
 				}
 			}
-			UpdateAchievements();
+			if(Win)
+				UpdateAchievements();
 
 			bool share = false;
 			if(DuelManager.s_eventMode == HCMap.EventMode.BossDuel && Win) {

@@ -158,8 +158,8 @@ public class HCBattleTutorial : HUDController
             switch (s_tutorialIndex)
             {
                 case 1:
-                    // Arguments are (value, max, min); accelerometer runs from 0.3 down to 0.01,
-                    // so a lower setting places the knob further along the slider.
+                    // Arguments are (value, min, max), as in HCOptions; accelerometer runs from 0.3
+                    // down to 0.01, so a lower setting places the knob further along the slider.
                     SetSliderPosition(Sensitivity_Button, Settings.Sensitivity, 50f, 150f);
                     SetSliderPosition(Accelerometer_Button, Settings.Accelerometer, 0.3f, 0.01f);
                     break;
@@ -354,7 +354,7 @@ public class HCBattleTutorial : HUDController
         slider.EnterHandler += new ButtonMesh.ButtonHandler(setSlider);
         slider.EndDragHandler += new ButtonMesh.ButtonHandler(EndDragSlider);
     }
-    private void SetSliderPosition(ButtonMesh button, float settingValue, float settingValueMax, float settingValueMin)
+    private void SetSliderPosition(ButtonMesh button, float settingValue, float settingValueMin, float settingValueMax)
     {
         float _percentCurrent = HCOptions.getPercentCurrent(settingValueMin, settingValueMax, settingValue);
         // Subtracted from the collider centre below, so 0% puts the knob at centre + 0.58 and 100%

@@ -97,7 +97,8 @@ public class HCFirstBattle : HUDController
 
     void AceptEnemyDisarm()
     {
-     
+        m_player.m_playercontroller.PrimaryWeapon_Button.SetButtonState(ButtonMesh.ButtonState.OFF);
+        m_player.m_playercontroller.PrimaryWeapon_Button.SetTextures(m_player.m_playercontroller.PrimaryWeapon_Button.m_textureName);
     }
     void AceptUseReload()
     {
@@ -146,7 +147,7 @@ public class HCFirstBattle : HUDController
     {
         float time = 0;
         while (time < waitingTime && !m_useHealPack) { yield return new WaitForSeconds(Time.deltaTime); time += Time.deltaTime; }
-        StartCoroutine(m_enemy.CurrentWeapon.Shoot(m_enemy, m_player, new Ray(m_enemy.transform.position, m_player.transform.position)));
+        StartCoroutine(m_enemy.CurrentWeapon.Shoot(m_enemy, m_player, new Ray(m_enemy.transform.position, m_player.transform.position - m_enemy.transform.position)));
         m_player.DealDamage(m_player.CurrentHealth, new Vector2(0.5f, 0.8f), Weapon.WeaponPenetracion.High);
     }
 

@@ -921,7 +921,7 @@ public class HCPlayer : HUDController{
 			if(player.CurrentSupport.CurrentType == Support.Type.Health)
 			{
 				// OnRazor is set when health is at or below 25% at the moment of healing.
-				player.OnRazor = (player.CurrentHealth / player.Health > 0.25f) ? false : true;
+				player.OnRazor = ((float)player.CurrentHealth / player.Health > 0.25f) ? false : true;
 			}
 			
 			if(DuelManager.s_eventMode != HCMap.EventMode.Tutorial)
