@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's devices: Camera (projection for a fixed screen), Input (touches
-// and the mouse from a queue the host or a test fills; a touch also moves the mouse, as on a phone),
+// and the mouse from a queue the host or a test fills; a touch also moves the mouse, as on a phone;
+// the tilt the host or a test sets),
 // and audio (sources, clips and the listener hold their state; no sound).
 using System;
 using System.Collections.Generic;
@@ -98,6 +99,7 @@ namespace UnityEngine
         static Touch s_touch;
         static bool s_touching;
         static bool s_down, s_up;
+        static Vector3 s_acceleration;
 
         /// <summary>The device's part: a finger goes down, moves, and lifts, one step a frame.</summary>
         public static void Press(Vector2 screenPosition) { s_queue.Enqueue(new Step { phase = TouchPhase.Began, position = screenPosition }); }
@@ -113,6 +115,9 @@ namespace UnityEngine
             Release(screenPosition);
         }
 
+        /// <summary>The device's part: the phone held at this tilt until the next call.</summary>
+        public static void Tilt(Vector3 acceleration) { s_acceleration = acceleration; }
+
         /// <summary>Whether queued input is still waiting for frames.</summary>
         public static bool Pending { get { return s_queue.Count > 0; } }
 
@@ -122,6 +127,7 @@ namespace UnityEngine
             s_touching = false;
             s_down = s_up = false;
             s_touch = new Touch();
+            s_acceleration = Vector3.zero;
         }
 
         internal static void BeginFrame()
@@ -168,7 +174,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return button == 0 && s_touching; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
-        public static Vector3 acceleration { get { return Vector3.zero; } }
+        public static Vector3 acceleration { get { return s_acceleration; } }
         public static float GetAxis(string axisName) { return 0f; }
         public static bool GetKey(string name) { return false; }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the live object list, the script lifecycle called by
-// reflection (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
+// reflection (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
 // deferred destruction, Instantiate and scene loading through a table the host hands in.
 using System;
 using System.Collections;
@@ -52,6 +52,11 @@ namespace UnityEngine
         {
             Object o;
             return s_assets.TryGetValue(path, out o) ? o : null;
+        }
+
+        internal static IEnumerable<Object> AssetsUnder(string folder)
+        {
+            return s_assets.Where(a => a.Key.StartsWith(folder.TrimEnd('/') + "/", StringComparison.Ordinal)).OrderBy(a => a.Key, StringComparer.Ordinal).Select(a => a.Value);
         }
 
         /// <summary>Objects built inside the callback are assets (prefabs): they get no lifecycle.</summary>
@@ -113,8 +118,10 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             RunStarts();
-            foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
+            // One fixed step a frame, then the physics step, as Unity runs them before Update.
+            foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
             Physics.StepCollisions();
+            foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "LateUpdate");
             GUI.RunOnGUI(Behaviours().Where(b => b.m_started).ToList());
@@ -361,7 +368,11 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            return list.ToArray();
+            // As in Unity, the array is of the type asked for, so callers may cast it (Player[]).
+            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(typed);
+            return typed;
         }
 
         internal static GameObject FindGameObject(string name)

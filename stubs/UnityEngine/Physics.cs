@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's physics: Physics.Raycast against enabled BoxColliders (world-space
-// boxes from transform and size, nearest hit, layer mask respected), and Rigidbody moved by gravity
-// and impulses each frame, with OnCollisionEnter/OnTriggerEnter sent when it enters a collider.
+// boxes from transform and size) and MeshColliders (front faces, with the texture coordinate hit),
+// nearest hit, layer mask respected; and Rigidbody moved by gravity and impulses each frame, with
+// OnCollisionEnter/OnTriggerEnter sent when it enters a collider and OnTriggerExit when it leaves a trigger.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -25,6 +26,7 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
+        internal Vector2 m_textureCoord;
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
@@ -105,6 +107,54 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A mesh for raycasts: only its front faces are hit (clockwise seen from the front, as
+    /// Unity winds them), and the hit gives the mesh's texture coordinate there.</summary>
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
+                foreach (Vector3 v in sharedMesh.vertices)
+                {
+                    Vector3 c = transform.TransformPoint(v);
+                    min = new Vector3(Math.Min(min.x, c.x), Math.Min(min.y, c.y), Math.Min(min.z, c.z));
+                    max = new Vector3(Math.Max(max.x, c.x), Math.Max(max.y, c.y), Math.Max(max.z, c.z));
+                }
+                return new Bounds((min + max) * 0.5f, max - min);
+            }
+        }
+
+        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            distance = float.PositiveInfinity;
+            normal = Vector3.zero;
+            int[] t = sharedMesh.triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                Vector3 a = transform.TransformPoint(sharedMesh.vertices[t[i]]);
+                Vector3 e1 = transform.TransformPoint(sharedMesh.vertices[t[i + 1]]) - a;
+                Vector3 e2 = transform.TransformPoint(sharedMesh.vertices[t[i + 2]]) - a;
+                Vector3 p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (det <= 1e-9f) continue;
+                Vector3 s = ray.origin - a;
+                float u = Vector3.Dot(s, p) / det;
+                Vector3 q = Vector3.Cross(s, e1);
+                float v = Vector3.Dot(ray.direction, q) / det;
+                float d = Vector3.Dot(e2, q) / det;
+                if (u < 0f || v < 0f || u + v > 1f || d < 0f || d >= distance) continue;
+                distance = d;
+                normal = Vector3.Cross(e1, e2).normalized;
+                m_textureCoord = sharedMesh.uv[t[i]] * (1f - u - v) + sharedMesh.uv[t[i + 1]] * u + sharedMesh.uv[t[i + 2]] * v;
+            }
+            return distance < float.PositiveInfinity;
+        }
+    }
+
     public struct RaycastHit
     {
         internal Collider m_collider;
@@ -167,7 +217,7 @@ namespace UnityEngine
                 float d;
                 Vector3 n;
                 if (!c.Intersect(r, out d, out n) || d > distance) continue;
-                hits.Add(new RaycastHit { m_collider = c, distance = d, normal = n, point = r.origin + r.direction * d });
+                hits.Add(new RaycastHit { m_collider = c, distance = d, normal = n, point = r.origin + r.direction * d, textureCoord = c.m_textureCoord });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
@@ -208,7 +258,7 @@ namespace UnityEngine
                         if (c.isTrigger) Send(body.gameObject, "OnTriggerEnter", c);
                         else Send(body.gameObject, "OnCollisionEnter", new Collision { m_collider = c });
                     }
-                    else if (!inside) body.m_touching.Remove(c);
+                    else if (!inside && body.m_touching.Remove(c) && c.isTrigger) Send(body.gameObject, "OnTriggerExit", c);
                 }
             }
         }

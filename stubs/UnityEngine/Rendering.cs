@@ -261,6 +261,9 @@ namespace UnityEngine
     {
         internal string m_text;
         internal byte[] m_bytes;
+        internal TextAsset() { }
+        /// <summary>A text a scene or a test hands in (a sprite's animation data).</summary>
+        public TextAsset(string text) { m_text = text; m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         public string text { get { return m_text; } }
         public byte[] bytes { get { return m_bytes; } }
     }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's Resources (read from the Resources folder copied beside the
 // program: text files become TextAssets, art and audio files blank placeholders of their type, a
 // prefab is whatever object the host or a test handed Engine for that path, a .guiskin file lists
-// its custom style names; a missing path is null)
+// its custom style names, LoadAll also gives the objects handed in under the folder; a missing path is null)
 // and for WWW (a real HTTP request; the setting GAME_HOST_MAP maps host names to this machine and
 // every other host is refused).
 using System;
@@ -56,6 +56,7 @@ namespace UnityEngine
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             List<Object> list = new List<Object>();
+            foreach (Object o in Engine.AssetsUnder(path)) if (systemTypeInstance.IsInstanceOfType(o)) list.Add(o);
             string dir = Path.Combine(Root, path);
             if (Directory.Exists(dir))
             {
