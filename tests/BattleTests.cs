@@ -1,0 +1,551 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Battles: the test builds what the battle scene and its prefabs hold, starts the battle through
+/// DuelManager.SetUp as the map does, and plays it with BMManager touches, the phone's tilt and
+/// frames.
+/// </summary>
+public class BattleTests : EngineTestBase
+{
+    const string PREFABS = "ProjectAssets/Prefabs/";
+    DuelManager m_manager;
+    Player m_player;
+    HCPlayer m_hud;
+    HCBattle m_battle;
+
+    // ---- the battle scene and its prefabs ----
+
+    /// <summary>Loads the Battle scene with a player carrying these items (id, level) and starts mode.</summary>
+    void StartBattle(HCMap.EventMode mode, int[][] items, int health = 5000, Func<bool> ready = null, int level = 10)
+    {
+        UnityEngine.Random.seed = 7;
+        // The platform's identifiers are read once a run; each test starts a new run.
+        ((IDictionary)typeof(ID).GetField("IDDictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        Settings.AchivementList.Clear();
+        Settings.LeaderboardList.Clear();
+        Settings.CreateStats().MoveNext();
+        HCMap.s_factionsList = new List<Faction>();
+        HCMap.s_factionsNamesList = new List<string> { "DesertWalkers" };
+        DataBase.s_worldData = null;
+        DataBase.s_worldDataTable = null;
+        DataBase.SetEncrypterAES();
+        DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
+
+        Prefab(PREFABS + "Trails/Trail", g => g.AddComponent<Trail>());
+        Prefab(PREFABS + "GUI/AchiviementPopUp", g => { g.AddComponent<MeshRenderer>(); g.AddComponent<BoxCollider>(); g.transform.position = new Vector3(0f, 100f, 0f); });
+        foreach (string type in new[] { "Desert", "Industrial" })
+        {
+            Prefab(PREFABS + "BattleScene/Scenario/" + type, g => { });
+            Prefab(PREFABS + "BattleScene/Props/Covers/EnviromentSpecifics/" + type + "/Barrel", g =>
+            {
+                g.AddComponent<MeshRenderer>();
+                BoxCollider box = g.AddComponent<BoxCollider>();
+                box.size = new Vector3(8f, 10f, 4f);
+                box.isTrigger = true;
+                g.AddComponent<Obstacle>();
+            });
+        }
+        Prefab(PREFABS + "BattleScene/Dome", g => g.AddComponent<MeshRenderer>());
+        Prefab(PREFABS + "BattleScene/Props/Decal", g => g.AddComponent<MeshRenderer>());
+        foreach (string s in new[] { "Dynamite", "Axe" })
+            Prefab(PREFABS + "BattleScene/Props/Secondary/" + s, g => { g.AddComponent<MeshRenderer>(); g.AddComponent<Rigidbody>(); });
+        Prefab(PREFABS + "BattleScene/Props/Secondary/Dynamite_exp", g => g.AddComponent<MeshRenderer>());
+        foreach (string w in new[] { "Revolver", "Pistol", "Shotgun", "Rifle", "Smg", "Sniper", "Carbine" })
+            Engine.AddAsset("ProjectAssets/Textures/Characters/Player/Base/Weapons/First/Anim/" + w + "_Anim", new Texture2D(64, 64));
+
+        Engine.AddScene("Battle", () =>
+        {
+            m_player = Dress(new GameObject("Player").AddComponent<Player>(), 0.61f);
+            m_player.Level = level;
+            m_player.Health = m_player.CurrentHealth = health;
+            m_player.Speed = m_player.Aim = m_player.Precision = m_player.Luck = m_player.Reload = 50;
+            m_player.CanReload = m_player.CanAimMode = true;
+            foreach (int[] item in items) m_player.Inventory.Add(new[] { item[0], item[1], 1 });
+            Camera cam = MainCamera();
+            cam.orthographic = false;
+            cam.transform.parent = m_player.transform;
+            cam.transform.localPosition = Vector3.zero;
+            cam.gameObject.AddComponent<Animation>();
+            cam.gameObject.AddComponent<BloomAndLensFlares>();
+            Transform rig = new GameObject("WeaponRenderer").transform;
+            rig.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.1f);
+            rig.parent = m_player.transform;
+            m_player.CurrentWeapon.transform.parent = rig;
+            m_player.CurrentWeapon.gameObject.AddComponent<Animation>();
+            m_player.CurrentWeapon.gameObject.AddComponent<MeshRenderer>();
+            m_player.CurrentWeapon.gameObject.AddComponent<Sprite>().FPS = 12;
+            m_player.CurrentWeapon.GetComponent<Sprite>().XmlAnimData = new TextAsset("<Animations><Animation Name=\"Idle\" TextureID=\"0\" StartFrame=\"0\" EndFrame=\"0\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/><Animation Name=\"Shoot\" TextureID=\"0\" StartFrame=\"1\" EndFrame=\"1\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/></Animations>");
+            HideFloor floor = Child<HideFloor>(m_player, "HideFloor");
+            floor.transform.localPosition = new Vector3(0f, -4f, 10f);
+            floor.player = m_player;
+            floor.gameObject.AddComponent<Rigidbody>().useGravity = false;
+            m_player.CurrentSecondary.offsetposition = new Vector3(0f, 0f, 1f);
+            m_player.CurrentSecondary.gameObject.AddComponent<LineRenderer>();
+            m_player.CurrentSecondary.gameObject.AddComponent<ParabolicMovement>().pointObject = Engine.BuildPrefab(() => { GameObject p = new GameObject("Point"); p.AddComponent<MeshRenderer>(); return p; });
+
+            m_hud = Hud<HCPlayer>(new GameObject("HCPlayer"));
+            m_hud.transform.position = new Vector3(0f, 0.25f, 1f);
+            m_hud.m_active = false;
+            m_player.m_playercontroller = m_hud;
+            m_hud.m_player = m_player;
+            m_hud.Arrows_Joystick.name = "Joystick_Directions";
+            m_hud.Arrows_Joystick.m_reactive = false;
+            m_hud.Arrows_Joystick.m_dragObject = Child<Transform>(m_hud.Arrows_Joystick, "Stick").gameObject;
+            m_hud.Buttons.AddComponent<BoxCollider>();
+            m_hud.Joystick.AddComponent<BoxCollider>();
+            m_hud.AimModeBar.gameObject.AddComponent<BoxCollider>();
+            m_hud.AimModeClusters = new[] { Child<MeshRenderer>(m_hud.AimModeBar, "Cluster") };
+            m_battle = Hud<HCBattle>(new GameObject("HCBattle"));
+            m_battle.transform.position = new Vector3(0f, -0.45f, 1f);
+            m_battle.YouWin.gameObject.AddComponent<Sprite>();
+            m_battle.TapToContinueBox.gameObject.AddComponent<Animation>();
+
+            // The loading screen, the platform and the popups come from the scenes before (kept on load).
+            if (Object.FindObjectOfType(typeof(Loading)) == null)
+            {
+                Loading loading = new GameObject("Loading").AddComponent<Loading>();
+                loading.peloteja = Child<Sprite>(loading, "Peloteja");
+                loading.m_camera = Child<Camera>(loading, "LoadingCamera");
+                new GameObject("Platform").AddComponent<Platform>();
+                new GameObject("PopUp").AddComponent<Popup>();
+            }
+            new GameObject("ParticleTextManager").AddComponent<ParticleTextManager>();
+            TBMaticTM blender = new GameObject("TBMaticTM").AddComponent<TBMaticTM>();
+            blender.m_textureBlenderMaticTM_Camera = Child<Camera>(blender, "BlenderCamera");
+            blender.m_DeathPoint = Child<Transform>(blender, "DeathPoint");
+            blender.m_charPlaceholder = Dress(Child<Character>(blender, "Placeholder"), 0.5f);
+            blender.m_animCharPlacerholder = new[] { blender.m_charPlaceholder };
+            for (int i = 0; i < 4; i++)
+            {
+                NonPlayer enemy = Dress(new GameObject("Enemy" + i).AddComponent<NonPlayer>(), 0.61f);
+                enemy.transform.position = new Vector3(0f, 0f, -30f);
+                enemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                BoxCollider body = Child<BoxCollider>(enemy, "SecondaryCollider");
+                body.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
+                body.size = new Vector3(8f, 16f, 8f);
+                enemy.m_secondaryCollider = body;
+            }
+            m_manager = new GameObject("DuelManager").AddComponent<DuelManager>();
+            m_manager.player = m_player;
+            m_manager.m_battlecontroller = m_battle;
+        });
+        Engine.LoadScene("Battle");
+        Engine.Frame();
+        // What the saved game gives the player (DataBase.LoadPlayer reads it from the save).
+        for (IEnumerator equip = ItemSelector.LoadPlayerEquip(m_player); equip.MoveNext();) { }
+        m_manager.SetUp(mode, "DesertWalkers", "Dune", "Home", Territory.Type.Desert, 0);
+        RunUntil(ready ?? (() => m_player.Active), 20f);
+    }
+
+    static void Prefab(string path, Action<GameObject> build)
+    {
+        Engine.AddAsset(path, Engine.BuildPrefab(() => { GameObject g = new GameObject(path.Substring(path.LastIndexOf('/') + 1)); build(g); return g; }));
+    }
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        GameObject g = new GameObject(name);
+        g.transform.parent = parent.transform;
+        g.transform.localPosition = Vector3.zero;
+        return typeof(T) == typeof(Transform) ? (T)(Component)g.transform : g.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A character as its prefab holds it: a slot object for every item, the body and legs
+    /// sprites, and a flat mesh collider the size of the figure, its texture running over it so
+    /// that the body area (0.5, bodyV) is at the character's origin, facing its own forward.
+    /// </summary>
+    static T Dress<T>(T c, float bodyV) where T : Character
+    {
+        foreach (FieldInfo f in typeof(Character).GetFields())
+        {
+            if (typeof(Item).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Sprite))
+            {
+                Component slot = Child<Transform>(c, f.Name).gameObject.AddComponent(f.FieldType);
+                if (slot is Sprite) slot.gameObject.AddComponent<MeshRenderer>();
+                f.SetValue(c, slot);
+            }
+        }
+        Mesh quad = new Mesh();
+        quad.vertices = new[] { new Vector3(-10f, -20f * bodyV, -0.1f), new Vector3(-10f, 20f * (1f - bodyV), -0.1f), new Vector3(10f, 20f * (1f - bodyV), -0.1f), new Vector3(10f, -20f * bodyV, -0.1f) };
+        quad.uv = new[] { new Vector2(0f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(1f, 0f) };
+        quad.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+        c.gameObject.AddComponent<MeshCollider>().sharedMesh = quad;
+        return c;
+    }
+
+    /// <summary>
+    /// A HUD as its prefab holds it: a small object for every unset button, text, renderer,
+    /// transform, game object and camera field, spread out so no two buttons overlap.
+    /// </summary>
+    T Hud<T>(GameObject g) where T : HUDController
+    {
+        T hud = g.AddComponent<T>();
+        int slot = 0;
+        foreach (FieldInfo f in typeof(T).GetFields())
+        {
+            Type t = f.FieldType;
+            if (f.GetValue(hud) as Object != null || !(t == typeof(Transform) || t == typeof(GameObject) || t == typeof(MeshRenderer) || t == typeof(TextMesh) || t == typeof(ButtonMesh) || t == typeof(Camera))) continue;
+            Vector3 at = new Vector3(-1f + 0.15f * (slot % 14), 0.15f * (slot / 14), 0f);
+            slot++;
+            Component c;
+            if (t == typeof(ButtonMesh))
+            {
+                ButtonMesh b = Button(f.Name, Vector3.zero, hud.transform);
+                b.GetComponent<BoxCollider>().size = new Vector3(1f, 1f, 0.01f);
+                b.m_chainButton = Button(f.Name.Replace("_Button", "") + "_Icon", Vector3.zero, b.transform);
+                b.m_chainButton.transform.localPosition = new Vector3(0f, 0f, 1f);
+                c = b;
+            }
+            else
+            {
+                c = Child<Transform>(hud, f.Name);
+                if (t != typeof(GameObject) && t != typeof(Transform)) c = c.gameObject.AddComponent(t);
+                if (t == typeof(TextMesh)) c.gameObject.AddComponent<MeshRenderer>();
+            }
+            c.transform.localPosition = at;
+            c.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+            f.SetValue(hud, t == typeof(GameObject) ? (object)c.gameObject : c);
+        }
+        return hud;
+    }
+
+    static void RunUntil(Func<bool> done, float seconds)
+    {
+        for (float t = 0f; t < seconds && !done(); t += 1f / 30f) Engine.Frame();
+    }
+
+    // ---- the player's hands ----
+
+    /// <summary>Pushes the stick toward the target, in short touches, until the sight is on it.</summary>
+    void Aim(Character target)
+    {
+        ButtonMesh stick = m_hud.Arrows_Joystick;
+        for (int i = 0; i < 200; i++)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(target.transform.position);
+            Vector2 d = new Vector2(s.x - Screen.width / 2f, s.y - Screen.height / 2f) / 300f;
+            if (m_hud.Target == target && d.magnitude < 0.03f) return;
+            Vector2 push = ScreenOf(stick) + new Vector2(Mathf.Clamp(d.x, -0.5f, 0.5f), Mathf.Clamp(d.y, -0.5f, 0.5f)) * 20f;
+            Input.Press(push);
+            Input.Release(push);
+            Engine.Run(3f / 30f);
+        }
+    }
+
+    /// <summary>Presses a HUD button and holds it for the given time.</summary>
+    static void Hold(ButtonMesh button, float seconds = 0.1f)
+    {
+        Input.Press(ScreenOf(button));
+        Engine.Run(seconds);
+        Input.Release();
+        Engine.Run(0.5f);
+    }
+
+    /// <summary>A shake of the phone, until the reload is done.</summary>
+    void Shake()
+    {
+        Input.Tilt(new Vector3(0.3f, 0f, 0f));
+        RunUntil(() => m_player.reloading, 2f);
+        Input.Tilt(Vector3.zero);
+        RunUntil(() => !m_player.reloading, 5f);
+    }
+
+    /// <summary>Aims and fires until the enemy falls, shaking to reload when the gun is empty.</summary>
+    void Kill(NonPlayer enemy)
+    {
+        for (int i = 0; i < 30 && !enemy.IsDie && m_manager.GetEnemyList().Contains(enemy); i++)
+        {
+            if (m_player.CurrentWeapon.GetCurrentAmmo() == 0) Shake();
+            Aim(enemy);
+            Hold(m_hud.PrimaryWeapon_Button);
+        }
+    }
+
+    /// <summary>Clicks a popup's button once the popup has drawn it and stopped growing.</summary>
+    static void Click(string text)
+    {
+        text = LangText.GetText(text);
+        Rect last = new Rect();
+        for (int i = 0; i < 600; i++)
+        {
+            Engine.Frame();
+            foreach (GUIRecord r in GUI.LastFrame)
+            {
+                if (r.kind != "button" || r.text != text) continue;
+                if (r.rect.Equals(last))
+                {
+                    Input.Tap(new Vector2(r.rect.x + r.rect.width / 2f, Screen.height - r.rect.y - r.rect.height / 2f));
+                    Engine.Run(0.5f);
+                    return;
+                }
+                last = r.rect;
+            }
+        }
+        Assert.Fail("no popup button " + text);
+    }
+
+    static int ShownMoney(HCBattle battle)
+    {
+        return int.Parse(battle.MoneyValue_Label.text.Split(' ')[0]);
+    }
+
+    // ---- the jobs ----
+
+    [Fact]
+    public void DuelWonRaisesMoneyExperienceAndVictories()
+    {
+        StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 5, 10 } });
+        m_player.Experience = m_player.GetEXPtoLevelUp(m_player.Level) - 1;
+        foreach (NonPlayer enemy in m_manager.GetEnemyList().ToArray()) Kill(enemy);
+        Engine.Run(12f);
+
+        Assert.True(DuelManager.s_battleWin);
+        Assert.True(ShownMoney(m_battle) > m_player.Money);
+        Assert.True(m_battle.m_levelUp);
+        Assert.Equal(1f, Settings.StatList[17].Value);
+        Assert.Equal(0f, Settings.StatList[18].Value);
+        Assert.Equal(m_manager.GetEnemyCounter(), (int)Settings.StatList[19].Value);
+    }
+
+    [Fact]
+    public void DuelLostToTheEnemiesCountsADefeatOnly()
+    {
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 } }, health: 1);
+        RunUntil(() => m_player.IsDie, 120f);
+        Engine.Run(12f);
+
+        Assert.False(DuelManager.s_battleWin);
+        Assert.Equal(1f, Settings.StatList[18].Value);
+        Assert.Equal(0f, Settings.StatList[17].Value);
+        Assert.Equal(0f, Settings.StatList[12].Value);
+        Assert.Equal(0f, Settings.StatList[13].Value);
+    }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    [InlineData(4)]
+    [InlineData(5)]
+    [InlineData(6)]
+    public void EachWeaponHurtsTheEnemyInItsSightAndReloads(int weapon)
+    {
+        // A boss of the player's level 30 outlasts the first shots of any weapon.
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { weapon, 1 } }, health: 100000, level: 30);
+        NonPlayer enemy = m_manager.GetEnemyList()[0];
+        int health = enemy.CurrentHealth, ammo = m_player.CurrentWeapon.GetMaxAmmo();
+
+        // A shot now and then goes wide (the weapon's spread), so a few aimed shots are allowed.
+        for (int i = 0; i < 3 && enemy.CurrentHealth == health; i++)
+        {
+            Aim(enemy);
+            Hold(m_hud.PrimaryWeapon_Button);
+        }
+        Assert.True(enemy.CurrentHealth < health);
+        Assert.True(m_player.CurrentWeapon.GetCurrentAmmo() < ammo);
+
+        Shake();
+        Assert.Equal(ammo, m_player.CurrentWeapon.GetCurrentAmmo());
+    }
+
+    [Fact]
+    public void HealPackHealsTheWoundedPlayer()
+    {
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 80, 1 } }, health: 1000);
+        RunUntil(() => m_player.CurrentHealth < 700, 120f);
+        int wounded = m_player.CurrentHealth;
+
+        Hold(m_hud.Support_Button);
+
+        Assert.True(m_player.CurrentHealth > wounded);
+        Assert.False(m_player.OnRazor);
+        Assert.Equal(80, m_hud.m_useSupport);
+    }
+
+    [Fact]
+    public void ThrownAxeHurtsTheEnemyItHits()
+    {
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 77, 1 } });
+        NonPlayer enemy = m_manager.GetEnemyList()[0];
+        // An enemy that keeps its ground (Xlimit 0: no wandering, no dodging).
+        enemy.Xlimit = 0;
+        Engine.Run(3f);
+        Aim(enemy);
+        int health = enemy.CurrentHealth;
+
+        Hold(m_hud.SecondaryWeapon_Button);
+        Engine.Run(1f);
+
+        Assert.True(enemy.CurrentHealth < health);
+        Assert.Equal(77, m_hud.m_useSecondary);
+    }
+
+    [Fact]
+    public void CoverTakesTheShotsAtTheHiddenPlayer()
+    {
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 } });
+        Obstacle cover = (Obstacle)Object.FindObjectOfType(typeof(Obstacle));
+        // The player leans the phone until standing right behind the cover.
+        Input.Tilt(new Vector3(0f, cover.transform.position.x > 0f ? -0.5f : 0.5f, 0f));
+        RunUntil(() => m_hud.m_isHidden && Mathf.Abs(m_player.transform.position.x - cover.transform.position.x) < 1f, 5f);
+        Input.Tilt(Vector3.zero);
+        RunUntil(() => m_player.transform.position.y < -5.9f, 1f);
+        int health = m_player.CurrentHealth, coverHealth = cover.CurrentHealth;
+
+        RunUntil(() => cover.CurrentHealth < coverHealth, 120f);
+
+        Assert.True(cover.CurrentHealth < coverHealth);
+        Assert.True(m_player.transform.position.y < -5.9f);
+        Assert.Equal(health, m_player.CurrentHealth);
+    }
+
+    [Fact]
+    public void BattleTutorialTeachesLookingAimingAndThrowingThenStartsTheFirstBattle()
+    {
+        Prefab(PREFABS + "GUI/Battle/Events/BattleTutorial", g =>
+        {
+            HCBattleTutorial tutorial = Hud<HCBattleTutorial>(g);
+            g.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+            foreach (ButtonMesh slider in new[] { tutorial.Sensitivity_Button, tutorial.Accelerometer_Button }) Child<Transform>(slider, "ManagerSlider");
+        });
+        Prefab(PREFABS + "GameWorld/Enemies/ScareCrow", g =>
+        {
+            Dress(g.AddComponent<ScareCrow>(), 0.55f);
+            g.transform.position = new Vector3(0f, 0f, 60f);
+            g.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        });
+        Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
+        StartBattle(HCMap.EventMode.Tutorial, new[] { new[] { 0, 1 }, new[] { 74, 1 } }, ready: () => m_manager.GetAllLoaded());
+        HCBattleTutorial hud = (HCBattleTutorial)m_manager.m_controller;
+        NonPlayer scarecrow = m_manager.GetEnemyList()[0];
+        Settings.Sensitivity = 120f;
+
+        Click("OK");
+        RunUntil(() => m_hud.m_active, 5f);
+        // The knob stands where the slider reads back the saved value: 70% of the way to 150.
+        Assert.Equal(0.58f - 0.7f * 1.16f, hud.Sensitivity_Button.transform.Find("ManagerSlider").localPosition.x, 3);
+
+        Hold(hud.Next_Button);
+        Click("OK");
+        RunUntil(() => m_hud.m_active, 5f);
+        for (int i = 0; i < 10 && !hud.m_showTutorial; i++)
+        {
+            Aim(scarecrow);
+            Hold(m_hud.BulletTime_Button);
+            Hold(m_hud.PrimaryWeapon_Button);
+        }
+        Click("OK");
+        RunUntil(() => m_hud.m_active, 5f);
+        Assert.Equal(3, HCBattleTutorial.s_tutorialIndex);
+
+        for (int i = 0; i < 2; i++)
+        {
+            Hold(m_hud.SecondaryWeapon_Button);
+            RunUntil(() => !m_player.CurrentSecondary.launched, 10f);
+        }
+        Click("FIGHT");
+        RunUntil(() => Object.FindObjectOfType(typeof(HCFirstBattle)) != null, 10f);
+
+        Assert.Equal(HCMap.EventMode.FirstBattle, DuelManager.s_eventMode);
+    }
+
+    [Fact]
+    public void FirstBattleTeachesHealingDisarmingAndReloadingThenIsWon()
+    {
+        // The first battle's HUD starts switched off; ControllerStart switches it on.
+        Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
+        StartBattle(HCMap.EventMode.FirstBattle, new[] { new[] { 2, 1 }, new[] { 80, 1 } });
+        NonPlayer enemy = m_manager.GetEnemyList()[0];
+
+        // The enemy's opening shot floors the player (a head hit, not the player's headshot).
+        Click("OK");
+        Assert.Equal(0f, Settings.StatList[2].Value);
+        Hold(m_hud.Support_Button);
+        Assert.True(m_player.CurrentHealth > 0);
+
+        // A hit while the trigger is held disarms the enemy; after the popup the trigger is free.
+        for (int i = 0; i < 5 && !enemy.m_isDisarmed; i++)
+        {
+            Aim(enemy);
+            Input.Press(ScreenOf(m_hud.PrimaryWeapon_Button));
+            Engine.Run(0.3f);
+            if (!enemy.m_isDisarmed) { Input.Release(); Engine.Run(0.5f); }
+        }
+        Click("OK");
+        Assert.Equal(ButtonMesh.ButtonState.OFF, m_hud.PrimaryWeapon_Button.GetButtonState());
+        Input.Release();
+
+        for (int i = 0; i < 10 && m_player.CurrentWeapon.GetCurrentAmmo() > 0; i++) { Aim(enemy); Hold(m_hud.PrimaryWeapon_Button); }
+        Click("OK");
+        Kill(enemy);
+        Engine.Run(12f);
+
+        Assert.True(DuelManager.s_battleWin);
+        Assert.Equal(1f, Settings.StatList[17].Value);
+    }
+
+    [Fact]
+    public void HostagesAreSavedByBeatingTheirGuardInTime()
+    {
+        Prefab(PREFABS + "Events/Hostages", g =>
+        {
+            g.AddComponent<HCSaveHostages>();
+            Obstacle hostages = Child<Obstacle>(g.GetComponent<HCSaveHostages>(), "Senores");
+            hostages.gameObject.AddComponent<BoxCollider>();
+            hostages.transform.localPosition = new Vector3(0f, -40f, 60f);
+        });
+        StartBattle(HCMap.EventMode.SaveHostages, new[] { new[] { 5, 10 } });
+        Assert.True(DuelManager.s_countDownTimer > 0f);
+
+        Kill(m_manager.GetEnemyList()[0]);
+        Engine.Run(12f);
+
+        Assert.True(DuelManager.s_battleWin);
+        Assert.Equal(1f, Settings.StatList[8].Value);
+    }
+
+    [Fact]
+    public void StealthMissionEnemiesWakeOnlyAfterAShot()
+    {
+        Prefab(PREFABS + "GUI/Battle/Events/StealthMission", g => g.AddComponent<HCStealthMission>());
+        StartBattle(HCMap.EventMode.StealthMission, new[] { new[] { 5, 10 } });
+        Engine.Run(3f);
+        Assert.DoesNotContain(m_manager.GetEnemyList(), e => e.Active);
+
+        Hold(m_hud.PrimaryWeapon_Button);
+        Engine.Run(2f);
+
+        Assert.All(m_manager.GetEnemyList(), e => Assert.True(e.Active));
+    }
+
+    [Fact]
+    public void SurvivalWaveClearedHealsThePlayerAndBringsOneEnemyMore()
+    {
+        Prefab(PREFABS + "GUI/Battle/Events/Survival", g => g.AddComponent<HCSurvival>());
+        StartBattle(HCMap.EventMode.Survival, new[] { new[] { 5, 10 } });
+        Assert.Single(m_manager.GetEnemyList());
+        m_player.CurrentHealth = m_player.Health / 2; // wounded in the waves before
+
+        Kill(m_manager.GetEnemyList()[0]);
+        int health = m_player.CurrentHealth;
+        for (int i = 0; i < 300 && m_hud.m_active; i++)
+        {
+            health = m_player.CurrentHealth;
+            Engine.Frame();
+        }
+        Assert.Equal(Math.Min(m_player.Health, health + m_player.Health / 4), m_player.CurrentHealth);
+
+        RunUntil(() => m_hud.m_active, 10f);
+        Assert.Equal(2, m_manager.GetEnemyList().Count);
+        Assert.All(m_manager.GetEnemyList(), e => Assert.True(e.Active));
+        Assert.False(DuelManager.s_battleWin);
+    }
+}
