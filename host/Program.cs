@@ -1,5 +1,6 @@
 // The start: does the engine's part and no more. It hands the engine stand-in the scene table
-// (each scene's root scripts), fills each scene script's unset public references the way a scene
+// (each scene's root scripts, with the single helpers the scripts look up as the scene's first
+// instance: Loading, TBMaticTM, ParticleTextManager), fills each scene script's unset public references the way a scene
 // would, runs the frame loop and takes the device's input from standard input:
 //   tap NAME | click X Y | type TEXT | wait SECONDS | show | quit
 // Unless GAME_HOST_MAP is already set, it starts the platform server stand-in on 127.0.0.1.
@@ -17,9 +18,9 @@ public static class Program
     {
         { "Brand", new[] { typeof(Platform), typeof(Brand) } },
         { "MainMenu", new[] { typeof(Menu) } },
-        { "WorldMap", new[] { typeof(HCManager) } },
-        { "Battle", new[] { typeof(DuelManager) } },
-        { "Online", new[] { typeof(OnlineManager), typeof(Online) } },
+        { "WorldMap", new[] { typeof(HCManager), typeof(Loading), typeof(TBMaticTM) } },
+        { "Battle", new[] { typeof(DuelManager), typeof(Loading), typeof(ParticleTextManager) } },
+        { "Online", new[] { typeof(OnlineManager), typeof(Online), typeof(Loading) } },
     };
 
     static List<GameObject> s_built = new List<GameObject>();
@@ -201,6 +202,7 @@ public static class Program
         foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = f.FieldType;
+            if (AssignedInCode(f)) continue;
             if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
             {
                 if (f.GetValue(script) == null) f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
@@ -227,8 +229,58 @@ public static class Program
             if (t == typeof(GameObject)) { f.SetValue(script, child); continue; }
             Component added = t == typeof(Transform) ? child.transform : child.AddComponent(t);
             f.SetValue(script, added);
-            foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
+            // Screens and managers hold further scene references; a widget's or an actor's
+            // optional links (a chained button, a drag object, equipment) stay empty.
+            if (added is HUDController || added is UniversalManager || added is UniversalGUI)
+            {
+                foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
+            }
+            else
+            {
+                EmptyArrays(added);
+            }
+            // A blank button carries one text label, as the scenes' buttons do.
+            ButtonMesh button = added as ButtonMesh;
+            if (button != null)
+            {
+                GameObject label = Engine.BuildPrefab(() => new GameObject(f.Name + "_Label"));
+                label.transform.parent = child.transform;
+                label.transform.localPosition = Vector3.zero;
+                button.m_textMeshArray = new[] { label.AddComponent<TextMesh>() };
+                s_built.Add(label);
+            }
         }
+    }
+
+    static void EmptyArrays(Component c)
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()) && f.GetValue(c) == null)
+                f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+        }
+    }
+
+    /// <summary>A public field the scripts assign themselves (as HUDController.SetUp sets m_player) is no scene reference.</summary>
+    static bool AssignedInCode(FieldInfo field)
+    {
+        foreach (Type type in typeof(HUDController).Assembly.GetTypes())
+        {
+            foreach (MethodBase m in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Cast<MethodBase>()
+                .Concat(type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+            {
+                byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                if (il == null) continue;
+                // stfld (0x7D) followed by the field's metadata token.
+                for (int i = 0; i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x7D || BitConverter.ToInt32(il, i + 1) != field.MetadataToken) continue;
+                    if (m.Module == field.Module) return true;
+                }
+            }
+        }
+        return false;
     }
 
     static object Placeholder(Type t, string name)

@@ -361,7 +361,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            return list.ToArray();
+            // As in Unity, the array's element type is the type asked for, so `as Player[]` works.
+            Array result = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) result.SetValue(list[i], i);
+            return (Object[])result;
         }
 
         internal static GameObject FindGameObject(string name)

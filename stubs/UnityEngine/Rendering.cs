@@ -247,6 +247,7 @@ namespace UnityEngine
         public Material material = new Material(Shader.Find("Font"));
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text = "";
