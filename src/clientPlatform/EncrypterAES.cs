@@ -133,7 +133,7 @@ namespace clientPlatform
 					// enough; it is trimmed to the bytes read.
 					byte[] aux = new byte[data.Length];
 					
-					int n=cs.Read(aux,0,aux.Length);
+					int n=cs.ReadAtLeast(aux,aux.Length,false);
 					Array.Resize(ref aux, n);
 							
 					attapp.Close();			
