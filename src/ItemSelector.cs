@@ -445,10 +445,12 @@ public class ItemSelector
 	
 	/// <summary>
 	/// Coroutine that sorts the item table for the current player: owned IDs go to PlayerDict at
-	/// their inventory level and every other ID to StoreInventory at the player's level. Each ID
-	/// joins the unlock list of its level, the faction rewards and the ID lists the game-complete
-	/// percentage counts against. On a new game every free standard item of level 1 is first given
-	/// to the player, unequipped, for the character creator to choose from.
+	/// the level of their first inventory row and every other ID to StoreInventory at the player's
+	/// level. Each ID joins the unlock list of its unlock level and the ID lists the game-complete
+	/// percentage counts against; an ID whose TextureID names a faction in the scene joins the
+	/// faction rewards, defeated or not, since a won boss duel drops the name from
+	/// HCMap.s_factionsNamesList before this runs. Both callers pass firstLoad false, and a new game
+	/// calls it once its starting items are in the inventory, so neither flag changes the lists.
 	/// </summary>
 	public static IEnumerator GetItemsList (bool firstLoad, bool newGame = false)
 	{
@@ -460,18 +462,6 @@ public class ItemSelector
 		Player player = Player.GetPlayer(false);
 		Dictionary<int, Hashtable> itemsTable = (Dictionary<int, Hashtable>)DataBase.s_itemsXMLTable["Items"];
 		Dictionary<int, Hashtable> itemNodes = (Dictionary<int, Hashtable>)itemsTable[0]["Item"];
-		if (newGame)
-		{
-			foreach (Hashtable current in itemNodes.Values)
-			{
-				int id = int.Parse((string)current["ID"]);
-				if (!bool.Parse((string)current["Premium"]) && int.Parse((string)current["UnlockableLevel"]) <= 1
-				    && int.Parse((string)current["TierValue"]) == 0 && !ItemSelector.ItemExistsInInventory(player, id))
-				{
-					player.Inventory.Add(new int[3]{id, 1, 0});
-				}
-			}
-		}
 		PlayerDict.Clear();
 		StoreInventory.Clear();
 		UnlockItems.Clear();
@@ -500,7 +490,7 @@ public class ItemSelector
 				UnlockItems.Add(unlockableLevel, new List<UnlockItem>());
 			}
 			UnlockItems[unlockableLevel].Add(new UnlockItem(id, type, premium));
-			if (HCMap.s_factionsNamesList != null && HCMap.s_factionsNamesList.Contains((string)current["TextureID"]))
+			if (Faction.GetFaction((string)current["TextureID"]) != null)
 			{
 				UnlockItemsFactions.Add(id);
 			}
@@ -517,7 +507,6 @@ public class ItemSelector
 					break;
 			}
 		}
-		s_firstLoad = firstLoad;
 		yield return null;
 	}
 	
