@@ -141,13 +141,14 @@ public class HCInventoryCharacter : HUDController {
 		
 		//Adding to Dictionary
 		if (!ItemSelector.PlayerDict.ContainsKey (ID)) {
-			ItemSelector.PlayerDict.Add (ID, Level);
+			ItemSelector.PlayerDict.Add (ID, storeManager.m_player.Level);
 		}
 
 		// onlyEquip = true equips the item without charging it again, because the price difference
-		// is charged separately below.
+		// is charged separately below. BuyItem also puts the old level back as an unequipped row,
+		// which is removed again here.
 		storeManager.BuyItem(true);
-		storeManager.m_player.Inventory.Add(new int[3]{ID, storeManager.m_player.Level , 1});
+		storeManager.m_player.Inventory.RemoveAll(item => item[0] == ID && item[1] == Level && item[2] == 0);
 
         // The upgrade price is taken from coins only, never from the premium currency.
         HCHeader.SetPlayerMoney(-itemPrice);
@@ -575,7 +576,7 @@ public class HCInventoryCharacter : HUDController {
 		if(EmptyScroll.gameObject.active == true){
 			EmptyScroll.gameObject.active = false;
 		}
-		UpdateStoreList(reload);
+		StartCoroutine(UpdateStoreList(reload));
 		List<Hashtable> baseList = (m_currentInventoryMode == InventoryMode.Store)? m_baseStoreHashtable : m_baseItemHashtable;
 		List<Hashtable> auxTable = new List<Hashtable>(baseList.Count);
 		foreach(Hashtable item in baseList){
@@ -644,6 +645,7 @@ public class HCInventoryCharacter : HUDController {
 	/// </summary>
 	internal void SetModeList(){
 		string[] modeList = Enum.GetNames(typeof(ItemMode));
+		m_itemModeHashtable.Clear();
 		for(int i = 0; i < modeList.Length; i++){
 			string texture = modeList[i].ToString();
 			string[] strings = new string[0];
@@ -1373,11 +1375,11 @@ public class HCInventoryCharacter : HUDController {
 		if(m_equipped){
 			if(m_upgradeable){
 				int itemPrice = (int)ItemSelector.GetItemStats(ID, m_player.Level, m_player)["Value"] - (int)m_itemHolder["Value"];
-				StartCoroutine(Popup.Alert(Popup.AlertType.Upgrade, LangText.GetText("MSG_UPGRADE").Replace("_ITEMNAME", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE", itemPrice.ToString()), itemPrice));
+				StartCoroutine(Popup.Alert(Popup.AlertType.Upgrade, LangText.GetText("MSG_UPGRADE").Replace("_ITEMNAME_", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE_", itemPrice.ToString()), itemPrice));
 			}
 		}else if(m_canSell){
 			// The popup shows the same half-value refund that SellItem pays.
-			StartCoroutine(Popup.Alert(Popup.AlertType.Sell, LangText.GetText("MSG_SELL").Replace("_ITEMNAME", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE", ((int)m_itemHolder["Value"]/2).ToString()), 1, LangText.GetText("SELL")));
+			StartCoroutine(Popup.Alert(Popup.AlertType.Sell, LangText.GetText("MSG_SELL").Replace("_ITEMNAME_", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE_", ((int)m_itemHolder["Value"]/2).ToString()), 1, LangText.GetText("SELL")));
 		}
 	}
 	
