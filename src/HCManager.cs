@@ -144,18 +144,18 @@ public class HCManager : UniversalManager
                     // unselected look. Only Inventory, Store, Status and Stats have highlighted
                     // buttons.
                     hcm.m_HCHeader.Inventory_Button.SetTextures(hcm.m_HCHeader.Inventory_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.ShowList)
                     {
-                        // Leaving the inventory or store while the character step is shown starts
-                        // TBMaticTM.BlendTextures on the player, at 512 for inventory and with the
-                        // default arguments for store.
+                        // Leaving the inventory or store while an item's details (and its try-on)
+                        // are shown starts TBMaticTM.BlendTextures on the player, at 512 for
+                        // inventory and with the default arguments for store.
                         hcm.StartCoroutine(TBMaticTM.BlendTextures(hcm.m_player, hcm.m_player, true, false, 512));
                     }
                 }
                 if (s_currentMenuMode == HCManager.ModeState.StoreCharacter)
                 {
                     hcm.m_HCHeader.Store_Button.SetTextures(hcm.m_HCHeader.Store_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.ShowList)
                     {
                         hcm.StartCoroutine(TBMaticTM.BlendTextures(hcm.m_player, hcm.m_player));
                     }
