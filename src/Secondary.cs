@@ -213,7 +213,7 @@ public class Secondary : Item
 
 				if(generatesExplosion)
 				{
-					Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+Name+"_exp"),_3Dobject.transform.position,_3Dobject.transform.rotation);
+					Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+textureID+"_exp"),_3Dobject.transform.position,_3Dobject.transform.rotation);
 					Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Decal",typeof(GameObject)),_3Dobject.transform.position,Quaternion.AngleAxis(90,Vector3.right));
 					Object[] rndClip = Resources.LoadAll("Audio/SFX/Weapons/Secondary/Explosion");
 					// One explosion clip is picked at random, and at least one clip must exist in
@@ -224,7 +224,7 @@ public class Secondary : Item
 			break;
 
 			case EffectType.Flash:
-				Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+Name+"_fls"),_3Dobject.transform.position,_3Dobject.transform.rotation);
+				Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+textureID+"_fls"),_3Dobject.transform.position,_3Dobject.transform.rotation);
 				Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Decal",typeof(GameObject)),_3Dobject.transform.position,Quaternion.AngleAxis(90,Vector3.right));
 
 				foreach(Character chara1 in CharactersInScene)
@@ -263,7 +263,7 @@ public class Secondary : Item
 
 	IEnumerator ControlSmoke()
 	{
-		GameObject smokeParticle = Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+Name+"_smk",typeof(GameObject)),_3Dobject.transform.position,_3Dobject.transform.rotation)as GameObject;
+		GameObject smokeParticle = Instantiate(Resources.Load("ProjectAssets/Prefabs/BattleScene/Props/Secondary/"+textureID+"_smk",typeof(GameObject)),_3Dobject.transform.position,_3Dobject.transform.rotation)as GameObject;
 
 		// The smoke emitter stops after 5 seconds while the particles already emitted fade out.
 		yield return new WaitForSeconds(5);
