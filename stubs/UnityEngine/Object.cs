@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (4.x API): UnityEngine.Object, GameObject, Component, Transform, Behaviour.
-// Plain objects kept in one live list; destroyed objects compare equal to null, as in Unity.
+// Plain objects kept in one live list; destroyed objects, and components made with new rather than
+// AddComponent, compare equal to null, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
+        internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed || (o is Component c && ReferenceEquals(c.m_gameObject, null)); }
 
         public static bool operator ==(Object a, Object b)
         {
