@@ -1,0 +1,404 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Mode = HCInventoryCharacter.InventoryMode;
+using Tab = HCInventoryCharacter.ItemMode;
+
+/// <summary>
+/// The store and inventory screen with a player and the shipped catalogue. Taps go through BMManager
+/// to HCInventoryCharacter.SetButtonAction, as HCManager hands them on; popup buttons are clicked
+/// where the popup lays them out.
+/// </summary>
+public class ItemsTests : EngineTestBase
+{
+    // The starting kit as character creation leaves it: weapon, body, legs, support, secondary,
+    // face, hair and skin, all worn.
+    static readonly int[][] Kit = { new[] { 0, 1, 1 }, new[] { 12, 1, 1 }, new[] { 20, 1, 1 }, new[] { 80, 1, 1 },
+        new[] { 74, 1, 1 }, new[] { 53, 1, 1 }, new[] { 37, 1, 1 }, new[] { 67, 1, 1 } };
+
+    HCInventoryCharacter m_screen;
+    Player m_player;
+
+    public ItemsTests()
+    {
+        TextBox.waiting = false;
+        TextBox.createBox = false;
+        BMManager.s_active = true;
+        Settings.ShowPremiumShoppingTutorial = false;
+        Settings.s_diamonds = 0;
+        HCMap.s_factionsNamesList = new List<string>();
+        HCMap.s_factionsList = new List<Faction>();
+        LangText.SetUp();
+        LangText.LoadLanguage(SystemLanguage.English);
+        DataBase.SetEncrypterAES();
+        // Data/Items.xml from the bundled catalogue, as when no list was downloaded.
+        typeof(UniversalGUI).GetMethod("WriteDefaultItemXML", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { DataBase.CreateFolder("Data") + "/Items.xml" });
+        ItemSelector.LoadOfferItems();
+        BMManager.ReturnButton += Route;
+    }
+
+    public override void Dispose()
+    {
+        BMManager.ReturnButton -= Route;
+        base.Dispose();
+    }
+
+    void Route(ButtonMesh button)
+    {
+        if (button != null) m_screen.SetButtonAction(button);
+    }
+
+    [Fact]
+    public void StoreListsWhatThePlayerCanBuyByCategory()
+    {
+        Scene(3, 100, Kit);
+        Open(Mode.Store);
+        Assert.Equal(new[] { 85, 1, 2, 86, 84, 3, 4, 5, 6 }, Listed());
+        Assert.Contains("Sawn-off Shotgun", Entry(2).GetTextArray()[0]);
+
+        Tap(TabOf(Tab.Secondary));
+        Assert.Equal(new[] { 78, 75, 76, 77 }, Listed());
+
+        m_screen.SetUp(Mode.Store);
+        Assert.Equal(11, m_screen.m_itemModeHashtable.Count);
+    }
+
+    [Fact]
+    public void AGiftedItemLeavesTheStoreList()
+    {
+        Scene(3, 100, Kit);
+        // The secret cave's reward, as its popup hands it over.
+        HCInventoryCharacter.BuyItem(84, 3, true);
+        Open(Mode.Store);
+
+        Assert.Equal(84, m_player.CurrentWeapon.ID);
+        Assert.DoesNotContain(84, Listed());
+    }
+
+    [Fact]
+    public void BuyingWithCoinsChargesTheStorePriceAndWearsTheItem()
+    {
+        Scene(3, 1000, Kit);
+        Open(Mode.Store);
+        int price = (int)ItemSelector.GetItemStats(2, 3, m_player)["Value"];
+
+        Tap(Entry(2), 1.5f);
+        Tap(m_screen.Center_Button);
+        Answer("YES");
+
+        Assert.Equal(1000 - price, m_player.Money);
+        Assert.Equal(2, m_player.CurrentWeapon.ID);
+        Assert.Contains(m_player.Inventory, r => r.SequenceEqual(new[] { 2, 3, 1 }));
+        Assert.Contains(m_player.Inventory, r => r.SequenceEqual(new[] { 0, 1, 0 }));
+        Assert.True(ItemSelector.PlayerDict.ContainsKey(2));
+        Assert.False(ItemSelector.StoreInventory.ContainsKey(2));
+    }
+
+    [Fact]
+    public void PremiumItemIsPaidInDiamonds()
+    {
+        Scene(3, 1000, Kit);
+        Settings.s_diamonds = 500;
+        Open(Mode.Store);
+        int price = (int)ItemSelector.GetItemStats(85, 3, m_player)["Value"];
+
+        Tap(Entry(85), 1.5f);
+        Tap(m_screen.Center_Button);
+        Answer("YES");
+
+        Assert.Equal(500 - price, Settings.s_diamonds);
+        Assert.Equal(1000, m_player.Money);
+        Assert.Equal(85, m_player.CurrentWeapon.ID);
+    }
+
+    [Fact]
+    public void TooLittleMoneyBuysNothing()
+    {
+        Scene(3, 10, Kit);
+        Open(Mode.Store);
+
+        Tap(Entry(2), 1.5f);
+        Tap(m_screen.Center_Button, 1f);
+
+        Assert.Contains(LangText.GetText("MSG_NOTENOUGHMONEY"), Shown());
+        Assert.Equal(10, m_player.Money);
+        Assert.Equal(Kit.Length, m_player.Inventory.Count);
+        Assert.Equal(0, m_player.CurrentWeapon.ID);
+        Assert.True(ItemSelector.StoreInventory.ContainsKey(2));
+    }
+
+    [Fact]
+    public void SellingAnUnwornItemPaysHalfItsValueAndReturnsItToTheStore()
+    {
+        Scene(3, 100, Kit.Append(new[] { 1, 2, 0 }).ToArray());
+        Open(Mode.Inventory);
+        int value = (int)ItemSelector.GetItemStats(1, 2, m_player)["Value"];
+
+        Tap(Entry(1), 1.5f);
+        Tap(m_screen.Left_Button, 1f);
+        Assert.Contains("Sell Pocket Pistol for " + value / 2 + " coins?", Shown());
+        Answer("YES");
+
+        Assert.Equal(100 + value / 2, m_player.Money);
+        Assert.DoesNotContain(m_player.Inventory, r => r[0] == 1);
+        Assert.False(ItemSelector.PlayerDict.ContainsKey(1));
+        Assert.True(ItemSelector.StoreInventory.ContainsKey(1));
+        Assert.DoesNotContain(1, Listed());
+    }
+
+    [Fact]
+    public void EquippingFillsTheSlotAndUnequippingEmptiesIt()
+    {
+        Scene(3, 100, Kit.Concat(new[] { new[] { 1, 3, 0 }, new[] { 27, 3, 0 }, new[] { 38, 1, 0 }, new[] { 75, 3, 0 }, new[] { 79, 3, 0 } }).ToArray());
+        Open(Mode.Inventory);
+
+        Equip(Tab.Weapon, 1, m_screen.Right_Button);
+        Equip(Tab.Head, 27, m_screen.Right_Button);
+        Equip(Tab.Hair, 38, m_screen.Center_Button);
+        Equip(Tab.Secondary, 75, m_screen.Right_Button);
+        Equip(Tab.Support, 79, m_screen.Right_Button);
+        Assert.Equal(new[] { 1, 27, 38, 75, 79 }, new Item[] { m_player.CurrentWeapon, m_player.CurrentHelmet, m_player.CurrentHair, m_player.CurrentSecondary, m_player.CurrentSupport }.Select(i => i.ID));
+        foreach (int id in new[] { 1, 27, 38, 75, 79 }) Assert.Contains(m_player.Inventory, r => r[0] == id && r[2] == 1);
+        foreach (int id in new[] { 0, 37, 74, 80 }) Assert.Contains(m_player.Inventory, r => r[0] == id && r[2] == 0);
+
+        Equip(Tab.Secondary, 75, m_screen.Center_Button);
+        Assert.Null(m_player.CurrentSecondary);
+        Assert.Contains(m_player.Inventory, r => r.SequenceEqual(new[] { 75, 3, 0 }));
+
+        // An emptied slot takes the next item on a new object.
+        Equip(Tab.Secondary, 74, m_screen.Right_Button);
+        Assert.Equal(74, m_player.CurrentSecondary.ID);
+    }
+
+    [Fact]
+    public void UpgradeRaisesTheWornWeaponToThePlayersLevelForTheDifference()
+    {
+        Scene(5, 5000, new[] { new[] { 1, 2, 1 } }.Concat(Kit.Skip(1)).ToArray());
+        Open(Mode.Inventory);
+        int price = (int)ItemSelector.GetItemStats(1, 5, m_player)["Value"] - (int)ItemSelector.GetItemStats(1, 2, m_player)["Value"];
+
+        Tap(Entry(1), 1.5f);
+        Tap(m_screen.Center_Button, 1f);
+        Assert.Contains("Upgrade Pocket Pistol for " + price + " coins?", Shown());
+        Answer("YES");
+
+        Assert.Equal(5000 - price, m_player.Money);
+        Assert.Equal(new[] { new[] { 1, 5, 1 } }, m_player.Inventory.Where(r => r[0] == 1));
+        Assert.Equal(5, m_player.CurrentWeapon.Level);
+        Assert.Equal(5, ItemSelector.PlayerDict[1]);
+    }
+
+    [Fact]
+    public void LevelUpPopupWaitsForTheUnlockListAndListsTheNewLevelsItems()
+    {
+        ItemSelector.UnlockItems.Clear();
+        Scene(3, 0, Kit, false);
+        Popup.GetPopupManager().StartCoroutine(Popup.EventTerritoryMessage(null, m_player, HCMap.EventMode.LevelUp));
+        Engine.Run(1f);
+        Assert.DoesNotContain(GUI.LastFrame, r => r.kind == "button");
+
+        // HCManager.LoadFactions reloads the lists after a level-up.
+        m_screen.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
+        Engine.Run(1.5f);
+
+        string shown = Shown();
+        Assert.Contains("- Sawn-off Shotgun (weapon) false", shown);
+        Assert.Contains("- Smoke Bomb (secondary) false", shown);
+        Assert.DoesNotContain("Lever Rifle", shown);
+        Assert.Contains(GUI.LastFrame, r => r.kind == "button" && r.text == LangText.GetText("GOTO_STORE"));
+    }
+
+    [Fact]
+    public void FactionRewardsStayListedAfterTheBossDuelDropsTheFactionName()
+    {
+        Scene(3, 0, Kit);
+        new GameObject("BlackWidows").AddComponent<Faction>().Name = "BlackWidows";
+        HCMap.s_factionsNamesList = new List<string> { "Player_Faction" };
+
+        m_screen.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
+        Engine.Run(0.2f);
+
+        Assert.Equal(new[] { 8, 64 }, ItemSelector.UnlockItemsFactions);
+    }
+
+    // ---- the scene ----
+
+    /// <summary>The player with its slots and inventory, the screen, header, popup and TBMaticTM, lists loaded as a map load leaves them.</summary>
+    void Scene(int level, int money, int[][] inventory, bool loaded = true)
+    {
+        MainCamera();
+        new GameObject("Manager").AddComponent<BMManager>();
+        new GameObject("AudioManager").AddComponent<AudioManager>();
+        Engine.AddAsset("ProjectAssets/Prefabs/GUI/AchiviementPopUp", Engine.BuildPrefab(() => new GameObject("AchiviementPopUp")));
+        new GameObject("Popup").AddComponent<Popup>();
+        m_player = Dressed<Player>("Player", new Vector3(0f, 0f, 30f));
+        m_player.Level = level;
+        m_player.Money = money;
+        m_player.Inventory.AddRange(inventory.Select(r => (int[])r.Clone()));
+
+        TBMaticTM tm = new GameObject("TBMaticTM").AddComponent<TBMaticTM>();
+        tm.m_textureBlenderMaticTM_Camera = new GameObject("TBMaticTM_Camera").AddComponent<Camera>();
+        tm.m_charPlaceholder = Dressed<Player>("TBMaticTM_Placeholder", new Vector3(0f, 0f, 40f));
+        tm.m_animCharPlacerholder = new Character[0];
+
+        // Only the header's money label and helmet and wear toggles are used here; its own start
+        // belongs to the map screen.
+        HCHeader header = new GameObject("HCHeader").AddComponent<HCHeader>();
+        header.enabled = false;
+        header.m_player = m_player;
+        header.PlayerCurrentMoney = new GameObject("PlayerCurrentMoney").AddComponent<TextMesh>();
+        header.Helmet_Button = Button("Helmet_Button", new Vector3(0f, 0f, 50f));
+        header.Wear_Button = Button("Wear_Button", new Vector3(1f, 0f, 50f));
+
+        m_screen = Screen();
+        m_screen.StartCoroutine(Settings.CreateStats());
+        // The sound pool grows a channel a frame.
+        Engine.Run(0.3f);
+        if (!loaded) return;
+        m_screen.StartCoroutine(ItemSelector.LoadPlayerEquip(m_player));
+        m_screen.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
+        Engine.Run(1f);
+    }
+
+    /// <summary>A character as its prefab holds it: one child per Current* slot, empty until equipped.</summary>
+    static T Dressed<T>(string name, Vector3 at) where T : Character
+    {
+        T c = new GameObject(name).AddComponent<T>();
+        c.transform.position = at;
+        c.gameObject.AddComponent<MeshRenderer>();
+        c.CurrentWeapon = Part<Weapon>(c, "Weapon");
+        c.CurrentBodyArmour = Part<Armour>(c, "Body");
+        c.CurrentLegsArmour = Part<Armour>(c, "Legs");
+        c.CurrentHelmet = Part<Armour>(c, "Hat");
+        c.CurrentSecondary = Part<Secondary>(c, "Secondary");
+        c.CurrentSupport = Part<Support>(c, "Support");
+        c.CurrentFace = Part<Accessory>(c, "Face");
+        c.CurrentHair = Part<Accessory>(c, "Hair");
+        c.CurrentFacialhair = Part<Accessory>(c, "Facial Hair");
+        c.CurrentSkin = Part<Accessory>(c, "Skin");
+        c.CurrentTatoo = Part<Accessory>(c, "Tatoo");
+        return c;
+    }
+
+    static T Part<T>(Component owner, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = owner.transform;
+        go.transform.localPosition = Vector3.zero;
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// The screen's objects as its prefab lays them out: tabs on the left, the item list at inPos,
+    /// the detail panel off to the side with its stat slots, and the three action buttons.
+    /// </summary>
+    static HCInventoryCharacter Screen()
+    {
+        HCInventoryCharacter s = new GameObject("HCInventoryCharacter").AddComponent<HCInventoryCharacter>();
+        Transform t = s.transform;
+        s.inPos = Node("inPos", t, new Vector3(-1f, 4f, 0f));
+        s.outPos = Node("outPos", t, new Vector3(-30f, 4f, 0f));
+        s.Top_Scroll = List("Top_Scroll", "Top_Button", t, new Vector3(-7f, 4.5f, 0f));
+        s.Item_Scroll = List("Item_Scroll", "Item_Button", t, s.inPos.position);
+        s.ItemInfoPrefab = Node("ItemInfoPrefab", t, new Vector3(30f, 4f, 5f));
+        s.ItemInfo = Button("ItemInfo", new Vector3(30f, 4f, 5f), s.ItemInfoPrefab, 4);
+        Button("Arrow", new Vector3(30f, 4f, 5f), s.ItemInfo.transform);
+        Button("Icon", new Vector3(30f, 4f, 5f), s.ItemInfo.transform);
+        s.statButtons = Enumerable.Range(0, 10).Select(i =>
+        {
+            ButtonMesh stat = Button("Stat" + i, new Vector3(30f, 3f - i * 0.5f, 5f), s.ItemInfoPrefab, 1);
+            stat.m_textMeshArray[0].gameObject.AddComponent<MeshRenderer>();
+            Node("Button_Background", stat.transform, stat.transform.position).gameObject.AddComponent<AtlasLabel>();
+            return stat;
+        }).ToArray();
+        s.Left_Button = Button("Left_Button", new Vector3(4f, -4f, 0f), t, 1);
+        s.Center_Button = Button("Center_Button", new Vector3(5.5f, -4f, 0f), t, 1);
+        s.Right_Button = Button("Right_Button", new Vector3(7f, -4f, 0f), t, 1);
+        s.HairColor_Button = Button("HairColor_Button", new Vector3(7f, 2f, 0f), t);
+        s.EmptyScroll = Node("EmptyScroll", t, new Vector3(0f, -10f, 0f)).gameObject.AddComponent<TextMesh>();
+        return s;
+    }
+
+    static Transform Node(string name, Transform parent, Vector3 at)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent;
+        go.transform.position = at;
+        return go.transform;
+    }
+
+    /// <summary>
+    /// A vertical list whose own collider is its view, thin and behind the slots it lays out from
+    /// its top, long enough that a dozen entries stay in sight.
+    /// </summary>
+    static ScrollList List(string name, string slot, Transform parent, Vector3 at)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent;
+        go.transform.position = at;
+        ScrollList list = go.AddComponent<ScrollList>();
+        BoxCollider view = go.GetComponent<BoxCollider>();
+        view.center = new Vector3(0f, -6f, 1f);
+        view.size = new Vector3(1f, 13f, 0.01f);
+        list.m_viewArea = view;
+        list.m_distanceBetweenObjects = 0.5f;
+        list.m_perspective = false;
+        list.m_currentDirection = ScrollList.Direction.VERTICAL;
+        list.m_arrows = new ButtonMesh[0];
+        list.parentObject = Button(slot, at, go.transform, 4);
+        list.parentObject.GetComponent<BoxCollider>().size = new Vector3(1f, 0.4f, 1f);
+        Button("Icon", at + Vector3.forward, list.parentObject.transform);
+        Button("Icon2", at + Vector3.forward, list.parentObject.transform);
+        return list;
+    }
+
+    // ---- driving it ----
+
+    /// <summary>Opens the screen as HCManager.ChangeMode does, then waits for the list to slide in.</summary>
+    void Open(Mode mode)
+    {
+        m_screen.SetUp(mode);
+        Engine.Run(1.5f);
+    }
+
+    void Equip(Tab tab, int id, ButtonMesh action)
+    {
+        Tap(TabOf(tab), 1.5f);
+        Tap(Entry(id), 1.5f);
+        Tap(action, 1.5f);
+    }
+
+    ButtonMesh TabOf(Tab tab)
+    {
+        return m_screen.Top_Scroll.GetVisibleButtons().First(b => b.m_ID == (int)tab);
+    }
+
+    ButtonMesh Entry(int id)
+    {
+        int index = m_screen.m_itemHashtable.FindIndex(h => (int)h["ID"] == id);
+        return m_screen.Item_Scroll.GetVisibleButtons().First(b => b.m_ID == index);
+    }
+
+    int[] Listed()
+    {
+        return m_screen.m_itemHashtable.Select(h => (int)h["ID"]).ToArray();
+    }
+
+    /// <summary>Waits for the open popup to reach its size and clicks the button with that text.</summary>
+    static void Answer(string label)
+    {
+        Engine.Run(1f);
+        GUIRecord button = GUI.LastFrame.First(r => r.kind == "button" && r.text == LangText.GetText(label));
+        Input.Tap(new Vector2(button.rect.x + button.rect.width / 2f, UnityEngine.Screen.height - (button.rect.y + button.rect.height / 2f)));
+        Engine.Run(0.5f);
+    }
+
+    static string Shown()
+    {
+        return string.Join("\n", GUI.LastFrame.Select(r => r.text));
+    }
+}
