@@ -118,7 +118,9 @@ namespace UnityEngine
             m_task = Send(url, postData, headers);
         }
 
-        public bool isDone { get { return m_task.IsCompleted; } }
+        // Game time here runs ahead of the clock, so a request is done the frame after it is made: the
+        // coroutine waiting on it waits for the answer, as if the network answered within a frame.
+        public bool isDone { get { Wait(); return m_task.IsCompleted; } }
         public string text { get { Wait(); return m_text; } }
         public string error { get { Wait(); return m_error; } }
         public Dictionary<string, string> responseHeaders { get { Wait(); return m_responseHeaders; } }
