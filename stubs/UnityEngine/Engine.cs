@@ -247,11 +247,17 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>The behaviour whose callback is running: GUI.depth is that behaviour's.</summary>
+        internal static MonoBehaviour Current;
+
         internal static void Call(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, false);
             if (m == null) return;
+            MonoBehaviour caller = Current;
+            Current = mb;
             object result = Invoke(mb, m, null);
+            Current = caller;
             // Start (and other callbacks) may be coroutines, as Unity allows.
             IEnumerator routine = result as IEnumerator;
             if (routine != null) mb.StartCoroutine(routine);

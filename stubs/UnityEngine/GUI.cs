@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -134,7 +135,14 @@ namespace UnityEngine
         static Vector2 s_pressPosition;
 
         public static Color color = Color.white;
-        public static int depth;
+        static readonly Dictionary<MonoBehaviour, int> s_depths = new Dictionary<MonoBehaviour, int>();
+
+        /// <summary>The sorting depth of the behaviour whose callback runs; lower is nearer the front.</summary>
+        public static int depth
+        {
+            get { return GetDepth(Engine.Current); }
+            set { if (Engine.Current != null) s_depths[Engine.Current] = value; }
+        }
 
         public static GUISkin skin
         {
@@ -171,10 +179,12 @@ namespace UnityEngine
             s_lastFrame = s_drawing;
         }
 
+        /// <summary>A mouse event goes to the front behaviour first, so what it uses never reaches those behind;
+        /// the repaint draws from the back.</summary>
         static void Pass(List<MonoBehaviour> behaviours, Event e)
         {
-            behaviours.Sort((a, b) => -GetDepth(a).CompareTo(GetDepth(b)));
-            foreach (MonoBehaviour mb in behaviours)
+            List<MonoBehaviour> order = e.type == EventType.Repaint ? behaviours.OrderByDescending(GetDepth).ToList() : behaviours.OrderBy(GetDepth).ToList();
+            foreach (MonoBehaviour mb in order)
             {
                 if (mb.m_destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy) continue;
                 Event.current = e;
@@ -185,7 +195,11 @@ namespace UnityEngine
             Event.current = null;
         }
 
-        static int GetDepth(MonoBehaviour mb) { return 0; }
+        static int GetDepth(MonoBehaviour mb)
+        {
+            int d;
+            return mb != null && s_depths.TryGetValue(mb, out d) ? d : 0;
+        }
 
         internal static void Record(string kind, object content, Rect rect)
         {
