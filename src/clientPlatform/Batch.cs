@@ -185,7 +185,7 @@ namespace clientPlatform
 					// mid-send, it is no longer in the file.
 					save();
 					// Items whose URL matches none of the four branches are dequeued and dropped.
-					if (item.url.Equals("https://platform.example/api/v1/createScore"))
+					if (item.url.Equals("https://api.example/api/v1/createScore"))
 					{
 						ScoreCreateRequest request = JsonReader.Deserialize<ScoreCreateRequest>(item.request);
 
@@ -195,17 +195,17 @@ namespace clientPlatform
 						yield return StartCoroutine(accountManager.doRequest<ScoreCreateResponse>(null, request, item.url, true));
 						
 					}
-					else if (item.url.Equals("https://platform.example/api/v1/createAchievement"))
+					else if (item.url.Equals("https://api.example/api/v1/createAchievement"))
 					{
 						AchievementCreateRequest request = JsonReader.Deserialize<AchievementCreateRequest>(item.request);
 						yield return StartCoroutine(accountManager.doRequest<AchievementCreateResponse>(null, request, item.url, true));
 					}
-					else if (item.url.Equals("https://platform.example/api/v1/setPlayerConfiguration"))
+					else if (item.url.Equals("https://api.example/api/v1/setPlayerConfiguration"))
 					{
 						PlayerSetConfigurationRequest request = JsonReader.Deserialize<PlayerSetConfigurationRequest>(item.request);
 						yield return StartCoroutine(accountManager.doRequest<PlayerSetConfigurationResponse>(null, request, item.url, true));
 					}
-					else if (item.url.Equals("https://platform.example/api/v1/createBot"))
+					else if (item.url.Equals("https://api.example/api/v1/createBot"))
 					{
                         BotCreateRequest request = JsonReader.Deserialize<BotCreateRequest>(item.request);
                         yield return StartCoroutine(accountManager.doRequest<BotCreateResponse>(null, request, item.url, true));

@@ -42,6 +42,8 @@ namespace clientPlatform{
 			// The AccountManager must sit on the same GameObject because doRequest is started from
 			// here.
 			accountManager = gameObject.AddComponent<AccountManager> ();			 
+			// The offline queue reads the AccountManager beside it in its Awake.
+			gameObject.AddComponent<Batch> ();
 			
 			// Keeps this component alive across scene loads so requests in flight are not cut off.
 			DontDestroyOnLoad (this);
