@@ -216,6 +216,10 @@ namespace clientPlatform
             }
             else
             {
+                // Clearing the token makes hasUserAuth false, so the next request tries createUser
+                // again.
+                myAccount = null;
+                isAskingForNewUser = false;
                 for (int i = 0; i < userResponse.errors.Length; i++)
                 {
                     if (userResponse.errors[i].getCode().Equals("CONNECTION_FAILED"))
@@ -228,15 +232,11 @@ namespace clientPlatform
                         T clase_safe = JsonReader.Deserialize<T>((JsonWriter.Serialize(s_res)));
                         if (action != null)
                             action(clase_safe);
-                        break;
+                        return;
                     }
 
                 }
 
-                // Clearing the token makes hasUserAuth false, so the next request tries createUser
-                // again.
-                myAccount = null;
-                isAskingForNewUser = false;
                 ErrorList error = new ErrorList();
                 error.addError(new Error("SERVER_FAILED", string.Empty));
                 SDKResponse s_res2 = new SDKResponse(error);
