@@ -130,10 +130,11 @@ namespace clientPlatform
 					CryptoStream cs = new CryptoStream(attapp, icrypt, CryptoStreamMode.Read);				
 														
 					// Plaintext is never longer than the ciphertext, so this buffer is large
-					// enough; it is trimmed to the bytes read.
+					// enough; it is read to the end (one Read may stop short) and trimmed to the
+					// bytes read.
 					byte[] aux = new byte[data.Length];
 					
-					int n=cs.Read(aux,0,aux.Length);
+					int n=cs.ReadAtLeast(aux,aux.Length,false);
 					Array.Resize(ref aux, n);
 							
 					attapp.Close();			
