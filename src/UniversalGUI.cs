@@ -182,7 +182,7 @@ public class UniversalGUI : Photon.MonoBehaviour
             XmlDocument XmlDoc = new XmlDocument();
             using (FileStream stream = new FileStream(path, FileMode.Open))
             {
-                using (XmlTextReader reader = XmlReader.Create(stream) as XmlTextReader)
+                using (XmlTextReader reader = new XmlTextReader(stream))
                 {
                     XmlDoc.Load(reader);
                     XmlNodeList elemList = XmlDoc.GetElementsByTagName("Item");
