@@ -482,9 +482,7 @@ public class TextBoxPlatform : MonoBehaviour
         }
         else
         {
-            // This clears previousButtonName when ignoreOutPulsations is absent, not when
-            // previousButtonName is absent.
-            previousButtonName = null;
+            ignoreOutPulsations = false;
         }
 
         s_startBoxCoord = CreateBoxCoord(startSize);
