@@ -1610,8 +1610,6 @@ public class Platform : UniversalGUI
 
 		GUILayout.EndVertical();
 
-		IgnoreEvents();
-
 		GUILayout.EndArea();
 		
 		//------------ BARRA TITULO ------------
@@ -1629,8 +1627,6 @@ public class Platform : UniversalGUI
 
 		GUILayout.FlexibleSpace();
 		GUILayout.EndVertical();
-
-		IgnoreEvents();
 
 		GUILayout.EndArea();
 
@@ -1718,8 +1714,6 @@ public class Platform : UniversalGUI
 		GUILayout.Space(height19);
 
 		GUILayout.EndVertical();
-
-		IgnoreEvents();
 
 		GUILayout.EndArea();
 		
