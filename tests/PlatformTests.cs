@@ -47,6 +47,7 @@ public class PlatformTests : EngineTestBase
         BMManager.s_active = true;
         BMManager.s_actualLayer = ButtonMesh.ButtonLayer.BASE;
         typeof(BMManager).GetField("ReturnButton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(Popup).GetField("s_showAchievement", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Environment.SetEnvironmentVariable("GAME_HOST_MAP", null);
         base.Dispose();
     }
