@@ -1,21 +1,64 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from a clean engine and its own data folder, with the shipped Resources. The
-/// builders make what a scene or prefab would hold; Tap drives the phone's touch through frames.
+/// Each test starts as a fresh start of the app would: a clean engine, the game's and the
+/// stand-ins' statics as they were before any test ran, and its own data folder, with the shipped
+/// Resources. The builders make what a scene or prefab would hold; Tap drives the phone's touch
+/// through frames.
 /// </summary>
 public abstract class EngineTestBase : IDisposable
 {
+    static readonly List<Action> s_freshStatics = SnapshotStatics();
     protected readonly string m_dataPath;
+
+    /// <summary>Notes every static field's first value (a collection's first content) to put back before each test.</summary>
+    static List<Action> SnapshotStatics()
+    {
+        List<Action> restore = new List<Action>();
+        foreach (Assembly assembly in new[] { typeof(HUDController).Assembly, typeof(Engine).Assembly })
+        {
+            foreach (Type type in assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition) continue;
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsLiteral) continue;
+                    object value;
+                    try { value = f.GetValue(null); } catch (TargetInvocationException) { continue; }
+                    IList list = value as IList;
+                    IDictionary dictionary = value as IDictionary;
+                    if (list != null && !(value is Array))
+                    {
+                        object[] items = list.Cast<object>().ToArray();
+                        restore.Add(() => { list.Clear(); foreach (object item in items) list.Add(item); });
+                    }
+                    else if (dictionary != null)
+                    {
+                        List<DictionaryEntry> entries = new List<DictionaryEntry>();
+                        IDictionaryEnumerator e = dictionary.GetEnumerator();
+                        while (e.MoveNext()) entries.Add(e.Entry);
+                        restore.Add(() => { dictionary.Clear(); foreach (DictionaryEntry entry in entries) dictionary[entry.Key] = entry.Value; });
+                    }
+                    if (!f.IsInitOnly) restore.Add(() => f.SetValue(null, value));
+                }
+            }
+        }
+        return restore;
+    }
 
     protected EngineTestBase()
     {
         Engine.Reset();
+        foreach (Action restore in s_freshStatics) restore();
         m_dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Application.SetPersistentDataPath(m_dataPath);
     }
