@@ -373,10 +373,10 @@ public class DataBase
                         xmlWriter.WriteValue(faction.Boss.CurrentTerritory.Name);
                         xmlWriter.WriteEndAttribute();
 
-                        // Only the human player's boss gets stats, inventory and the list of new
-                        // items. Other bosses keep just a name and a territory. The Boss element
-                        // is closed in both branches, so Inventory and ItemsNews are children of
-                        // Faction, not of Boss.
+                        // Every boss gets its stats, which LoadGame reads back for AI bosses. Only
+                        // the human player's boss gets skill points, a position, the inventory and
+                        // the list of new items. Inventory and ItemsNews are children of Faction,
+                        // not of Boss.
                         if (faction.Boss.GetComponent<Player>())
                         {
                             xmlWriter.WriteStartAttribute("skillpoints");
@@ -391,43 +391,46 @@ public class DataBase
                             xmlWriter.WriteStartAttribute("worldpositionZ");
                             xmlWriter.WriteValue(main.transform.position.z);
                             xmlWriter.WriteEndAttribute();
+                        }
                             xmlWriter.WriteStartAttribute("level");
-                            xmlWriter.WriteValue(main.Level);
+                            xmlWriter.WriteValue(faction.Boss.Level);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("experience");
-                            xmlWriter.WriteValue(main.Experience);
+                            xmlWriter.WriteValue(faction.Boss.Experience);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("constitution");
-                            xmlWriter.WriteValue(main.Constitution);
+                            xmlWriter.WriteValue(faction.Boss.Constitution);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("dexterity");
-                            xmlWriter.WriteValue(main.Aim);
+                            xmlWriter.WriteValue(faction.Boss.Aim);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("health");
-                            xmlWriter.WriteValue(main.Health);
+                            xmlWriter.WriteValue(faction.Boss.Health);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("speed");
-                            xmlWriter.WriteValue(main.Speed);
+                            xmlWriter.WriteValue(faction.Boss.Speed);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("reload");
-                            xmlWriter.WriteValue(main.Reload);
+                            xmlWriter.WriteValue(faction.Boss.Reload);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("accuracy");
-                            xmlWriter.WriteValue(main.Precision);
+                            xmlWriter.WriteValue(faction.Boss.Precision);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("luck");
-                            xmlWriter.WriteValue(main.Luck);
+                            xmlWriter.WriteValue(faction.Boss.Luck);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("money");
-                            xmlWriter.WriteValue(main.Money);
+                            xmlWriter.WriteValue(faction.Boss.Money);
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("haircolor");
-                            xmlWriter.WriteValue(main.currentHairColor.ToString());
+                            xmlWriter.WriteValue(faction.Boss.currentHairColor.ToString());
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteStartAttribute("class");
-                            xmlWriter.WriteValue(main.currentClass.ToString());
+                            xmlWriter.WriteValue(faction.Boss.currentClass.ToString());
                             xmlWriter.WriteEndAttribute();
                             xmlWriter.WriteEndElement();
+                        if (faction.Boss.GetComponent<Player>())
+                        {
                             xmlWriter.WriteStartElement("Inventory");
                             Dictionary<int, int> equipedItems = main.GetEquipedItems();
                             // Each inventory entry is written as id, level, equipped. LoadPlayer
@@ -456,10 +459,6 @@ public class DataBase
                                 xmlWriter.WriteEndAttribute();
                                 xmlWriter.WriteEndElement();
                             }
-                            xmlWriter.WriteEndElement();
-                        }
-                        else
-                        {
                             xmlWriter.WriteEndElement();
                         }
                         xmlWriter.WriteStartElement("ConquestTerritories");
@@ -546,6 +545,7 @@ public class DataBase
         yield return Player.GetPlayer(normalLoad).StartCoroutine(
 			LoadPlayer(id, Player.GetPlayer(normalLoad)));
 		DataBase.DecryptDataFile(WORLD_FILE_NAME);
+		System.Collections.Hashtable statsWorld = null;
 		
 		if(s_worldDataTable != null)
 		{
@@ -557,6 +557,7 @@ public class DataBase
 			{
 				if (id == int.Parse((string)world["id"]))
 				{
+					statsWorld = world;
 					Dictionary<int, System.Collections.Hashtable> factions = (Dictionary<int, System.Collections.Hashtable>)world["Faction"];
 					foreach(System.Collections.Hashtable faction in factions.Values)
 					{
@@ -592,10 +593,15 @@ public class DataBase
 						Dictionary<int, System.Collections.Hashtable> bossnodeDict = (Dictionary<int, System.Collections.Hashtable>)faction["Boss"];
 						System.Collections.Hashtable bossnode = bossnodeDict[0];
 						
-						Faction newFaction = Faction.GetFaction((string)faction["name"]);
+						// A freshly loaded map holds no factions, so each is made as HCManager.AddFaction
+						// makes it, with its boss standing on and owning its territory.
+						Faction newFaction = new GameObject((string)faction["name"]).AddComponent<Faction>();
+						newFaction.Name = (string)faction["name"];
 						bossObject.GetComponent<Character>().Name = (string)bossnode["name"];
 						bossObject.GetComponent<Character>().CurrentTerritory = Territory.GetTerritory((string)bossnode["currentTerritory"]);
 						newFaction.Boss = bossObject.GetComponent<Character>();
+						newFaction.Boss.CurrentFaction = newFaction;
+						newFaction.Boss.CurrentTerritory.Owner = newFaction.Boss;
 						// Only AI bosses take stats from the file here. The human player's stats
 						// were already set by LoadPlayer.
 						if ((string)faction["ia"] == "true")
@@ -626,6 +632,7 @@ public class DataBase
 								newFaction.FactionColor = (new Color(uint.Parse(out_red, System.Globalization.NumberStyles.Float), uint.Parse(out_green, System.Globalization.NumberStyles.Float), uint.Parse(out_blue, System.Globalization.NumberStyles.Float)));
 							}
 							Dictionary<int, System.Collections.Hashtable> itemlistDict = (Dictionary<int, System.Collections.Hashtable>)faction["items"];
+							if (itemlistDict != null)
 							foreach(System.Collections.Hashtable item in itemlistDict.Values)
 							{
 								out_red = (string)item["red"];
@@ -639,12 +646,14 @@ public class DataBase
 							Player bossPlayer = bossObject.GetComponent<Player>();
 							yield return bossPlayer.StartCoroutine(ItemSelector.LoadPlayerEquip(bossPlayer));
 						}
-						if (faction["ConquestTerritories"] != null)
+						// Each Territory is a child of the faction's one ConquestTerritories element.
+						Dictionary<int, System.Collections.Hashtable> conquestTerritoriesDict = (Dictionary<int, System.Collections.Hashtable>)((Dictionary<int, System.Collections.Hashtable>)faction["ConquestTerritories"])[0]["Territory"];
+						if (conquestTerritoriesDict != null)
 						{
-							Dictionary<int, System.Collections.Hashtable> conquestTerritoriesDict = (Dictionary<int, System.Collections.Hashtable>)faction["ConquestTerritories"];
 							foreach(System.Collections.Hashtable conquestTerritories in conquestTerritoriesDict.Values)
 							{
 								newFaction.ConquestTerritories.Add(Territory.GetTerritory((string)conquestTerritories["name"]));
+								newFaction.ConquestTerritories[newFaction.ConquestTerritories.Count - 1].OwnerFaction = newFaction;
 							}
 						}
 					}
@@ -652,10 +661,15 @@ public class DataBase
 			}
 		}
 		
-		DataBase.DecryptDataFile(SETTING_FILE_NAME);
-		if (Settings.s_settingsTable != null)
+		// The statistics come from the loaded World. On a first load in this run the lists are
+		// created first, so there are entries to restore.
+		if (statsWorld != null)
 		{
-			Dictionary<int, System.Collections.Hashtable> statsDataTableDict = (Dictionary<int, System.Collections.Hashtable>)Settings.s_settingsTable["Statistics"];
+			if (Settings.StatList.Count == 0)
+			{
+				yield return Player.GetPlayer(normalLoad).StartCoroutine(Settings.CreateStats());
+			}
+			Dictionary<int, System.Collections.Hashtable> statsDataTableDict = (Dictionary<int, System.Collections.Hashtable>)statsWorld["Statistics"];
 			System.Collections.Hashtable statsDataTable = statsDataTableDict[0];
 			
 			Dictionary<int, System.Collections.Hashtable> statsDataTableList = (Dictionary<int, System.Collections.Hashtable>)statsDataTable["Stat"];
@@ -680,7 +694,7 @@ public class DataBase
 				}
 			}
 
-			Dictionary<int, System.Collections.Hashtable> statsDataTableOnlineDict = (Dictionary<int, System.Collections.Hashtable>)Settings.s_settingsTable["StatisticsOnline"];
+			Dictionary<int, System.Collections.Hashtable> statsDataTableOnlineDict = (Dictionary<int, System.Collections.Hashtable>)statsWorld["StatisticsOnline"];
 			System.Collections.Hashtable statsDataTableOnline = statsDataTableOnlineDict[0];
 			
 			Dictionary<int, System.Collections.Hashtable> statsDataTableListONline = (Dictionary<int, System.Collections.Hashtable>)statsDataTableOnline["StatOnline"];
@@ -744,6 +758,7 @@ public class DataBase
 							player.skillPoints = int.Parse((string)bossnode["skillpoints"]);
 							player.Experience = int.Parse((string)bossnode["experience"]);
 							player.currentHairColor = (Character.HairColor)Enum.Parse(typeof(Character.HairColor), (string)bossnode["haircolor"]);
+							player.currentClass = (Character.Class)Enum.Parse(typeof(Character.Class), (string)bossnode["class"]);
 							// Current health starts full, equal to the loaded maximum.
 							player.CurrentHealth = player.Health;
 							Dictionary<int, System.Collections.Hashtable> inventory = (Dictionary<int, System.Collections.Hashtable>)node["Inventory"];

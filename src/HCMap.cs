@@ -32,7 +32,7 @@ public class HCMap : HUDController
     public static EventMode s_currentEvent = EventMode.None;
     public static List<Territory> s_territoriesList = new List<Territory>();
     public static List<Faction> s_factionsList;
-    public static List<String> s_factionsNamesList;
+    public static List<String> s_factionsNamesList = new List<String>();
     public static Territory currentTerritory;
     public static int s_turnCounter = 0;
     public int CurrentTurnFactionIndex = 0;

@@ -757,15 +757,15 @@ public class Settings : MonoBehaviour
 
             Hashtable options_node = options[0];
 
-            SFXVolume = float.Parse((string)options_node["SFXVolume"]);
-            MusicVolume = float.Parse((string)options_node["MusicVolume"]);
+            SFXVolume = float.Parse((string)options_node["SFXVolume"], System.Globalization.CultureInfo.InvariantCulture);
+            MusicVolume = float.Parse((string)options_node["MusicVolume"], System.Globalization.CultureInfo.InvariantCulture);
             s_hiGraphics = bool.Parse((string)options_node["HiGraphics"]);
 
             AudioManager.SetMusicVolume(MusicVolume);
             AudioManager.SetFXVolume(SFXVolume);
 
-            Sensitivity = float.Parse((string)options_node["Sensitivity"]);
-            Accelerometer = float.Parse((string)options_node["Accelerometer"]);
+            Sensitivity = float.Parse((string)options_node["Sensitivity"], System.Globalization.CultureInfo.InvariantCulture);
+            Accelerometer = float.Parse((string)options_node["Accelerometer"], System.Globalization.CultureInfo.InvariantCulture);
 
             Dictionary<int, Hashtable> tutorial = (Dictionary<int, Hashtable>)settings_node["Tutorial"];
 
@@ -803,7 +803,7 @@ public class Settings : MonoBehaviour
                     foreach (Hashtable ach in achievement.Values)
                         AchivementList.Add(
                             int.Parse((string)ach["ID"]),
-                            new Achievement((string)ach["Name"], int.Parse((string)ach["statID"]), int.Parse((string)ach["StatRequiredvalue"]), bool.Parse((string)ach["Done"]), float.Parse((string)ach["Progression"])));
+                            new Achievement((string)ach["Name"], int.Parse((string)ach["statID"]), int.Parse((string)ach["StatRequiredvalue"]), bool.Parse((string)ach["Done"]), float.Parse((string)ach["Progression"], System.Globalization.CultureInfo.InvariantCulture)));
                 else
                     CreateAchivements();
             }
@@ -819,7 +819,7 @@ public class Settings : MonoBehaviour
                     foreach (Hashtable ach in leaderboard.Values)
                         LeaderboardList.Add(
                             int.Parse((string)ach["ID"]),
-                            new Leaderboard((string)ach["Name"], float.Parse((string)ach["Score"])));
+                            new Leaderboard((string)ach["Name"], float.Parse((string)ach["Score"], System.Globalization.CultureInfo.InvariantCulture)));
                 else
                     CreateLeaderboards();
             }
