@@ -142,10 +142,9 @@ public class ScrollList : ButtonMesh {
 
     /// <summary>
     /// Shows a new list. The visible slots are copies of parentObject, the list's own slot button,
-    /// laid out along the direction from the list centre. A list as long as the view or longer gets
-    /// one slot per view element, with the entry at index centred, and ScrollThroughList recycles
-    /// them; a shorter one gets one slot per entry in order and does not scroll, centred on a
-    /// CENTER list, else starting from the entry at index.
+    /// laid out along the direction from the list centre, with the entry at index centred. A list
+    /// as long as the view or longer gets one slot per view element, which ScrollThroughList
+    /// recycles; a shorter one gets one slot per entry, in order, and does not scroll.
     /// </summary>
     public void SetUp(List<Hashtable> buttonList, Direction direction = Direction.DEFAULT, Alignment alignment = Alignment.DEFAULT, int index = 0)
     {
@@ -170,12 +169,16 @@ public class ScrollList : ButtonMesh {
 
         parentObject.gameObject.SetActive(false);
         int slots = m_actualViewElements;
+        // A CENTER list shorter than the view is centred on its middle entry.
+        if (slots < m_viewElements && m_currentAlignment == Alignment.CENTER)
+        {
+            m_index = slots / 2;
+        }
         Vector3 step = ((m_currentDirection == Direction.VERTICAL) ? -Vector3.up * m_multiplier : Vector3.right) * m_distanceBetweenObjects;
         for (int i = 0; i < slots; i++)
         {
-            bool shortList = slots < m_viewElements;
-            int offset = shortList ? i - ((m_currentAlignment == Alignment.CENTER) ? (slots - 1) / 2 : m_index) : i - slots / 2;
-            int entryIndex = shortList ? i : ((m_index + offset) % buttonList.Count + buttonList.Count) % buttonList.Count;
+            int offset = (slots < m_viewElements && m_currentAlignment != Alignment.CENTER) ? i - m_index : i - slots / 2;
+            int entryIndex = ((m_index + offset) % buttonList.Count + buttonList.Count) % buttonList.Count;
             Hashtable entry = buttonList[entryIndex];
 
             ButtonMesh slot = (ButtonMesh)Instantiate(parentObject);

@@ -29,7 +29,7 @@ public class ScrollListTests : EngineTestBase
     }
 
     /// <summary>The main menu as its scene holds it, with the continue screen's list.</summary>
-    HCContinue MainMenu()
+    HCContinue MainMenu(float viewHeight = 3f)
     {
         MainCamera();
         Menu menu = Engine.BuildPrefab(() => new GameObject("Menu")).AddComponent<Menu>();
@@ -46,15 +46,15 @@ public class ScrollListTests : EngineTestBase
         screen.Back_Button = Button("Back_Button", new Vector3(5f, -3f, 0f), screen.transform, 1);
         screen.Continue_List = new GameObject("Continue_List");
         screen.Continue_List.transform.parent = screen.transform;
-        // The list's touch area lies behind its slots; its view area, in the slots' plane, is three
-        // slots high.
+        // The list's touch area lies behind its slots; its view area, in the slots' plane, is
+        // viewHeight slots high.
         ScrollList list = new GameObject("Continue_Scroll").AddComponent<ScrollList>();
         list.transform.parent = screen.Continue_List.transform;
         list.transform.position = new Vector3(0f, 0f, 5f);
         list.transform.localScale = new Vector3(4f, 3f, 1f);
         GameObject view = new GameObject("ViewArea");
         view.transform.parent = screen.Continue_List.transform;
-        view.transform.localScale = new Vector3(4f, 3f, 1f);
+        view.transform.localScale = new Vector3(4f, viewHeight, 1f);
         list.m_viewArea = view.AddComponent<BoxCollider>();
         list.m_distanceBetweenObjects = 1f;
         list.m_perspective = false;
@@ -127,9 +127,9 @@ public class ScrollListTests : EngineTestBase
     }
 
     [Fact]
-    public void WithNoSavedGameTheListShowsNoSlot()
+    public void AListShorterThanTheViewShowsEverySaveAndAnEmptyOneNoSlot()
     {
-        HCContinue screen = MainMenu();
+        HCContinue screen = MainMenu(5f);
         Menu.GetMenu().m_currentState = Menu.States.CONTINUE;
         Menu.LaunchSetMode();
         Engine.Run(1f);
@@ -142,6 +142,14 @@ public class ScrollListTests : EngineTestBase
 
         Assert.Empty(list.GetVisibleButtons());
         Assert.DoesNotContain(Engine.LiveObjects(), g => g.name == "ContinueSlot_Button" && g.activeInHierarchy);
+
+        // Four saves in a view of five: each is shown once and none fades out.
+        SaveFileTests.PlayedGame("Ana");
+        for (int id = 1; id <= 3; id++) DataBase.SaveGame(id);
+        Menu.LaunchSetMode();
+        Engine.Run(1f);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, list.GetVisibleButtons().Select(b => b.m_ID));
+        Assert.All(list.GetVisibleButtons(), b => Assert.True(b.m_active));
         Assert.Empty(m_exceptions);
     }
 }
