@@ -21,9 +21,11 @@ public class SaveFileTests : EngineTestBase
         DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
     }
 
-    /// <summary>A fresh start of the program: no cached files, lists or factions.</summary>
+    /// <summary>A fresh start of the program: no cached files, lists or factions; input open.</summary>
     internal static void NewRun()
     {
+        BMManager.s_active = true;
+        BMManager.s_actualLayer = ButtonMesh.ButtonLayer.BASE;
         DataBase.s_worldData = null;
         DataBase.s_worldDataTable = null;
         DataBase.s_itemsXML = null;
@@ -35,6 +37,7 @@ public class SaveFileTests : EngineTestBase
         Settings.StatOnlineList.Clear();
         Settings.AchivementList.Clear();
         Settings.LeaderboardList.Clear();
+        Settings.PremiumItems.Clear();
         HCMap.s_factionsList = null;
         HCMap.s_factionsNamesList = new List<string>();
     }
