@@ -169,13 +169,17 @@ namespace UnityEngine
         public static void Vibrate() { }
     }
 
-    /// <summary>The phone's keyboard: it stays open until the host or a test types a line.</summary>
+    /// <summary>
+    /// The phone's keyboard: it stays open until the host or a test types a line. As on the phone,
+    /// the typed text shows while the keyboard is still open, and Done closes it on a later frame.
+    /// </summary>
     public class TouchScreenKeyboard
     {
         static readonly Queue<string> s_typed = new Queue<string>();
         static readonly List<TouchScreenKeyboard> s_open = new List<TouchScreenKeyboard>();
         string m_text;
         bool m_active = true;
+        int m_typedFrame = -1;
 
         public string text { get { Poll(); return m_text; } set { m_text = value; } }
         public bool active { get { Poll(); return m_active; } set { m_active = value; } }
@@ -196,10 +200,14 @@ namespace UnityEngine
 
         void Poll()
         {
-            if (!m_active || s_typed.Count == 0 || s_open.Count == 0 || s_open[0] != this) return;
+            if (m_active && m_typedFrame >= 0 && Engine.FrameCount > m_typedFrame)
+            {
+                m_active = false;
+                s_open.Remove(this);
+            }
+            if (!m_active || m_typedFrame >= 0 || s_typed.Count == 0 || s_open.Count == 0 || s_open[0] != this) return;
             m_text = s_typed.Dequeue();
-            m_active = false;
-            s_open.Remove(this);
+            m_typedFrame = Engine.FrameCount;
         }
     }
 }

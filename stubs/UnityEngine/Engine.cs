@@ -361,7 +361,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            return list.ToArray();
+            // As Unity, the array is of the asked type, so `as Player[]` works.
+            Object[] found = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(found);
+            return found;
         }
 
         internal static GameObject FindGameObject(string name)

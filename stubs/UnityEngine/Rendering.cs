@@ -247,6 +247,8 @@ namespace UnityEngine
         public Material material = new Material(Shader.Find("Font"));
     }
 
+    // As Unity, a TextMesh brings its MeshRenderer.
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text = "";
