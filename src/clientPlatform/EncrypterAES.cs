@@ -130,10 +130,12 @@ namespace clientPlatform
 					CryptoStream cs = new CryptoStream(attapp, icrypt, CryptoStreamMode.Read);				
 														
 					// Plaintext is never longer than the ciphertext, so this buffer is large
-					// enough; it is trimmed to the bytes read.
+					// enough; it is trimmed to the bytes read. A read may stop short of the end,
+					// so it reads until nothing is left.
 					byte[] aux = new byte[data.Length];
 					
-					int n=cs.Read(aux,0,aux.Length);
+					int n=0, r;
+					while((r=cs.Read(aux,n,aux.Length-n))>0) n+=r;
 					Array.Resize(ref aux, n);
 							
 					attapp.Close();			
