@@ -259,7 +259,7 @@ public class HCHeader : HUDController
                 AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/Click") as AudioClip, 0.5f, false, 1f, false, true);
             }
         }
-        else if (!Settings.ShowShoppingTutorial && button.name == "PremiumShop_Button")
+        else if (!Settings.ShowShoppingTutorial && button != null && button.name == "PremiumShop_Button")
         {
             HCManager.ChangeMode(HCManager.ModeState.OnlineCharacter);
         }

@@ -49,6 +49,7 @@ public class HCMain : HUDController
                 LaunchContinue();
                 break;
             case "OddlandLogo":
+                TouchOddland();
                 break;
 		}
     }

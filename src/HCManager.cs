@@ -39,6 +39,7 @@ public class HCManager : UniversalManager
     public HCOnlineCharacter m_HCOnlineCharacter;
     public HCDataFile m_HCDataFile;
     public HCOptions m_HCOptions;
+    public HCControlPanel m_HCControlPanel;
     public Loading loading;
     private bool loaded;
 
@@ -260,6 +261,7 @@ public class HCManager : UniversalManager
             // ShowLoadDataFile or SetUp.
             s_currentHC.SetActive(true, true);
             hcm.m_HCHeader.SetModes(s_currentMenuMode);
+            hcm.m_HCControlPanel.SetModes(s_currentMenuMode);
             
             // The info button starts flickering only once, after every other first-run tutorial
             // has been seen. The flag is cleared here so it never repeats.
@@ -488,10 +490,11 @@ public class HCManager : UniversalManager
 
     void BMManager_ReturnButton(ButtonMesh button)
     {
-        // The header sees every button press, null included. The current screen gets only the
-        // non-null ones.
+        // The header and the control panel see every button press, null included. The current
+        // screen, if any, gets only the non-null ones.
         m_HCHeader.SetButtonAction(button);
-        if (button != null)
+        m_HCControlPanel.SetButtonAction(button);
+        if (button != null && s_currentMenuMode != HCManager.ModeState.None)
         {
             m_State[s_currentMenuMode].SetButtonAction(button);
         }

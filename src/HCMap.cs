@@ -146,7 +146,7 @@ public class HCMap : HUDController
         // Reorders the remaining factions by TurnIndex, from highest to lowest, after the boss is
         // removed. CurrentTurnFactionIndex is not adjusted here.
         s_factionsList = s_factionsList.OrderByDescending(x=>x.TurnIndex).ToList();
-        if(!Settings.AchivementList[6].m_isDone)
+        if(!Settings.AchivementList[7].m_isDone)
         {
             Settings.StatList[7].Value++;
         }
@@ -378,9 +378,8 @@ public class HCMap : HUDController
     }
     public EventMode EventGenerator(Territory territory)
     {
-        // Range(0, 100) yields 0..99, so rnd is 1..100. The player-side bands below cover 1..99;
-        // rnd of 100 falls through every branch and ends in None.
-        Int32 rnd = UnityEngine.Random.Range(0, 100) + 1;
+        // Range(0, 100) yields 0..99, the bands below.
+        Int32 rnd = UnityEngine.Random.Range(0, 100);
         // Territories that are unowned or held by the player's own faction get random encounters.
         // Rival-held territories lead to a boss or faction fight instead.
         if (territory.OwnerFaction == m_player.CurrentFaction || territory.OwnerFaction == null)
@@ -475,7 +474,6 @@ public class HCMap : HUDController
                 return EventMode.FactionBattle;
             }
         }
-        // Reached when the player side rolls rnd = 100, because no band includes it.
         return EventMode.None;
     }
     public void SetActiveFactions(bool _value, bool _playervalue = true)

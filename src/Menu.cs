@@ -31,12 +31,12 @@ public class Menu : UniversalManager {
 			// In the editor the save is looked for under the project's data path, on devices under
 			// the persistent data path; with no save file the Continue button is removed.
 			if (!File.Exists(Application.dataPath+"/Data/world.data")) 
-				Destroy( m_HCMain.Continue_Button );
+				Destroy( m_HCMain.Continue_Button.gameObject );
 		}
 		else
 		{
 			if (!File.Exists(Application.persistentDataPath+"/Data/world.data")) 
-				Destroy( m_HCMain.Continue_Button );
+				Destroy( m_HCMain.Continue_Button.gameObject );
 		}
 
 		StartCoroutine(  SetUp() );
