@@ -208,6 +208,7 @@ public class WorldMapTests : EngineTestBase
         GameObject placeholder = new GameObject("TBMaticTM_Placeholder");
         placeholder.transform.parent = tm.transform;
         tm.m_charPlaceholder = Character<Character>(placeholder);
+        tm.m_animCharPlacerholder = new Character[0];
 
         // The map graph: Odd City in the middle, the free Ghost Town beside it and Dry Creek behind that.
         string[] names = { "Odd City", "Abandonado", "Madera Torcida", "Old Buffalo Lake", "Paso Alto", "Bullhead Camp", "Ghost Town", "Dry Creek" };
