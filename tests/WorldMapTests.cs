@@ -305,7 +305,7 @@ public class WorldMapTests : EngineTestBase
         return false;
     }
 
-    /// <summary>A scroll list as its screen holds it: a view area and its slot button, with the slot's icon and progress bar.</summary>
+    /// <summary>A scroll list as its screen holds it: a view area and its slot button, with the slot's icons and progress bar.</summary>
     static void List(ScrollList list, string slot)
     {
         BoxCollider area = new GameObject("ViewArea").AddComponent<BoxCollider>();
@@ -320,6 +320,7 @@ public class WorldMapTests : EngineTestBase
         list.parentObject.m_textMeshArray = Enumerable.Range(0, 4).Select(n => new GameObject("Text" + n).AddComponent<TextMesh>()).ToArray();
         foreach (TextMesh t in list.parentObject.m_textMeshArray) t.transform.parent = go.transform;
         Button(new GameObject("Icon")).transform.parent = go.transform;
+        Button(new GameObject("Icon2")).transform.parent = go.transform;
         GameObject bar = new GameObject("ProgressBarParent");
         bar.transform.parent = go.transform;
         GameObject fill = new GameObject("ProgressBar");
