@@ -67,12 +67,30 @@ public static class JsonExtensions
         return (Hashtable)Convert(JToken.Parse(json));
     }
 
+    // Unity's runtime hashes a string the same way every run, so a Hashtable enumerates in the
+    // same order every run (the atlas frame order, so a seeded deal); .NET's string hash changes.
+    static readonly IEqualityComparer s_fixedHash = new FixedStringHash();
+
+    sealed class FixedStringHash : IEqualityComparer
+    {
+        public new bool Equals(object a, object b) { return object.Equals(a, b); }
+
+        public int GetHashCode(object o)
+        {
+            string s = o as string;
+            if (s == null) return o.GetHashCode();
+            int h = 0;
+            foreach (char c in s) h = h * 31 + c;
+            return h;
+        }
+    }
+
     static object Convert(JToken token)
     {
         switch (token.Type)
         {
             case JTokenType.Object:
-                Hashtable table = new Hashtable();
+                Hashtable table = new Hashtable(s_fixedHash);
                 foreach (JProperty p in ((JObject)token).Properties()) table[p.Name] = Convert(p.Value);
                 return table;
             case JTokenType.Array:

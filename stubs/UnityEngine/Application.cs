@@ -93,7 +93,10 @@ namespace UnityEngine
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
         static float s_timeScale = 1f;
 
-        public static float deltaTime { get { return s_step * s_timeScale; } }
+        internal static bool s_inFixedStep;
+        internal static float s_fixedPending;
+
+        public static float deltaTime { get { return s_inFixedStep ? fixedDeltaTime : s_step * s_timeScale; } }
         public static float time { get { return s_time; } }
         public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
         public static float timeScale { get { return s_timeScale; } set { s_timeScale = value; } }
@@ -101,7 +104,7 @@ namespace UnityEngine
 
         internal static void Advance() { s_time += deltaTime; }
 
-        internal static void Reset() { s_time = 0f; s_timeScale = 1f; }
+        internal static void Reset() { s_time = 0f; s_timeScale = 1f; fixedDeltaTime = 0.02f; s_fixedPending = 0f; }
     }
 
     public static class Debug

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the live object list, the script lifecycle called by
-// reflection (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
+// reflection (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
 // deferred destruction, Instantiate and scene loading through a table the host hands in.
 using System;
 using System.Collections;
@@ -113,6 +113,15 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             RunStarts();
+            // FixedUpdate: once per Time.fixedDeltaTime of game time passed, which Time.deltaTime gives inside.
+            Time.s_fixedPending += Time.deltaTime;
+            Time.s_inFixedStep = true;
+            while (Time.fixedDeltaTime > 0f && Time.s_fixedPending >= Time.fixedDeltaTime)
+            {
+                Time.s_fixedPending -= Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
+            }
+            Time.s_inFixedStep = false;
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
             Physics.StepCollisions();
             RunCoroutines(false);
@@ -361,7 +370,11 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            return list.ToArray();
+            // As Unity, the array is of the asked type, so `as Player[]` works on it.
+            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(typed);
+            return typed;
         }
 
         internal static GameObject FindGameObject(string name)

@@ -21,7 +21,8 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
-        internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
+        // A component made with new, which no GameObject holds, is null too, as in Unity.
+        internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed || (o is Component c && c.m_gameObject == null); }
 
         public static bool operator ==(Object a, Object b)
         {
