@@ -146,8 +146,8 @@ public class HCBottleContest : HUDController
             }
 
             // A timeout or an empty magazine also ends the round; m_finish stops FinishGame from
-            // running again on later frames.
-            if (DuelManager.s_countDownTimer <= 0.0f || m_player.CurrentWeapon.GetCurrentAmmo() == 0)
+            // running again, in this frame or later ones.
+            if (!m_finish && (DuelManager.s_countDownTimer <= 0.0f || m_player.CurrentWeapon.GetCurrentAmmo() == 0))
             {
                 m_manager.m_battlecontroller.Time_Label.text = "0.00";
                 m_finish = true;

@@ -121,6 +121,8 @@ public class HCOdd23 : HUDController
     {
         manager = (DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0] as DuelManager;
         m_deckNames = AtlasReader.GetTexturesInAtlas("GUICards");
+        // AtlasReader adds a "Void" frame to every atlas; it is no card.
+        m_deckNames.Remove("Void");
         inicMoney = m_player.Money;
         // Opponent starts with 50% to 80% of the player's money, clamped to 1..10000. Example:
         // player 200 gives a draw between 100 and 160.
