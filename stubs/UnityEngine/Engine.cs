@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the live object list, the script lifecycle called by
-// reflection (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
+// reflection (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
 // deferred destruction, Instantiate and scene loading through a table the host hands in.
 using System;
 using System.Collections;
@@ -113,6 +113,15 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             RunStarts();
+            // FixedUpdate: once per Time.fixedDeltaTime of game time passed, which Time.deltaTime gives inside.
+            Time.s_fixedPending += Time.deltaTime;
+            Time.s_inFixedStep = true;
+            while (Time.fixedDeltaTime > 0f && Time.s_fixedPending >= Time.fixedDeltaTime)
+            {
+                Time.s_fixedPending -= Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
+            }
+            Time.s_inFixedStep = false;
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
             Physics.StepCollisions();
             RunCoroutines(false);
