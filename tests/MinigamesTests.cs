@@ -24,7 +24,7 @@ public class MinigamesTests : EngineTestBase
         DataBase.SetEncrypterAES();
         DataBase.EncryptDataFile(DataBase.ITEM_FILE_NAME, (Resources.Load("ProjectAssets/Misc/Items/Items") as TextAsset).text);
         DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\"><Faction name=\"Player_Faction\" ia=\"false\">"
-            + "<Boss name=\"Ann\" level=\"10\" constitution=\"10\" dexterity=\"10\" health=\"100\" speed=\"10\" reload=\"10\" accuracy=\"10\" luck=\"10\" money=\"" + MONEY + "\" skillpoints=\"0\" experience=\"0\" haircolor=\"Black\"/>"
+            + "<Boss name=\"Ann\" level=\"10\" constitution=\"10\" dexterity=\"10\" health=\"100\" speed=\"10\" reload=\"10\" accuracy=\"10\" luck=\"10\" money=\"" + MONEY + "\" skillpoints=\"0\" experience=\"0\" haircolor=\"Black\" class=\"Gunner\"/>"
             + "<Inventory><item id=\"2\" level=\"3\" equipped=\"1\"/></Inventory></Faction></World></SavedGames>");
         HCMap.s_factionsNamesList = new List<string>();
         Settings.StatList.Clear();

@@ -22,6 +22,7 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
+        // A component made with new, which no GameObject holds, is null too, as in Unity.
         internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed || (o is Component c && ReferenceEquals(c.m_gameObject, null)); }
 
         public static bool operator ==(Object a, Object b)
