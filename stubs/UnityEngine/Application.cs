@@ -47,7 +47,11 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static string loadedLevelName { get { return s_loadedLevelName; } }
         public static int loadedLevel { get { return s_loadedLevel; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get { return s_systemLanguage; } }
+        static SystemLanguage s_systemLanguage = SystemLanguage.English;
+
+        /// <summary>The phone's language setting (English unless a test's device is set otherwise).</summary>
+        public static void SetSystemLanguage(SystemLanguage language) { s_systemLanguage = language; }
 
         /// <summary>The setting GAME_DATA_PATH, else a folder under the user's data dir.</summary>
         public static string persistentDataPath

@@ -85,7 +85,11 @@ namespace UnityEngine
                     return new TextAsset { name = name, m_bytes = bytes, m_text = System.Text.Encoding.UTF8.GetString(bytes) };
                 case ".png":
                 case ".jpg":
-                    return new Texture2D(1, 1) { name = name };
+                    // A PNG keeps its size (the IHDR width and height): the atlas maths divide by it.
+                    byte[] head = new byte[24];
+                    using (FileStream s = File.OpenRead(file)) s.ReadAtLeast(head, head.Length, false);
+                    bool png = head[1] == 'P' && head[2] == 'N' && head[3] == 'G';
+                    return new Texture2D(png ? BigEndian(head, 16) : 1, png ? BigEndian(head, 20) : 1) { name = name };
                 case ".wav":
                 case ".ogg":
                 case ".mp3":
@@ -103,6 +107,8 @@ namespace UnityEngine
             }
             return null;
         }
+
+        static int BigEndian(byte[] b, int at) { return (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3]; }
     }
 
     public class WWW : IDisposable
