@@ -1448,6 +1448,8 @@ public class Popup : TextBox
 	private void BMManager_ReturnButton (ButtonMesh button)
 	{
 		// Button names drop the "_Button" suffix. Only Facebook and Twitter start a share.
+		if(button == null)
+			return;
 		string buttonName = button.name.Replace("_Button", string.Empty);
 		if(buttonName == "Facebook" || buttonName == "Twitter")
 			PluginManager.Share(buttonName, PluginManager.ShareType.Achievement);
