@@ -109,14 +109,15 @@ public class AtlasReader
 			}
 			else {
 				// Falls back to the "Void" frame of the generic atlas and sets that atlas as the
-				// material texture. This needs GUIGeneric to be loaded.
+				// material texture. Without GUIGeneric the mesh is left as it was.
 				if(s_atlasDictionary.ContainsKey(atlasName) && !s_atlasDictionary[atlasName].ContainsKey(textureName)) {
 					Debug.LogWarning("Error loading textures: " + textureName + " dont exist! Loading Void texture");
 					GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
 				}
 				else {
 					Debug.LogWarning("Error loading textures: " + atlasName + " is " + s_atlasDictionary.ContainsKey(atlasName) + (s_atlasDictionary.ContainsKey(atlasName)?", " + textureName + " is " + (s_atlasDictionary[atlasName].ContainsKey(textureName) ) : string.Empty));
-					GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
+					if(atlasName != "GUIGeneric")
+						GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
 				}
 
 				
@@ -138,6 +139,7 @@ public class AtlasReader
 			if(s_atlasDictionary[atlasName].ContainsKey(textureName + (isSprite?"_0":string.Empty))) {
 
 				s_atlasTexture = Resources.Load(path) as Texture2D;
+				s_path = path;
 
 				string currentTextureName = textureName + (isSprite?"_0":string.Empty);
 				AtlasTextureInfo textureInfo = s_atlasDictionary[atlasName][currentTextureName];
