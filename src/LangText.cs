@@ -69,6 +69,7 @@ public class LangText {
 		Language.Clear();
 		if (LanguageAssets.Count > 0 && AvailableLangs.Contains(lang)) {
 			float initialTime = Time.realtimeSinceStartup;
+			CurrentLang = lang;
 			Language = ReadXMLLangData(LanguageAssets[lang].text);
 		} else {
 			ChangeLanguage(lang);
