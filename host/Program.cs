@@ -155,6 +155,11 @@ public static class Program
             }
             Console.WriteLine("  " + g.name + (text != null ? " \"" + text.text + "\"" : "") + where);
         }
+        // What would be heard: every sound source that holds a clip or was turned down, with its volume.
+        foreach (AudioSource a in Engine.LiveObjects().SelectMany(g => g.GetComponents<AudioSource>()).Where(a => a.clip != null || a.volume != 1f))
+        {
+            Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "  audio \"{0}\" volume {1:0.00}{2}{3}", a.clip != null ? a.clip.name : "", a.volume, a.loop ? " loop" : "", a.isPlaying ? " playing" : ""));
+        }
         foreach (GUIRecord rec in GUI.LastFrame)
         {
             Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "  gui {0} \"{1}\" ({2:0},{3:0},{4:0},{5:0})", rec.kind, rec.text, rec.rect.x, rec.rect.y, rec.rect.width, rec.rect.height));
@@ -248,6 +253,14 @@ public static class Program
                 label.transform.localPosition = Vector3.zero;
                 button.m_textMeshArray = new[] { label.AddComponent<TextMesh>() };
                 s_built.Add(label);
+                // A slider carries its knob, as the scenes' sliders do (HCOptions finds it by name).
+                if (f.Name.EndsWith("_Slider"))
+                {
+                    GameObject knob = Engine.BuildPrefab(() => new GameObject("ManagerSlider"));
+                    knob.transform.parent = child.transform;
+                    knob.transform.localPosition = Vector3.zero;
+                    s_built.Add(knob);
+                }
             }
         }
     }
