@@ -204,15 +204,11 @@ public static class Program
     static void Fill(Component script, int depth)
     {
         if (!(script is MonoBehaviour) || depth > 3) return;
+        SerializedDefaults(script);
         foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = f.FieldType;
             if (AssignedInCode(f)) continue;
-            if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
-            {
-                if (f.GetValue(script) == null) f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
-                continue;
-            }
             if (!typeof(Object).IsAssignableFrom(t)) continue;
             if (f.GetValue(script) as Object != null) continue;
             object placeholder = Placeholder(t, f.Name);
@@ -242,7 +238,7 @@ public static class Program
             }
             else
             {
-                EmptyArrays(added);
+                SerializedDefaults(added);
             }
             // A blank button carries one text label, as the scenes' buttons do.
             ButtonMesh button = added as ButtonMesh;
@@ -265,13 +261,15 @@ public static class Program
         }
     }
 
-    static void EmptyArrays(Component c)
+    /// <summary>What a scene's serialization gives a script: an empty string and an empty array, never null.</summary>
+    static void SerializedDefaults(Component c)
     {
         foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = f.FieldType;
-            if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()) && f.GetValue(c) == null)
-                f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+            if (f.GetValue(c) != null) continue;
+            if (t == typeof(string)) f.SetValue(c, "");
+            else if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType())) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
         }
     }
 
