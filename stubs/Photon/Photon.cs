@@ -1,7 +1,10 @@
 // Stand-in for Photon PUN 1.x (offline, in one process): connecting and room calls succeed locally,
-// rooms live in memory, the local player is master, PhotonView.RPC invokes the [RPC] method of that
-// name on the views that share the view id (buffered calls are kept for views made later), and
-// PhotonNetwork.Instantiate builds the prefab object the host or a test handed the engine.
+// rooms live in memory, the local player is master of the rooms it creates, PhotonView.RPC invokes
+// the [RPC] method of that name on this client's views that share the view id (what would go to the
+// other clients is kept in PhotonNetwork.Sent), OnPhotonSerializeView streams are plain queues from
+// the owner's copy to the others, and PhotonNetwork.Instantiate builds the prefab object the host or
+// a test handed the engine. The other side is played through AddRemotePlayer, CreateRoomFor,
+// InstantiateFor, RPCFrom and SerializeFrom.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,6 +60,8 @@ public class RoomInfo
     public bool visible = true;
     public Hashtable customProperties = new Hashtable();
     public int playerCount { get { return m_players.Count; } }
+
+    public override string ToString() { return "Room: '" + name + "' " + (visible ? "visible" : "hidden") + "," + (open ? "open" : "closed") + " " + playerCount + "/" + maxPlayers; }
 }
 
 public class Room : RoomInfo { }
@@ -70,6 +75,18 @@ public class PhotonMessageInfo
 {
     public PhotonPlayer sender;
     public PhotonView photonView;
+}
+
+/// <summary>An RPC as it goes over the network: what the other clients' copies of the view receive.</summary>
+public class PhotonMessage
+{
+    public PhotonPlayer sender;
+    public int viewID;
+    public string methodName;
+    public PhotonTargets target;
+    public object[] parameters;
+
+    public override string ToString() { return methodName + "(" + string.Join(", ", Array.ConvertAll(parameters ?? new object[0], p => "" + p)) + ") on " + viewID; }
 }
 
 /// <summary>Serialization: what the owner's copy writes is read by the other copies.</summary>
@@ -100,27 +117,71 @@ public class PhotonView : Photon.MonoBehaviour
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
-        PhotonNetwork.SendRPC(this, methodName, target, parameters);
+        PhotonNetwork.SendRPC(PhotonNetwork.player, viewID.ID, methodName, target, parameters);
+    }
+
+    /// <summary>The owner's copy writes its stream every frame; this client's other copies of the view read it.</summary>
+    void Update()
+    {
+        if (!isMine || PhotonNetwork.room == null) return;
+        Queue<object> data = new Queue<object>();
+        PhotonNetwork.Serialize(this, new PhotonStream(true, data));
+        if (data.Count > 0) PhotonNetwork.SerializeFrom(PhotonNetwork.player, viewID.ID, data.ToArray());
     }
 }
 
 public static class PhotonNetwork
 {
     static readonly List<Room> s_rooms = new List<Room>();
-    static readonly List<KeyValuePair<int, KeyValuePair<string, object[]>>> s_buffered = new List<KeyValuePair<int, KeyValuePair<string, object[]>>>();
+    static readonly List<PhotonMessage> s_buffered = new List<PhotonMessage>();
+    static readonly List<Action> s_held = new List<Action>();
     static int s_nextViewId = 1001;
     static Room s_room;
+    static bool s_messageQueueRunning = true;
 
     public static ConnectionState connectionState = ConnectionState.Disconnected;
     public static NetworkingPeer networkingPeer = new NetworkingPeer();
     public static PhotonPlayer player = new PhotonPlayer { isLocal = true };
     public static bool autoCleanUpPlayerObjects = true;
-    public static bool isMessageQueueRunning = true;
+
+    /// <summary>RPCs this client sent that the other clients receive, oldest first.</summary>
+    public static readonly List<PhotonMessage> Sent = new List<PhotonMessage>();
 
     public static bool connected { get { return connectionState == ConnectionState.Connected; } }
     public static Room room { get { return s_room; } }
     public static bool isMasterClient { get { return s_room == null || s_room.m_master == player; } }
     public static string playerName { get { return player.name; } set { player.name = value; } }
+
+    /// <summary>While false, incoming RPCs and streams are held back, and they are delivered when it is set true again.</summary>
+    public static bool isMessageQueueRunning
+    {
+        get { return s_messageQueueRunning; }
+        set
+        {
+            s_messageQueueRunning = value;
+            while (s_messageQueueRunning && s_held.Count > 0)
+            {
+                Action next = s_held[0];
+                s_held.RemoveAt(0);
+                next();
+            }
+        }
+    }
+
+    /// <summary>A clean network for the next test: no rooms, no messages, disconnected.</summary>
+    public static void Reset()
+    {
+        s_rooms.Clear();
+        s_buffered.Clear();
+        s_held.Clear();
+        Sent.Clear();
+        s_room = null;
+        s_messageQueueRunning = true;
+        connectionState = ConnectionState.Disconnected;
+        networkingPeer = new NetworkingPeer();
+        player = new PhotonPlayer { isLocal = true };
+        autoCleanUpPlayerObjects = true;
+    }
 
     static void Broadcast(string message, params object[] args)
     {
@@ -162,12 +223,26 @@ public static class PhotonNetwork
     public static void CreateRoom(string roomName, bool isVisible, bool isOpen, int maxPlayers, Hashtable customRoomProperties, string[] propsToListInLobby)
     {
         if (s_rooms.Exists(r => r.name == roomName)) { Broadcast("OnPhotonCreateRoomFailed"); return; }
+        Enter(NewRoom(roomName, isVisible, isOpen, maxPlayers, customRoomProperties));
+        Broadcast("OnCreatedRoom");
+        Broadcast("OnJoinedRoom");
+    }
+
+    /// <summary>Another player made a room and waits in it (the lobby lists it); that player is its master.</summary>
+    public static Room CreateRoomFor(PhotonPlayer creator, string roomName, bool isVisible, bool isOpen, int maxPlayers, Hashtable customRoomProperties)
+    {
+        Room room = NewRoom(roomName, isVisible, isOpen, maxPlayers, customRoomProperties);
+        room.m_players.Add(creator);
+        room.m_master = creator;
+        return room;
+    }
+
+    static Room NewRoom(string roomName, bool isVisible, bool isOpen, int maxPlayers, Hashtable customRoomProperties)
+    {
         Room room = new Room { name = roomName, visible = isVisible, open = isOpen, maxPlayers = maxPlayers };
         if (customRoomProperties != null) foreach (DictionaryEntry e in customRoomProperties) room.customProperties[e.Key] = e.Value;
         s_rooms.Add(room);
-        Enter(room);
-        Broadcast("OnCreatedRoom");
-        Broadcast("OnJoinedRoom");
+        return room;
     }
 
     public static void JoinRoom(RoomInfo roomInfo) { JoinRoom(roomInfo.name); }
@@ -197,11 +272,17 @@ public static class PhotonNetwork
         return other;
     }
 
-    /// <summary>The other side leaves the local room.</summary>
+    /// <summary>The other side leaves the local room; if it was master, this client takes over.</summary>
     public static void RemoveRemotePlayer(PhotonPlayer other)
     {
         s_room.m_players.Remove(other);
+        s_buffered.RemoveAll(m => m.sender == other);
         Broadcast("OnPhotonPlayerDisconnected", other);
+        if (s_room.m_master == other)
+        {
+            s_room.m_master = player;
+            Broadcast("OnMasterClientSwitched", player);
+        }
     }
 
     public static void LeaveRoom()
@@ -220,7 +301,11 @@ public static class PhotonNetwork
         return InstantiateFor(player, prefabName, position, rotation, s_nextViewId++);
     }
 
-    /// <summary>Makes a player's copy of a networked prefab; a copy of another player's object shares its view id.</summary>
+    /// <summary>
+    /// Makes a player's copy of a networked prefab; a copy of another player's object shares its view
+    /// id. The view has its owner and id before Awake, and then gets OnPhotonInstantiate and the
+    /// buffered RPCs the other players sent for that view.
+    /// </summary>
     public static GameObject InstantiateFor(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation, int viewId)
     {
         GameObject prefab = Resources.Load(prefabName, typeof(GameObject)) as GameObject;
@@ -229,28 +314,79 @@ public static class PhotonNetwork
             Debug.LogError("PhotonNetwork.Instantiate: no prefab \"" + prefabName + "\" in Resources.");
             return null;
         }
+        PhotonView source = prefab.GetComponent<PhotonView>();
+        PhotonPlayer sourceOwner = source.owner;
+        PhotonViewID sourceId = source.viewID;
+        source.owner = owner;
+        source.viewID = new PhotonViewID { ID = viewId };
         GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+        source.owner = sourceOwner;
+        source.viewID = sourceId;
         PhotonView view = go.GetComponent<PhotonView>();
-        view.owner = owner;
-        view.viewID = new PhotonViewID { ID = viewId };
-        PhotonMessageInfo info = new PhotonMessageInfo { sender = owner, photonView = view };
-        go.SendMessage("OnPhotonInstantiate", info, SendMessageOptions.DontRequireReceiver);
-        foreach (var b in s_buffered.ToArray()) if (b.Key == viewId) Deliver(view, b.Value.Key, b.Value.Value);
+        go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo { sender = owner, photonView = view }, SendMessageOptions.DontRequireReceiver);
+        foreach (PhotonMessage m in s_buffered.ToArray()) if (m.viewID == viewId) Deliver(view, m.methodName, m.parameters);
         return go;
     }
 
-    internal static void SendRPC(PhotonView from, string methodName, PhotonTargets target, object[] parameters)
+    /// <summary>
+    /// An RPC another player's client sends on a view id (its own or another's). It reaches this
+    /// client's copies of that view for every target but MasterClient when this client is not master;
+    /// buffered ones also reach copies made later.
+    /// </summary>
+    public static void RPCFrom(PhotonPlayer sender, int viewID, string methodName, PhotonTargets target, params object[] parameters)
     {
-        bool buffered = target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered;
+        SendRPC(sender, viewID, methodName, target, parameters);
+    }
+
+    internal static void SendRPC(PhotonPlayer sender, int viewID, string methodName, PhotonTargets target, object[] parameters)
+    {
+        PhotonMessage message = new PhotonMessage { sender = sender, viewID = viewID, methodName = methodName, target = target, parameters = parameters };
+        bool local = sender == player;
         bool others = target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered;
-        if (buffered) s_buffered.Add(new KeyValuePair<int, KeyValuePair<string, object[]>>(from.viewID.ID, new KeyValuePair<string, object[]>(methodName, parameters)));
-        foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
+        bool here = target == PhotonTargets.MasterClient ? isMasterClient : !(local && others);
+        if (local && !(target == PhotonTargets.MasterClient && isMasterClient)) Sent.Add(message);
+        if (!local && (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered)) s_buffered.Add(message);
+        if (!here) return;
+        Receive(() =>
         {
-            PhotonView v = (PhotonView)o;
-            if (v.viewID.ID != from.viewID.ID) continue;
-            if (others && v == from) continue;
-            if (target == PhotonTargets.MasterClient && !(v.isSceneView || v.owner == null || v.owner.isMasterClient)) continue;
-            Deliver(v, methodName, parameters);
+            foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
+            {
+                PhotonView v = (PhotonView)o;
+                if (v.viewID.ID == viewID) Deliver(v, methodName, parameters);
+            }
+        });
+    }
+
+    /// <summary>What another player's copy of a view wrote in OnPhotonSerializeView, read by this client's other copies.</summary>
+    public static void SerializeFrom(PhotonPlayer sender, int viewID, params object[] values)
+    {
+        Receive(() =>
+        {
+            foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
+            {
+                PhotonView v = (PhotonView)o;
+                if (v.viewID.ID != viewID || (sender == player && v.isMine)) continue;
+                Serialize(v, new PhotonStream(false, new Queue<object>(values)));
+            }
+        });
+    }
+
+    static void Receive(Action delivery)
+    {
+        if (s_messageQueueRunning) delivery();
+        else s_held.Add(delivery);
+    }
+
+    internal static void Serialize(PhotonView view, PhotonStream stream)
+    {
+        PhotonMessageInfo info = new PhotonMessageInfo { sender = view.owner, photonView = view };
+        foreach (Component c in view.GetComponents<Component>())
+        {
+            if (!(c is UnityEngine.MonoBehaviour)) continue;
+            MethodInfo m = c.GetType().GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (m == null) continue;
+            try { m.Invoke(c, new object[] { stream, info }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
     }
 

@@ -361,7 +361,11 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            return list.ToArray();
+            // An array of the asked type, as Unity gives, so `as Player[]` holds.
+            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
+            Object[] found = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(found);
+            return found;
         }
 
         internal static GameObject FindGameObject(string name)

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's physics: Physics.Raycast against enabled BoxColliders (world-space
-// boxes from transform and size, nearest hit, layer mask respected), and Rigidbody moved by gravity
+// boxes from transform and size, nearest hit, layer mask respected) and MeshColliders (the mesh's
+// triangles; a hit gives the texture coordinate there), and Rigidbody moved by gravity
 // and impulses each frame, with OnCollisionEnter/OnTriggerEnter sent when it enters a collider.
 using System;
 using System.Collections.Generic;
@@ -36,6 +37,8 @@ namespace UnityEngine
         }
 
         internal virtual bool Contains(Vector3 worldPoint) { return false; }
+
+        internal virtual Vector2 TextureCoord(Ray ray) { return Vector2.zero; }
     }
 
     public class BoxCollider : Collider
@@ -105,6 +108,52 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The mesh's triangles in world space; a hit's texture coordinate comes from the mesh's uv.</summary>
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+        public bool convex;
+
+        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            Vector2 uv;
+            return Hit(ray, out distance, out normal, out uv);
+        }
+
+        internal override Vector2 TextureCoord(Ray ray)
+        {
+            float distance;
+            Vector3 normal;
+            Vector2 uv;
+            return Hit(ray, out distance, out normal, out uv) ? uv : Vector2.zero;
+        }
+
+        bool Hit(Ray ray, out float distance, out Vector3 normal, out Vector2 uv)
+        {
+            distance = float.PositiveInfinity;
+            normal = Vector3.zero;
+            uv = Vector2.zero;
+            if (sharedMesh == null) return false;
+            int[] tri = sharedMesh.triangles;
+            Vector3[] v = sharedMesh.vertices;
+            Vector2[] uvs = sharedMesh.uv;
+            for (int i = 0; i + 2 < tri.Length; i += 3)
+            {
+                Vector3 a = transform.TransformPoint(v[tri[i]]), e1 = transform.TransformPoint(v[tri[i + 1]]) - a, e2 = transform.TransformPoint(v[tri[i + 2]]) - a;
+                Vector3 p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (Math.Abs(det) < 1e-9f) continue;
+                Vector3 s = ray.origin - a, q = Vector3.Cross(s, e1);
+                float u = Vector3.Dot(s, p) / det, w = Vector3.Dot(ray.direction, q) / det, t = Vector3.Dot(e2, q) / det;
+                if (u < 0f || w < 0f || u + w > 1f || t < 0f || t >= distance) continue;
+                distance = t;
+                normal = Vector3.Cross(e1, e2).normalized;
+                if (uvs.Length == v.Length) uv = uvs[tri[i]] * (1f - u - w) + uvs[tri[i + 1]] * u + uvs[tri[i + 2]] * w;
+            }
+            return distance < float.PositiveInfinity;
+        }
+    }
+
     public struct RaycastHit
     {
         internal Collider m_collider;
@@ -167,7 +216,7 @@ namespace UnityEngine
                 float d;
                 Vector3 n;
                 if (!c.Intersect(r, out d, out n) || d > distance) continue;
-                hits.Add(new RaycastHit { m_collider = c, distance = d, normal = n, point = r.origin + r.direction * d });
+                hits.Add(new RaycastHit { m_collider = c, distance = d, normal = n, point = r.origin + r.direction * d, textureCoord = c.TextureCoord(r) });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
