@@ -184,6 +184,7 @@ public class HCOnlineBattle : HCBattle
                             LaunchBuyEnerG();
                             break;
                         case "G4M3_Button":
+                            ShowPlatform();
                             break;
                     }
                 }
@@ -384,7 +385,7 @@ public class HCOnlineBattle : HCBattle
             yield return new WaitForSeconds(1f);
             
             //perfect?
-            if(m_player.CurrentHealth == m_player.Health && m_player.m_playercontroller.m_useSupport < 0)
+            if(m_player.CurrentHealth == m_player.Health && m_player.m_playercontroller.m_useSupport <= 0)
             {
                 m_doPerfect= true;
                 SetVisiblePerfect();

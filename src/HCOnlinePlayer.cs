@@ -150,7 +150,7 @@ public class HCOnlinePlayer : HCPlayer
                 player.isHeal = true;
                 // OnRazor is set when health is at or below a quarter of the maximum, e.g. 25 of
                 // 100 gives 0.25, which is not above 0.25.
-                player.OnRazor = player.CurrentHealth / player.Health > 0.25f ? false : true;
+                player.OnRazor = (float)player.CurrentHealth / player.Health > 0.25f ? false : true;
             }
         }
     }

@@ -450,6 +450,9 @@ public class OnlineManager : DuelManager
             yield return null;
         }
 
+        // Taken, so a rematch waits for the other client's next announcement.
+        m_remotePlayerLoaded = false;
+
         Debug.Log( "done loading" );
 
         StartCoroutine( base.SetEventActive() );

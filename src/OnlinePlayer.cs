@@ -136,7 +136,8 @@ public class OnlinePlayer : Player {
 		else
 		{
 			m_playercontroller = HCOnlinePlayer.GetOnlinePlayerController();
-			transform.position = m_remoteStartPoint;
+			if(photonView.owner != PhotonNetwork.player)
+				transform.position = m_remoteStartPoint;
 		}
 	}
 	
@@ -391,7 +392,7 @@ public class OnlinePlayer : Player {
         {
             Debug.Log("Retry asked");
             HCOnlineBattle.GetOnlineBattle().m_retryAsked = true;
-            StartCoroutine(Popup.Alert(Popup.AlertType.Simple, LangText.GetText("ON_RETRY"), 0, string.Empty, string.Empty, string.Empty, false));
+            StartCoroutine(Popup.Alert(Popup.AlertType.Retry, LangText.GetText("ON_RETRY"), 0, string.Empty, string.Empty, string.Empty, false));
         }
     }
 
@@ -627,7 +628,7 @@ public class OnlinePlayer : Player {
 			
 	        IsDie = false;
 
-            OnRazor = (CurrentHealth / Health > 0.25f) ? false : true;
+            OnRazor = ((float)CurrentHealth / Health > 0.25f) ? false : true;
 		}
         base.SetActive(_value);
     }
