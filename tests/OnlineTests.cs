@@ -27,13 +27,14 @@ public class OnlineTests : EngineTestBase
         Engine.AddScene("WorldMap", () => { });
         // What the boot and the world map leave: settings, language, item list, statistics, the
         // audio pool. No platform: with no leaderboards loaded, saving sends no scores.
+        DataBase.SetEncrypterAES();
         new GameObject("Settings").AddComponent<Settings>();
         new GameObject("AudioManager").AddComponent<AudioManager>();
         Engine.Run(1f);
         LangText.ChangeLanguage(SystemLanguage.English);
-        DataBase.SetEncrypterAES();
         DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
         HCMap.s_factionsNamesList = new List<string>();
+        HCMap.s_factionsList = new List<Faction>();
         IEnumerator stats = Settings.CreateStats();
         while (stats.MoveNext()) { }
         Settings.LeaderboardList.Clear();
@@ -172,6 +173,40 @@ public class OnlineTests : EngineTestBase
         Assert.True(Me().Active && Rival().Active);
     }
 
+    [Fact]
+    public void RivalLeavingMidDuelHandsItsFighterToABot()
+    {
+        StartDuel(1000);
+        Fire();
+        Assert.InRange(Rival().CurrentHealth, 1, 999);
+
+        PhotonNetwork.RemoveRemotePlayer(m_rival);
+        Assert.True(Rival().isBot && Rival().Active && OnlineManager.s_hasBot);
+        Assert.False(Rival().OnRazor);
+        Assert.False(PhotonNetwork.room.open);
+    }
+
+    [Fact]
+    public void RoomNobodyJoinedStartsAgainstABot()
+    {
+        PhotonNetwork.ConnectUsingSettings("1.0");
+        Fighter(PhotonNetwork.player.customProperties, 100);
+        PhotonNetwork.CreateRoom("1-alone", true, true, 2, RoomProperties(), null);
+        // What the header does when nobody came in time.
+        PhotonNetwork.room.maxPlayers = 1;
+        PhotonNetwork.room.customProperties.Add("Bot", true);
+        Engine.LoadScene("Online");
+        Engine.Run(6f);
+        NonPlayer bot = (NonPlayer)Object.FindObjectOfType(typeof(NonPlayer));
+        Assert.True(bot.Active && Me().Active);
+        Assert.Equal(new Vector3(0f, 0f, 15f), bot.transform.position);
+        Assert.False(PhotonNetwork.room.visible);
+
+        int health = bot.CurrentHealth;
+        Fire();
+        Assert.True(bot.CurrentHealth < health);
+    }
+
     // ---- the duel's steps ----
 
     void StartDuel(int rivalHealth)
@@ -219,7 +254,7 @@ public class OnlineTests : EngineTestBase
     static void Fighter(Hashtable properties, int health)
     {
         properties["Stats"] = new Dictionary<string, int> { { "Level", 1 }, { "Health", health }, { "Constitution", 10 }, { "Speed", 10 }, { "Reload", 10 }, { "Dexterity", 10 }, { "Luck", 10 }, { "Accuracy", 10 } };
-        properties["Equip"] = new Dictionary<int, int> { { 0, 1 } };
+        properties["Equip"] = new Dictionary<int, int> { { 0, 1 }, { 80, 1 } };
         properties["HairColor"] = Character.HairColor.Brown;
         properties["Money"] = 500;
     }
@@ -267,6 +302,8 @@ public class OnlineTests : EngineTestBase
                 controller.AimModeClusters = new[] { Child(go, "Cluster", Vector3.zero).gameObject.AddComponent<MeshRenderer>() };
             }),
             Root<Loading>("Loading", null),
+            // The scene's one pooled enemy waits out of the line of fire.
+            Root<NonPlayer>("Bot", go => { Body(go); go.transform.position = new Vector3(50f, 0f, 0f); }),
         };
         foreach (GameObject root in roots) Engine.AddToScene(root);
     }
@@ -289,12 +326,7 @@ public class OnlineTests : EngineTestBase
         go.AddComponent<PhotonView>();
         OnlinePlayer player = go.AddComponent<OnlinePlayer>();
         go.AddComponent<NetworkPlayerScript>();
-        // The body is a quad whose texture coordinates tell where a shot hit (0.5, 0.55 at its middle).
-        Mesh quad = new Mesh();
-        quad.vertices = new[] { new Vector3(-1f, -2.2f, 0f), new Vector3(1f, -2.2f, 0f), new Vector3(-1f, 1.8f, 0f), new Vector3(1f, 1.8f, 0f) };
-        quad.uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) };
-        quad.triangles = new[] { 0, 2, 1, 2, 3, 1 };
-        go.AddComponent<MeshCollider>().sharedMesh = quad;
+        Body(go);
         player.m_mainCamera = Child(go, "Camera", new Vector3(0f, 0f, 0.5f)).gameObject.AddComponent<Camera>();
         player.m_mainCamera.tag = "MainCamera";
         player.m_mainCamera.gameObject.AddComponent<Animation>();
@@ -304,7 +336,7 @@ public class OnlineTests : EngineTestBase
         Transform holder = Child(go, "WeaponRenderer", Vector3.zero);
         holder.gameObject.AddComponent<BoxCollider>();
         player.CurrentWeapon = Child(holder.gameObject, "Weapon", Vector3.zero).gameObject.AddComponent<Weapon>();
-        player.CurrentWeapon.gameObject.AddComponent<Sprite>();
+        player.CurrentWeapon.sprite = player.CurrentWeapon.gameObject.AddComponent<Sprite>();
         player.CurrentWeapon.gameObject.AddComponent<Animation>();
         FillAll(go);
         return go;
@@ -315,6 +347,17 @@ public class OnlineTests : EngineTestBase
         ButtonMesh button = Child(parent.gameObject, name, Vector3.zero).gameObject.AddComponent<ButtonMesh>();
         FillAll(button.gameObject);
         return button;
+    }
+
+    /// <summary>The body is a quad whose texture coordinates tell where a shot hit (0.5, 0.55 at its middle).</summary>
+    static void Body(GameObject go)
+    {
+        Mesh quad = new Mesh();
+        quad.vertices = new[] { new Vector3(-1f, -2.2f, 0f), new Vector3(1f, -2.2f, 0f), new Vector3(-1f, 1.8f, 0f), new Vector3(1f, 1.8f, 0f) };
+        quad.uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) };
+        quad.triangles = new[] { 0, 2, 1, 2, 3, 1 };
+        go.AddComponent<MeshCollider>().sharedMesh = quad;
+        go.AddComponent<MeshRenderer>();
     }
 
     static Transform Child(GameObject parent, string name, Vector3 local)
