@@ -90,7 +90,13 @@ public class OnlineTests : EngineTestBase
 
         PhotonNetwork.RPCFrom(m_rival, RIVAL_VIEW, "remoteShoot", PhotonTargets.All, Quaternion.identity);
         PhotonNetwork.RPCFrom(m_rival, MyView(), "returnHealth", PhotonTargets.All, 40);
-        Engine.Run(1f);
+        // The rival stepped to its x = 3, which is -3 as seen from this side.
+        for (int i = 0; i < 30; i++)
+        {
+            PhotonNetwork.SerializeFrom(m_rival, RIVAL_VIEW, 3f);
+            Engine.Frame();
+        }
+        Assert.InRange(Rival().transform.position.x, -3.1f, -2.5f);
         Assert.True(Rival().CurrentWeapon.GetCurrentAmmo() < rivalAmmo);
         Assert.Equal(40, Me().CurrentHealth);
         Assert.True(Me().Active);

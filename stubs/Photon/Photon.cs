@@ -152,7 +152,7 @@ public static class PhotonNetwork
     public static bool isMasterClient { get { return s_room == null || s_room.m_master == player; } }
     public static string playerName { get { return player.name; } set { player.name = value; } }
 
-    /// <summary>While false, incoming RPCs and streams are held back, and they are delivered when it is set true again.</summary>
+    /// <summary>While false, the other players' RPCs and streams are held back, and they are delivered when it is set true again.</summary>
     public static bool isMessageQueueRunning
     {
         get { return s_messageQueueRunning; }
@@ -347,14 +347,17 @@ public static class PhotonNetwork
         if (local && !(target == PhotonTargets.MasterClient && isMasterClient)) Sent.Add(message);
         if (!local && (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered)) s_buffered.Add(message);
         if (!here) return;
-        Receive(() =>
+        Action delivery = () =>
         {
             foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(PhotonView)))
             {
                 PhotonView v = (PhotonView)o;
                 if (v.viewID.ID == viewID) Deliver(v, methodName, parameters);
             }
-        });
+        };
+        // This client's own calls run here at once; what comes from the others waits while the queue is held.
+        if (local) delivery();
+        else Receive(delivery);
     }
 
     /// <summary>What another player's copy of a view wrote in OnPhotonSerializeView, read by this client's other copies.</summary>
