@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the live object list, the script lifecycle called by
-// reflection (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
+// reflection (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines,
 // deferred destruction, Instantiate and scene loading through a table the host hands in.
 using System;
 using System.Collections;
@@ -113,6 +113,15 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             RunStarts();
+            // FixedUpdate: once per Time.fixedDeltaTime of game time passed, which Time.deltaTime gives inside.
+            Time.s_fixedPending += Time.deltaTime;
+            Time.s_inFixedStep = true;
+            while (Time.fixedDeltaTime > 0f && Time.s_fixedPending >= Time.fixedDeltaTime)
+            {
+                Time.s_fixedPending -= Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
+            }
+            Time.s_inFixedStep = false;
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
             Physics.StepCollisions();
             RunCoroutines(false);
@@ -247,11 +256,17 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>The behaviour whose callback is running: GUI.depth is that behaviour's.</summary>
+        internal static MonoBehaviour Current;
+
         internal static void Call(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, false);
             if (m == null) return;
+            MonoBehaviour caller = Current;
+            Current = mb;
             object result = Invoke(mb, m, null);
+            Current = caller;
             // Start (and other callbacks) may be coroutines, as Unity allows.
             IEnumerator routine = result as IEnumerator;
             if (routine != null) mb.StartCoroutine(routine);
@@ -361,11 +376,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            // An array of the asked type, as Unity gives, so `as Player[]` holds.
-            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
-            Object[] found = (Object[])Array.CreateInstance(type, list.Count);
-            list.CopyTo(found);
-            return found;
+            // As in Unity, the array's element type is the type asked for, so `as Player[]` works.
+            Array result = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) result.SetValue(list[i], i);
+            return (Object[])result;
         }
 
         internal static GameObject FindGameObject(string name)
