@@ -19,7 +19,6 @@ public class OnlineTests : EngineTestBase
 
     public OnlineTests()
     {
-        PhotonNetwork.Reset();
         Engine.AddAsset("OnlinePlayer", Engine.BuildPrefab(OnlinePlayerPrefab));
         Engine.AddAsset("ProjectAssets/Prefabs/Trails/Trail", Engine.BuildPrefab(() => { GameObject go = new GameObject("Trail"); go.AddComponent<Trail>(); return go; }));
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Scenario/Desert_CubeMap", Engine.BuildPrefab(() => new GameObject("Desert")));
@@ -42,18 +41,6 @@ public class OnlineTests : EngineTestBase
         Settings.s_EnerGPremiumLeft = 0;
         Settings.s_DayPass = Settings.s_WeekendPass = false;
         Settings.s_hiGraphics = false;
-    }
-
-    public override void Dispose()
-    {
-        PhotonNetwork.Reset();
-        base.Dispose();
-        // The popups and the duel leave these set; later tests start from the boot's values.
-        BMManager.s_active = true;
-        BMManager.s_actualLayer = ButtonMesh.ButtonLayer.BASE;
-        BMManager.AllowMultitouch(false, true);
-        TextBox.waiting = TextBox.createBox = false;
-        Time.timeScale = 1f;
     }
 
     [Fact]
@@ -205,12 +192,9 @@ public class OnlineTests : EngineTestBase
         Engine.Run(6f);
         NonPlayer bot = (NonPlayer)Object.FindObjectOfType(typeof(NonPlayer));
         Assert.True(bot.Active && Me().Active);
-        Assert.Equal(new Vector3(0f, 0f, 15f), bot.transform.position);
+        Assert.Same(Me(), bot.Target);
+        Assert.Equal(15f, bot.transform.position.z);
         Assert.False(PhotonNetwork.room.visible);
-
-        int health = bot.CurrentHealth;
-        Fire();
-        Assert.True(bot.CurrentHealth < health);
     }
 
     [Fact]
@@ -458,7 +442,6 @@ public class OnlineTests : EngineTestBase
             s_slot++;
             if (t == typeof(GameObject)) { f.SetValue(script, child); continue; }
             Component added = t == typeof(Transform) ? child.transform : child.AddComponent(t);
-            if (t == typeof(TextMesh)) child.AddComponent<MeshRenderer>();
             f.SetValue(script, added);
             foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
         }

@@ -168,21 +168,6 @@ public static class PhotonNetwork
         }
     }
 
-    /// <summary>A clean network for the next test: no rooms, no messages, disconnected.</summary>
-    public static void Reset()
-    {
-        s_rooms.Clear();
-        s_buffered.Clear();
-        s_held.Clear();
-        Sent.Clear();
-        s_room = null;
-        s_messageQueueRunning = true;
-        connectionState = ConnectionState.Disconnected;
-        networkingPeer = new NetworkingPeer();
-        player = new PhotonPlayer { isLocal = true };
-        autoCleanUpPlayerObjects = true;
-    }
-
     static void Broadcast(string message, params object[] args)
     {
         foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.MonoBehaviour)))
