@@ -96,6 +96,36 @@ public abstract class EngineTestBase : IDisposable
         return button;
     }
 
+    /// <summary>A character as its prefab holds it: one part per Current* slot, each a quad, empty until equipped.</summary>
+    protected static T Dressed<T>(string name, Vector3 at) where T : Character
+    {
+        T c = new GameObject(name).AddComponent<T>();
+        c.transform.position = at;
+        c.gameObject.AddComponent<MeshRenderer>();
+        c.CurrentWeapon = Part<Weapon>(c, "Weapon");
+        c.CurrentBodyArmour = Part<Armour>(c, "Body");
+        c.CurrentLegsArmour = Part<Armour>(c, "Legs");
+        c.CurrentHelmet = Part<Armour>(c, "Hat");
+        c.CurrentSecondary = Part<Secondary>(c, "Secondary");
+        c.CurrentSupport = Part<Support>(c, "Support");
+        c.CurrentFace = Part<Accessory>(c, "Face");
+        c.CurrentHair = Part<Accessory>(c, "Hair");
+        c.CurrentFacialhair = Part<Accessory>(c, "Facial Hair");
+        c.CurrentSkin = Part<Accessory>(c, "Skin");
+        c.CurrentTatoo = Part<Accessory>(c, "Tatoo");
+        return c;
+    }
+
+    static T Part<T>(Component owner, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = owner.transform;
+        go.transform.localPosition = Vector3.zero;
+        go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<T>();
+    }
+
     protected static Vector2 ScreenOf(Component c)
     {
         Vector3 s = Camera.main.WorldToScreenPoint(c.transform.position);

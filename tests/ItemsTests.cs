@@ -263,34 +263,6 @@ public class ItemsTests : EngineTestBase
         Engine.Run(1f);
     }
 
-    /// <summary>A character as its prefab holds it: one child per Current* slot, empty until equipped.</summary>
-    static T Dressed<T>(string name, Vector3 at) where T : Character
-    {
-        T c = new GameObject(name).AddComponent<T>();
-        c.transform.position = at;
-        c.gameObject.AddComponent<MeshRenderer>();
-        c.CurrentWeapon = Part<Weapon>(c, "Weapon");
-        c.CurrentBodyArmour = Part<Armour>(c, "Body");
-        c.CurrentLegsArmour = Part<Armour>(c, "Legs");
-        c.CurrentHelmet = Part<Armour>(c, "Hat");
-        c.CurrentSecondary = Part<Secondary>(c, "Secondary");
-        c.CurrentSupport = Part<Support>(c, "Support");
-        c.CurrentFace = Part<Accessory>(c, "Face");
-        c.CurrentHair = Part<Accessory>(c, "Hair");
-        c.CurrentFacialhair = Part<Accessory>(c, "Facial Hair");
-        c.CurrentSkin = Part<Accessory>(c, "Skin");
-        c.CurrentTatoo = Part<Accessory>(c, "Tatoo");
-        return c;
-    }
-
-    static T Part<T>(Component owner, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = owner.transform;
-        go.transform.localPosition = Vector3.zero;
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<T>();
-    }
 
     /// <summary>
     /// The screen's objects as its prefab lays them out: tabs on the left, the item list at inPos,

@@ -468,11 +468,11 @@ public class ServicesTests : EngineTestBase
         typeof(UniversalGUI).GetMethod("WriteDefaultItemXML", Hidden).Invoke(null, new object[] { DataBase.CreateFolder("Data") + "/Items.xml" });
         HCMap.s_factionsNamesList = new List<string>();
         MainCamera();
-        Player player = Dressed<Player>("Player");
+        Player player = Dressed<Player>("Player", Vector3.zero);
         ItemSelector.GetItem(0, 1, player.CurrentWeapon, player);
         TBMaticTM tm = new GameObject("TBMaticTM").AddComponent<TBMaticTM>();
         tm.m_textureBlenderMaticTM_Camera = new GameObject("TBMaticTM_Camera").AddComponent<Camera>();
-        tm.m_charPlaceholder = Dressed<Player>("TBMaticTM_Placeholder");
+        tm.m_charPlaceholder = Dressed<Player>("TBMaticTM_Placeholder", Vector3.zero);
         tm.m_animCharPlacerholder = new Character[0];
         Engine.Run(0.1f);
 
@@ -586,33 +586,6 @@ public class ServicesTests : EngineTestBase
         return sprite;
     }
 
-    /// <summary>A character as its prefab holds it: one part per Current* slot, each a textured quad.</summary>
-    static T Dressed<T>(string name) where T : Character
-    {
-        T c = new GameObject(name).AddComponent<T>();
-        c.gameObject.AddComponent<MeshRenderer>();
-        c.CurrentWeapon = Part<Weapon>(c, "Weapon");
-        c.CurrentBodyArmour = Part<Armour>(c, "Body");
-        c.CurrentLegsArmour = Part<Armour>(c, "Legs");
-        c.CurrentHelmet = Part<Armour>(c, "Hat");
-        c.CurrentSecondary = Part<Secondary>(c, "Secondary");
-        c.CurrentSupport = Part<Support>(c, "Support");
-        c.CurrentFace = Part<Accessory>(c, "Face");
-        c.CurrentHair = Part<Accessory>(c, "Hair");
-        c.CurrentFacialhair = Part<Accessory>(c, "Facial Hair");
-        c.CurrentSkin = Part<Accessory>(c, "Skin");
-        c.CurrentTatoo = Part<Accessory>(c, "Tatoo");
-        return c;
-    }
-
-    static T Part<T>(Component owner, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = owner.transform;
-        go.AddComponent<MeshFilter>();
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<T>();
-    }
 
     // ---- the test's own data ----
 
