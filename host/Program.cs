@@ -179,6 +179,7 @@ public static class Program
             camera.tag = "MainCamera";
             Camera c = camera.AddComponent<Camera>();
             c.orthographic = true;
+            c.orthographicSize = 16f;
             camera.AddComponent<AudioListener>();
             camera.transform.position = new Vector3(0f, 0f, -10f);
             return camera;
@@ -305,14 +306,17 @@ public static class Program
         return null;
     }
 
-    /// <summary>A grid of places in the main camera's view, 0.6 apart, so no two colliders overlap.</summary>
+    /// <summary>
+    /// A grid of places in the main camera's view, 2 apart: far enough that no two colliders
+    /// overlap, even when a script scales a phone-size button up threefold.
+    /// </summary>
     static Vector3 NextSlot()
     {
-        int columns = 28;
+        int columns = 27;
         int i = s_slot++;
-        float x = -8.1f + (i % columns) * 0.6f;
-        float y = 4.5f - (i / columns % 16) * 0.6f;
-        float z = (i / (columns * 16)) * 2f;
+        float x = -26f + (i % columns) * 2f;
+        float y = 14f - (i / columns % 15) * 2f;
+        float z = (i / (columns * 15)) * 2f;
         return new Vector3(x, y, z);
     }
 }

@@ -112,7 +112,7 @@ public class HCMain : HUDController
     /// </summary>
     private IEnumerator FadeTapToContinue()
     {
-        StartCoroutine(Fade(TapToContinue_Button.transform, m_FadingType.OUT, time: 1, speed: 1));
+        StartCoroutine(Fade(TapToContinue_Button.transform, m_FadingType.OUT, loop: -1, time: 1, speed: 1));
         // Keeps this coroutine alive until a tap clears the flag, which also lets SetActive start
         // the fades again afterwards.
         while (m_fadingTapToContinue)
