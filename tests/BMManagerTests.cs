@@ -36,8 +36,8 @@ public class BMManagerTests : EngineTestBase
 
         Tap(main.TapToContinue_Button, 1f);
 
-        // HCMain.LaunchTapToContinue hid the tap button and moved New Game down to the centre line.
-        Assert.False(main.TapToContinue_Button.m_active);
+        // HCMain.LaunchTapToContinue moved the tap button off screen and New Game to the centre line.
+        Assert.Equal(-30f, main.TapToContinue_Button.transform.position.x, 1);
         Assert.InRange(main.NewGame_Button.transform.position.y, -0.1f, 0.1f);
     }
 

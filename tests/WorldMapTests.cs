@@ -399,7 +399,7 @@ public class WorldMapTests : EngineTestBase
 
         Vector3 newGame = main.NewGame_Button.transform.position;
         Tap(main.TapToContinue_Button, 5f);
-        Assert.False(main.TapToContinue_Button.m_active);
+        Assert.Equal(-30f, main.TapToContinue_Button.transform.position.x, 1);
         Assert.NotEqual(newGame, main.NewGame_Button.transform.position);
         Assert.True(Shows(LangText.GetText("SHOP_WELCOME_MAIN")));
         Click(LangText.GetText("OK"));
