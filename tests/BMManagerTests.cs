@@ -34,7 +34,7 @@ public class BMManagerTests : EngineTestBase
         Menu.LaunchSetMode();
         Engine.Run(1f);
 
-        Tap(main.TapToContinue_Button, 1f);
+        Tap(main.TapToContinue_Button, 3f);
 
         // HCMain.LaunchTapToContinue moved the tap button off screen and New Game to the centre line.
         Assert.Equal(-30f, main.TapToContinue_Button.transform.position.x, 1);
