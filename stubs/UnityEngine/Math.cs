@@ -1,6 +1,6 @@
 // Stand-in for the Unity 4.x engine's math types (UnityEngine.Vector2/3/4, Quaternion, Color,
 // Rect, Bounds, Ray, Mathf, Random). Real math, as the engine does it; only the members the
-// game's scripts call (and the few the engine stand-in needs to serve them).
+// game's scripts call, and the few the engine stand-in itself needs to serve them.
 using System;
 using System.Globalization;
 
@@ -20,9 +20,7 @@ namespace UnityEngine
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
         public static Vector2 one { get { return new Vector2(1f, 1f); } }
 
-        public float magnitude { get { return MathF.Sqrt(x * x + y * y); } }
-        public float sqrMagnitude { get { return x * x + y * y; } }
-
+        // t is clamped to [0, 1].
         public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
         {
             t = Mathf.Clamp01(t);
@@ -31,35 +29,19 @@ namespace UnityEngine
 
         public static float Distance(Vector2 a, Vector2 b)
         {
-            return (a - b).magnitude;
+            float dx = a.x - b.x, dy = a.y - b.y;
+            return MathF.Sqrt(dx * dx + dy * dy);
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-
-        // Equal when closer than 1e-5, as the engine compares vectors.
-        public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
-        public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
-        public override bool Equals(object other)
-        {
-            if (!(other is Vector2)) return false;
-            Vector2 v = (Vector2)other;
-            return x.Equals(v.x) && y.Equals(v.y);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2);
-        }
-
+        // As the engine prints it, e.g. "(1.0, 2.5)".
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
@@ -106,6 +88,7 @@ namespace UnityEngine
             }
         }
 
+        // t is clamped to [0, 1].
         public static Vector3 Lerp(Vector3 from, Vector3 to, float t)
         {
             t = Mathf.Clamp01(t);
@@ -117,20 +100,20 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        public static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z;
-        }
-
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
+        public static float Dot(Vector3 a, Vector3 b)
+        {
+            return a.x * b.x + a.y * b.y + a.z * b.z;
+        }
+
         // Angle in degrees between the two directions, 0 to 180.
         public static float Angle(Vector3 from, Vector3 to)
         {
-            return MathF.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
+            return MathF.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * (180f / MathF.PI);
         }
 
         // Mirrors the direction off the plane with the given (unit) normal.
@@ -161,11 +144,6 @@ namespace UnityEngine
         {
             return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-        }
     }
 
     public struct Vector4
@@ -185,8 +163,7 @@ namespace UnityEngine
 
         public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 
-        public float magnitude { get { return MathF.Sqrt(x * x + y * y + z * z + w * w); } }
-
+        // t is clamped to [0, 1].
         public static Vector4 Lerp(Vector4 from, Vector4 to, float t)
         {
             t = Mathf.Clamp01(t);
@@ -196,26 +173,8 @@ namespace UnityEngine
 
         public static float Distance(Vector4 a, Vector4 b)
         {
-            return (a - b).magnitude;
-        }
-
-        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
-
-        public override bool Equals(object other)
-        {
-            if (!(other is Vector4)) return false;
-            Vector4 v = (Vector4)other;
-            return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+            float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z, dw = a.w - b.w;
+            return MathF.Sqrt(dx * dx + dy * dy + dz * dz + dw * dw);
         }
     }
 
@@ -246,15 +205,10 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(half));
         }
 
-        // Degrees; applied about z first, then x, then y (the engine's order).
+        // Degrees; turns about z first, then x, then y (the engine's order).
         public static Quaternion Euler(float x, float y, float z)
         {
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return Euler(euler.x, euler.y, euler.z);
         }
 
         public static Quaternion LookRotation(Vector3 forward)
@@ -270,90 +224,40 @@ namespace UnityEngine
             Vector3 r = Vector3.Cross(upwards, f).normalized;
             if (r.sqrMagnitude < 1E-10f)
             {
-                // Forward is parallel to up: any right angle to it will do.
+                // Forward lies along up: any right angle to it will do.
                 r = Vector3.Cross(MathF.Abs(f.x) < 0.9f ? Vector3.right : Vector3.forward, f).normalized;
-                r = Vector3.Cross(f, r).normalized;
-                r = Vector3.Cross(r, f).normalized;
             }
             Vector3 u = Vector3.Cross(f, r);
             return FromAxes(r, u, f);
         }
 
-        // Rotation whose matrix has the given columns.
+        // The rotation whose matrix has these three unit columns.
         private static Quaternion FromAxes(Vector3 c0, Vector3 c1, Vector3 c2)
         {
             float m00 = c0.x, m01 = c1.x, m02 = c2.x;
             float m10 = c0.y, m11 = c1.y, m12 = c2.y;
             float m20 = c0.z, m21 = c1.z, m22 = c2.z;
             float trace = m00 + m11 + m22;
-            Quaternion q;
             if (trace > 0f)
             {
                 float s = MathF.Sqrt(trace + 1f) * 2f;
-                q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+                return new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
             }
-            else if (m00 > m11 && m00 > m22)
+            if (m00 > m11 && m00 > m22)
             {
                 float s = MathF.Sqrt(1f + m00 - m11 - m22) * 2f;
-                q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+                return new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
             }
-            else if (m11 > m22)
+            if (m11 > m22)
             {
                 float s = MathF.Sqrt(1f + m11 - m00 - m22) * 2f;
-                q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+                return new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
             }
-            else
-            {
-                float s = MathF.Sqrt(1f + m22 - m00 - m11) * 2f;
-                q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-            }
-            return q;
+            float s2 = MathF.Sqrt(1f + m22 - m00 - m11) * 2f;
+            return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, 0.25f * s2, (m10 - m01) / s2);
         }
 
-        // Degrees, each in [0, 360), undoing Euler.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float m01 = 2f * (x * y - w * z);
-                float m02 = 2f * (x * z + w * y);
-                float m00 = 1f - 2f * (y * y + z * z);
-                float m10 = 2f * (x * y + w * z);
-                float m11 = 1f - 2f * (x * x + z * z);
-                float m12 = 2f * (y * z - w * x);
-                float m20 = 2f * (x * z - w * y);
-                float m22 = 1f - 2f * (x * x + y * y);
-                float sinX = Mathf.Clamp(-m12, -1f, 1f);
-                float ex, ey, ez;
-                if (MathF.Abs(sinX) < 0.99999f)
-                {
-                    ex = MathF.Asin(sinX);
-                    ey = MathF.Atan2(m02, m22);
-                    ez = MathF.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Looking straight up or down: the y and z turns are one; z is taken as 0.
-                    ex = sinX > 0f ? MathF.PI * 0.5f : -MathF.PI * 0.5f;
-                    ey = MathF.Atan2(-m20, m00);
-                    ez = 0f;
-                }
-                return new Vector3(WrapDegrees(ex * Mathf.Rad2Deg), WrapDegrees(ey * Mathf.Rad2Deg), WrapDegrees(ez * Mathf.Rad2Deg));
-            }
-            set
-            {
-                this = Euler(value);
-            }
-        }
-
-        private static float WrapDegrees(float angle)
-        {
-            angle %= 360f;
-            if (angle < 0f) angle += 360f;
-            if (angle >= 360f) angle -= 360f;
-            return angle;
-        }
-
+        // a * b turns by b first, then by a.
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -374,23 +278,6 @@ namespace UnityEngine
                 v.y + q.w * ty + (q.z * tx - q.x * tz),
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
-
-        public override bool Equals(object other)
-        {
-            if (!(other is Quaternion)) return false;
-            Quaternion q = (Quaternion)other;
-            return x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
-        }
     }
 
     public struct Color
@@ -408,6 +295,7 @@ namespace UnityEngine
             this.a = a;
         }
 
+        // Opaque.
         public Color(float r, float g, float b)
         {
             this.r = r;
@@ -426,35 +314,17 @@ namespace UnityEngine
         public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
+        // t is clamped to [0, 1].
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            return lhs.r == rhs.r && lhs.g == rhs.g && lhs.b == rhs.b && lhs.a == rhs.a;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
-
-        public override bool Equals(object other)
-        {
-            if (!(other is Color)) return false;
-            Color c = (Color)other;
-            return r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a);
-        }
-
-        // Hashed as the four channels together, as a Vector4 of them would be.
+        // The four channels hashed together, so equal colours give equal codes.
         public override int GetHashCode()
         {
-            return new Vector4(r, g, b, a).GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+            return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
         }
     }
 
@@ -478,41 +348,26 @@ namespace UnityEngine
             return new Rect(left, top, right - left, bottom - top);
         }
 
-        public float xMin { get { return x; } }
-        public float yMin { get { return y; } }
-        public float xMax { get { return x + width; } }
-        public float yMax { get { return y + height; } }
-
         // The min edges are inside, the max edges are not.
         public bool Contains(Vector2 point)
         {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+            return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
         }
     }
 
     public struct Bounds
     {
         private Vector3 m_center;
-        private Vector3 m_extents;
+        private Vector3 m_size;
 
         public Bounds(Vector3 center, Vector3 size)
         {
             m_center = center;
-            m_extents = size * 0.5f;
+            m_size = size;
         }
 
-        public Vector3 center { get { return m_center; } set { m_center = value; } }
-        public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
+        public Vector3 center { get { return m_center; } }
+        public Vector3 size { get { return m_size; } }
     }
 
     public struct Ray
@@ -527,28 +382,22 @@ namespace UnityEngine
             m_direction = direction.normalized;
         }
 
-        public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
-        public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return m_origin + m_direction * distance;
-        }
+        public Vector3 origin { get { return m_origin; } }
+        public Vector3 direction { get { return m_direction; } }
     }
 
     public static class Mathf
     {
-        public const float Deg2Rad = MathF.PI / 180f;
-        public const float Rad2Deg = 180f / MathF.PI;
         public const float PI = MathF.PI;
-        public static int Max(int a, int b) { return a > b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
+        public const float Deg2Rad = MathF.PI / 180f;
 
         public static float Sin(float f) { return MathF.Sin(f); }
         public static float Cos(float f) { return MathF.Cos(f); }
         public static float Sqrt(float f) { return MathF.Sqrt(f); }
         public static float Abs(float f) { return MathF.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
+
+        public static int Max(int a, int b) { return a > b ? a : b; }
+        public static int Min(int a, int b) { return a < b ? a : b; }
 
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
@@ -586,6 +435,7 @@ namespace UnityEngine
         private static System.Random s_random;
         private static int s_seed;
 
+        // Seeded from the clock at start, as the engine does.
         static Random()
         {
             s_seed = Environment.TickCount;
@@ -604,7 +454,6 @@ namespace UnityEngine
             }
         }
 
-        // The state moves on after every number drawn.
         private static void Advance()
         {
             s_seed = s_random.Next(int.MinValue, int.MaxValue);
