@@ -1,5 +1,6 @@
 // The start: does the engine's part and no more. It hands the engine stand-in the scene table
-// (each scene's root scripts), fills each scene script's unset public references the way a scene
+// (each scene's root scripts, with the single helpers the scripts look up as the scene's first
+// instance: Loading, TBMaticTM, ParticleTextManager), fills each scene script's unset public references the way a scene
 // would, runs the frame loop and takes the device's input from standard input:
 //   tap NAME | click X Y | type TEXT | wait SECONDS | show | quit
 // Unless GAME_HOST_MAP is already set, it starts the platform server stand-in on 127.0.0.1.
@@ -17,9 +18,9 @@ public static class Program
     {
         { "Brand", new[] { typeof(Platform), typeof(Brand) } },
         { "MainMenu", new[] { typeof(Menu) } },
-        { "WorldMap", new[] { typeof(HCManager) } },
-        { "Battle", new[] { typeof(DuelManager) } },
-        { "Online", new[] { typeof(OnlineManager), typeof(Online) } },
+        { "WorldMap", new[] { typeof(HCManager), typeof(Loading), typeof(TBMaticTM) } },
+        { "Battle", new[] { typeof(DuelManager), typeof(Loading), typeof(ParticleTextManager) } },
+        { "Online", new[] { typeof(OnlineManager), typeof(Online), typeof(Loading) } },
     };
 
     static List<GameObject> s_built = new List<GameObject>();
@@ -154,6 +155,11 @@ public static class Program
             }
             Console.WriteLine("  " + g.name + (text != null ? " \"" + text.text + "\"" : "") + where);
         }
+        // What would be heard: every sound source that holds a clip or was turned down, with its volume.
+        foreach (AudioSource a in Engine.LiveObjects().SelectMany(g => g.GetComponents<AudioSource>()).Where(a => a.clip != null || a.volume != 1f))
+        {
+            Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "  audio \"{0}\" volume {1:0.00}{2}{3}", a.clip != null ? a.clip.name : "", a.volume, a.loop ? " loop" : "", a.isPlaying ? " playing" : ""));
+        }
         foreach (GUIRecord rec in GUI.LastFrame)
         {
             Console.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "  gui {0} \"{1}\" ({2:0},{3:0},{4:0},{5:0})", rec.kind, rec.text, rec.rect.x, rec.rect.y, rec.rect.width, rec.rect.height));
@@ -173,6 +179,7 @@ public static class Program
             camera.tag = "MainCamera";
             Camera c = camera.AddComponent<Camera>();
             c.orthographic = true;
+            c.orthographicSize = 16f;
             camera.AddComponent<AudioListener>();
             camera.transform.position = new Vector3(0f, 0f, -10f);
             return camera;
@@ -198,14 +205,11 @@ public static class Program
     static void Fill(Component script, int depth)
     {
         if (!(script is MonoBehaviour) || depth > 3) return;
+        SerializedDefaults(script);
         foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type t = f.FieldType;
-            if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType()))
-            {
-                if (f.GetValue(script) == null) f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
-                continue;
-            }
+            if (AssignedInCode(f)) continue;
             if (!typeof(Object).IsAssignableFrom(t)) continue;
             if (f.GetValue(script) as Object != null) continue;
             object placeholder = Placeholder(t, f.Name);
@@ -227,8 +231,68 @@ public static class Program
             if (t == typeof(GameObject)) { f.SetValue(script, child); continue; }
             Component added = t == typeof(Transform) ? child.transform : child.AddComponent(t);
             f.SetValue(script, added);
-            foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
+            // Screens and managers hold further scene references; a widget's or an actor's
+            // optional links (a chained button, a drag object, equipment) stay empty.
+            if (added is HUDController || added is UniversalManager || added is UniversalGUI)
+            {
+                foreach (Component c in child.GetComponents<Component>()) Fill(c, depth + 1);
+            }
+            else
+            {
+                SerializedDefaults(added);
+            }
+            // A blank button carries one text label, as the scenes' buttons do.
+            ButtonMesh button = added as ButtonMesh;
+            if (button != null)
+            {
+                GameObject label = Engine.BuildPrefab(() => new GameObject(f.Name + "_Label"));
+                label.transform.parent = child.transform;
+                label.transform.localPosition = Vector3.zero;
+                button.m_textMeshArray = new[] { label.AddComponent<TextMesh>() };
+                s_built.Add(label);
+                // A slider carries its knob, as the scenes' sliders do (HCOptions finds it by name).
+                if (f.Name.EndsWith("_Slider"))
+                {
+                    GameObject knob = Engine.BuildPrefab(() => new GameObject("ManagerSlider"));
+                    knob.transform.parent = child.transform;
+                    knob.transform.localPosition = Vector3.zero;
+                    s_built.Add(knob);
+                }
+            }
         }
+    }
+
+    /// <summary>What a scene's serialization gives a script: an empty string and an empty array, never null.</summary>
+    static void SerializedDefaults(Component c)
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (f.GetValue(c) != null) continue;
+            if (t == typeof(string)) f.SetValue(c, "");
+            else if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType())) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+        }
+    }
+
+    /// <summary>A public field the scripts assign themselves (as HUDController.SetUp sets m_player) is no scene reference.</summary>
+    static bool AssignedInCode(FieldInfo field)
+    {
+        foreach (Type type in typeof(HUDController).Assembly.GetTypes())
+        {
+            foreach (MethodBase m in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Cast<MethodBase>()
+                .Concat(type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+            {
+                byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                if (il == null) continue;
+                // stfld (0x7D) followed by the field's metadata token.
+                for (int i = 0; i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x7D || BitConverter.ToInt32(il, i + 1) != field.MetadataToken) continue;
+                    if (m.Module == field.Module) return true;
+                }
+            }
+        }
+        return false;
     }
 
     static object Placeholder(Type t, string name)
@@ -242,14 +306,17 @@ public static class Program
         return null;
     }
 
-    /// <summary>A grid of places in the main camera's view, 0.6 apart, so no two colliders overlap.</summary>
+    /// <summary>
+    /// A grid of places in the main camera's view, 2 apart: far enough that no two colliders
+    /// overlap, even when a script scales a phone-size button up threefold.
+    /// </summary>
     static Vector3 NextSlot()
     {
-        int columns = 28;
+        int columns = 27;
         int i = s_slot++;
-        float x = -8.1f + (i % columns) * 0.6f;
-        float y = 4.5f - (i / columns % 16) * 0.6f;
-        float z = (i / (columns * 16)) * 2f;
+        float x = -26f + (i % columns) * 2f;
+        float y = 14f - (i / columns % 15) * 2f;
+        float z = (i / (columns * 15)) * 2f;
         return new Vector3(x, y, z);
     }
 }

@@ -39,6 +39,7 @@ public class HCManager : UniversalManager
     public HCOnlineCharacter m_HCOnlineCharacter;
     public HCDataFile m_HCDataFile;
     public HCOptions m_HCOptions;
+    public HCControlPanel m_HCControlPanel;
     public Loading loading;
     private bool loaded;
 
@@ -144,18 +145,18 @@ public class HCManager : UniversalManager
                     // unselected look. Only Inventory, Store, Status and Stats have highlighted
                     // buttons.
                     hcm.m_HCHeader.Inventory_Button.SetTextures(hcm.m_HCHeader.Inventory_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.ShowList)
                     {
-                        // Leaving the inventory or store while the character step is shown starts
-                        // TBMaticTM.BlendTextures on the player, at 512 for inventory and with the
-                        // default arguments for store.
+                        // Leaving the inventory or store while an item's details (and its try-on)
+                        // are shown starts TBMaticTM.BlendTextures on the player, at 512 for
+                        // inventory and with the default arguments for store.
                         hcm.StartCoroutine(TBMaticTM.BlendTextures(hcm.m_player, hcm.m_player, true, false, 512));
                     }
                 }
                 if (s_currentMenuMode == HCManager.ModeState.StoreCharacter)
                 {
                     hcm.m_HCHeader.Store_Button.SetTextures(hcm.m_HCHeader.Store_Button.m_textureName.Replace("_ON", string.Empty));
-                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.HideList)
+                    if (hcm.m_HCInventoryCharacter.m_currentStep == HCInventoryCharacter.Step.ShowList)
                     {
                         hcm.StartCoroutine(TBMaticTM.BlendTextures(hcm.m_player, hcm.m_player));
                     }
@@ -260,6 +261,7 @@ public class HCManager : UniversalManager
             // ShowLoadDataFile or SetUp.
             s_currentHC.SetActive(true, true);
             hcm.m_HCHeader.SetModes(s_currentMenuMode);
+            hcm.m_HCControlPanel.SetModes(s_currentMenuMode);
             
             // The info button starts flickering only once, after every other first-run tutorial
             // has been seen. The flag is cleared here so it never repeats.
@@ -488,10 +490,11 @@ public class HCManager : UniversalManager
 
     void BMManager_ReturnButton(ButtonMesh button)
     {
-        // The header sees every button press, null included. The current screen gets only the
-        // non-null ones.
+        // The header and the control panel see every button press, null included. The current
+        // screen, if any, gets only the non-null ones.
         m_HCHeader.SetButtonAction(button);
-        if (button != null)
+        m_HCControlPanel.SetButtonAction(button);
+        if (button != null && s_currentMenuMode != HCManager.ModeState.None)
         {
             m_State[s_currentMenuMode].SetButtonAction(button);
         }

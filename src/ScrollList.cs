@@ -143,8 +143,8 @@ public class ScrollList : ButtonMesh {
     /// <summary>
     /// Shows a new list. The visible slots are copies of parentObject, the list's own slot button,
     /// laid out along the direction from the list centre, with the entry at index centred. A list
-    /// longer than the view gets two hidden slots more, which ScrollThroughList recycles; a shorter
-    /// one gets one slot per entry and does not scroll.
+    /// as long as the view or longer gets one slot per view element, which ScrollThroughList
+    /// recycles; a shorter one gets one slot per entry, in order, and does not scroll.
     /// </summary>
     public void SetUp(List<Hashtable> buttonList, Direction direction = Direction.DEFAULT, Alignment alignment = Alignment.DEFAULT, int index = 0)
     {
@@ -168,11 +168,16 @@ public class ScrollList : ButtonMesh {
         RecalculateCenter();
 
         parentObject.gameObject.SetActive(false);
-        int slots = (buttonList.Count >= m_viewElements) ? m_viewElements + 2 : buttonList.Count;
+        int slots = m_actualViewElements;
+        // A CENTER list shorter than the view is centred on its middle entry.
+        if (slots < m_viewElements && m_currentAlignment == Alignment.CENTER)
+        {
+            m_index = slots / 2;
+        }
         Vector3 step = ((m_currentDirection == Direction.VERTICAL) ? -Vector3.up * m_multiplier : Vector3.right) * m_distanceBetweenObjects;
         for (int i = 0; i < slots; i++)
         {
-            int offset = (slots == buttonList.Count && slots < m_viewElements) ? i - m_index : i - slots / 2;
+            int offset = (slots < m_viewElements && m_currentAlignment != Alignment.CENTER) ? i - m_index : i - slots / 2;
             int entryIndex = ((m_index + offset) % buttonList.Count + buttonList.Count) % buttonList.Count;
             Hashtable entry = buttonList[entryIndex];
 

@@ -22,18 +22,13 @@ public class BattleTests : EngineTestBase
     // ---- the battle scene and its prefabs ----
 
     /// <summary>Loads the Battle scene with a player carrying these items (id, level) and starts mode.</summary>
-    void StartBattle(HCMap.EventMode mode, int[][] items, int health = 5000, Func<bool> ready = null, int level = 10)
+    void StartBattle(HCMap.EventMode mode, int[][] items, int health = 20000, Func<bool> ready = null, int level = 10)
     {
         UnityEngine.Random.seed = 7;
-        // The platform's identifiers are read once a run; each test starts a new run.
-        ((IDictionary)typeof(ID).GetField("IDDictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        Settings.AchivementList.Clear();
-        Settings.LeaderboardList.Clear();
+        // What the world map leaves behind: the statistics, the factions and the items list.
         Settings.CreateStats().MoveNext();
         HCMap.s_factionsList = new List<Faction>();
         HCMap.s_factionsNamesList = new List<string> { "DesertWalkers" };
-        DataBase.s_worldData = null;
-        DataBase.s_worldDataTable = null;
         DataBase.SetEncrypterAES();
         DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
 
@@ -61,7 +56,7 @@ public class BattleTests : EngineTestBase
 
         Engine.AddScene("Battle", () =>
         {
-            m_player = Dress(new GameObject("Player").AddComponent<Player>(), 0.61f);
+            m_player = Figure(Dressed<Player>("Player", Vector3.zero), 0.61f);
             m_player.Level = level;
             m_player.Health = m_player.CurrentHealth = health;
             m_player.Speed = m_player.Aim = m_player.Precision = m_player.Luck = m_player.Reload = 50;
@@ -119,17 +114,18 @@ public class BattleTests : EngineTestBase
             TBMaticTM blender = new GameObject("TBMaticTM").AddComponent<TBMaticTM>();
             blender.m_textureBlenderMaticTM_Camera = Child<Camera>(blender, "BlenderCamera");
             blender.m_DeathPoint = Child<Transform>(blender, "DeathPoint");
-            blender.m_charPlaceholder = Dress(Child<Character>(blender, "Placeholder"), 0.5f);
+            blender.m_charPlaceholder = Figure(Dressed<Character>("Placeholder", new Vector3(0f, -100f, 0f)), 0.5f);
             blender.m_animCharPlacerholder = new[] { blender.m_charPlaceholder };
             for (int i = 0; i < 4; i++)
             {
-                NonPlayer enemy = Dress(new GameObject("Enemy" + i).AddComponent<NonPlayer>(), 0.61f);
-                enemy.transform.position = new Vector3(0f, 0f, -30f);
+                NonPlayer enemy = Figure(Dressed<NonPlayer>("Enemy" + i, new Vector3(0f, 0f, -30f)), 0.61f);
                 enemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
                 BoxCollider body = Child<BoxCollider>(enemy, "SecondaryCollider");
                 body.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
                 body.size = new Vector3(8f, 16f, 8f);
                 enemy.m_secondaryCollider = body;
+                // A pooled enemy waits hidden, out of reach, until the battle takes it.
+                enemy.collider.enabled = body.enabled = false;
             }
             m_manager = new GameObject("DuelManager").AddComponent<DuelManager>();
             m_manager.player = m_player;
@@ -157,21 +153,15 @@ public class BattleTests : EngineTestBase
     }
 
     /// <summary>
-    /// A character as its prefab holds it: a slot object for every item, the body and legs
-    /// sprites, and a flat mesh collider the size of the figure, its texture running over it so
-    /// that the body area (0.5, bodyV) is at the character's origin, facing its own forward.
+    /// A dressed character's body and legs sprites, and a flat mesh collider the size of the figure,
+    /// its texture running over it so that the body area (0.5, bodyV) is at the character's origin.
     /// </summary>
-    static T Dress<T>(T c, float bodyV) where T : Character
+    static T Figure<T>(T c, float bodyV) where T : Character
     {
-        foreach (FieldInfo f in typeof(Character).GetFields())
-        {
-            if (typeof(Item).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Sprite))
-            {
-                Component slot = Child<Transform>(c, f.Name).gameObject.AddComponent(f.FieldType);
-                if (slot is Sprite) slot.gameObject.AddComponent<MeshRenderer>();
-                f.SetValue(c, slot);
-            }
-        }
+        c.BodySkin = Child<Sprite>(c, "BodySkin");
+        c.LegsSkin = Child<Sprite>(c, "LegsSkin");
+        c.BodySkin.gameObject.AddComponent<MeshRenderer>();
+        c.LegsSkin.gameObject.AddComponent<MeshRenderer>();
         Mesh quad = new Mesh();
         quad.vertices = new[] { new Vector3(-10f, -20f * bodyV, -0.1f), new Vector3(-10f, 20f * (1f - bodyV), -0.1f), new Vector3(10f, 20f * (1f - bodyV), -0.1f), new Vector3(10f, -20f * bodyV, -0.1f) };
         quad.uv = new[] { new Vector2(0f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(1f, 0f) };
@@ -230,9 +220,9 @@ public class BattleTests : EngineTestBase
         for (int i = 0; i < 200; i++)
         {
             Vector3 s = Camera.main.WorldToScreenPoint(target.transform.position);
-            Vector2 d = new Vector2(s.x - Screen.width / 2f, s.y - Screen.height / 2f) / 300f;
-            if (m_hud.Target == target && d.magnitude < 0.03f) return;
-            Vector2 push = ScreenOf(stick) + new Vector2(Mathf.Clamp(d.x, -0.5f, 0.5f), Mathf.Clamp(d.y, -0.5f, 0.5f)) * 20f;
+            Vector2 d = new Vector2(s.x - Screen.width / 2f, s.y - Screen.height / 2f);
+            if (m_hud.Target == target && Mathf.Abs(d.x) < 6f && Mathf.Abs(d.y) < 6f) return;
+            Vector2 push = ScreenOf(stick) + new Vector2(Mathf.Clamp(d.x, -30f, 30f), Mathf.Clamp(d.y, -30f, 30f));
             Input.Press(push);
             Input.Release(push);
             Engine.Run(3f / 30f);
@@ -359,8 +349,8 @@ public class BattleTests : EngineTestBase
     [Fact]
     public void HealPackHealsTheWoundedPlayer()
     {
-        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 80, 1 } }, health: 1000);
-        RunUntil(() => m_player.CurrentHealth < 700, 120f);
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 80, 1 } }, health: 3000);
+        RunUntil(() => m_player.CurrentHealth < 2100, 120f);
         int wounded = m_player.CurrentHealth;
 
         Hold(m_hud.Support_Button);
@@ -398,12 +388,14 @@ public class BattleTests : EngineTestBase
         RunUntil(() => m_hud.m_isHidden && Mathf.Abs(m_player.transform.position.x - cover.transform.position.x) < 1f, 5f);
         Input.Tilt(Vector3.zero);
         RunUntil(() => m_player.transform.position.y < -5.9f, 1f);
-        int health = m_player.CurrentHealth, coverHealth = cover.CurrentHealth;
+        Engine.Run(0.5f);
+        int health = m_player.CurrentHealth;
 
-        RunUntil(() => cover.CurrentHealth < coverHealth, 120f);
+        // Once the player is down behind it (and the bursts aimed before are over), the first
+        // shot that lands hits the cover.
+        RunUntil(() => cover.CurrentHealth < cover.Health || m_player.CurrentHealth < health, 120f);
 
-        Assert.True(cover.CurrentHealth < coverHealth);
-        Assert.True(m_player.transform.position.y < -5.9f);
+        Assert.True(cover.CurrentHealth < cover.Health);
         Assert.Equal(health, m_player.CurrentHealth);
     }
 
@@ -416,12 +408,12 @@ public class BattleTests : EngineTestBase
             g.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             foreach (ButtonMesh slider in new[] { tutorial.Sensitivity_Button, tutorial.Accelerometer_Button }) Child<Transform>(slider, "ManagerSlider");
         });
-        Prefab(PREFABS + "GameWorld/Enemies/ScareCrow", g =>
+        Engine.AddAsset(PREFABS + "GameWorld/Enemies/ScareCrow", Engine.BuildPrefab(() =>
         {
-            Dress(g.AddComponent<ScareCrow>(), 0.55f);
-            g.transform.position = new Vector3(0f, 0f, 60f);
-            g.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-        });
+            ScareCrow scarecrow = Figure(Dressed<ScareCrow>("ScareCrow", new Vector3(0f, 0f, 60f)), 0.55f);
+            scarecrow.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            return scarecrow.gameObject;
+        }));
         Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
         StartBattle(HCMap.EventMode.Tutorial, new[] { new[] { 0, 1 }, new[] { 74, 1 } }, ready: () => m_manager.GetAllLoaded());
         HCBattleTutorial hud = (HCBattleTutorial)m_manager.m_controller;

@@ -47,7 +47,11 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static string loadedLevelName { get { return s_loadedLevelName; } }
         public static int loadedLevel { get { return s_loadedLevel; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get { return s_systemLanguage; } }
+        static SystemLanguage s_systemLanguage = SystemLanguage.English;
+
+        /// <summary>The phone's language setting (English unless a test's device is set otherwise).</summary>
+        public static void SetSystemLanguage(SystemLanguage language) { s_systemLanguage = language; }
 
         /// <summary>The setting GAME_DATA_PATH, else a folder under the user's data dir.</summary>
         public static string persistentDataPath
@@ -93,7 +97,10 @@ namespace UnityEngine
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
         static float s_timeScale = 1f;
 
-        public static float deltaTime { get { return s_step * s_timeScale; } }
+        internal static bool s_inFixedStep;
+        internal static float s_fixedPending;
+
+        public static float deltaTime { get { return s_inFixedStep ? fixedDeltaTime : s_step * s_timeScale; } }
         public static float time { get { return s_time; } }
         public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
         public static float timeScale { get { return s_timeScale; } set { s_timeScale = value; } }
@@ -101,7 +108,7 @@ namespace UnityEngine
 
         internal static void Advance() { s_time += deltaTime; }
 
-        internal static void Reset() { s_time = 0f; s_timeScale = 1f; }
+        internal static void Reset() { s_time = 0f; s_timeScale = 1f; fixedDeltaTime = 0.02f; s_fixedPending = 0f; }
     }
 
     public static class Debug
@@ -169,13 +176,17 @@ namespace UnityEngine
         public static void Vibrate() { }
     }
 
-    /// <summary>The phone's keyboard: it stays open until the host or a test types a line.</summary>
+    /// <summary>
+    /// The phone's keyboard: it stays open until the host or a test types a line. As on the phone,
+    /// the typed text shows while the keyboard is still open, and Done closes it on a later frame.
+    /// </summary>
     public class TouchScreenKeyboard
     {
         static readonly Queue<string> s_typed = new Queue<string>();
         static readonly List<TouchScreenKeyboard> s_open = new List<TouchScreenKeyboard>();
         string m_text;
         bool m_active = true;
+        int m_typedFrame = -1;
 
         public string text { get { Poll(); return m_text; } set { m_text = value; } }
         public bool active { get { Poll(); return m_active; } set { m_active = value; } }
@@ -196,10 +207,14 @@ namespace UnityEngine
 
         void Poll()
         {
-            if (!m_active || s_typed.Count == 0 || s_open.Count == 0 || s_open[0] != this) return;
+            if (m_active && m_typedFrame >= 0 && Engine.FrameCount > m_typedFrame)
+            {
+                m_active = false;
+                s_open.Remove(this);
+            }
+            if (!m_active || m_typedFrame >= 0 || s_typed.Count == 0 || s_open.Count == 0 || s_open[0] != this) return;
             m_text = s_typed.Dequeue();
-            m_active = false;
-            s_open.Remove(this);
+            m_typedFrame = Engine.FrameCount;
         }
     }
 }

@@ -118,10 +118,17 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             RunStarts();
-            // One fixed step a frame, then the physics step, as Unity runs them before Update.
-            foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
-            Physics.StepCollisions();
+            // FixedUpdate: once per Time.fixedDeltaTime of game time passed, which Time.deltaTime gives inside.
+            Time.s_fixedPending += Time.deltaTime;
+            Time.s_inFixedStep = true;
+            while (Time.fixedDeltaTime > 0f && Time.s_fixedPending >= Time.fixedDeltaTime)
+            {
+                Time.s_fixedPending -= Time.fixedDeltaTime;
+                foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "FixedUpdate");
+            }
+            Time.s_inFixedStep = false;
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "Update");
+            Physics.StepCollisions();
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_started) Call(mb, "LateUpdate");
             GUI.RunOnGUI(Behaviours().Where(b => b.m_started).ToList());
@@ -254,11 +261,17 @@ namespace UnityEngine
             return found;
         }
 
+        /// <summary>The behaviour whose callback is running: GUI.depth is that behaviour's.</summary>
+        internal static MonoBehaviour Current;
+
         internal static void Call(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, false);
             if (m == null) return;
+            MonoBehaviour caller = Current;
+            Current = mb;
             object result = Invoke(mb, m, null);
+            Current = caller;
             // Start (and other callbacks) may be coroutines, as Unity allows.
             IEnumerator routine = result as IEnumerator;
             if (routine != null) mb.StartCoroutine(routine);
@@ -368,11 +381,10 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(g)) { list.Add(g); continue; }
                 foreach (Component c in g.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
             }
-            // As in Unity, the array is of the type asked for, so callers may cast it (Player[]).
-            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
-            Object[] typed = (Object[])Array.CreateInstance(type, list.Count);
-            list.CopyTo(typed);
-            return typed;
+            // As in Unity, the array's element type is the type asked for, so `as Player[]` works.
+            Array result = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), list.Count);
+            for (int i = 0; i < list.Count; i++) result.SetValue(list[i], i);
+            return (Object[])result;
         }
 
         internal static GameObject FindGameObject(string name)

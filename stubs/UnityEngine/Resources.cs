@@ -86,7 +86,11 @@ namespace UnityEngine
                     return new TextAsset { name = name, m_bytes = bytes, m_text = System.Text.Encoding.UTF8.GetString(bytes) };
                 case ".png":
                 case ".jpg":
-                    return new Texture2D(1, 1) { name = name };
+                    // A PNG keeps its size (the IHDR width and height): the atlas maths divide by it.
+                    byte[] head = new byte[24];
+                    using (FileStream s = File.OpenRead(file)) s.ReadAtLeast(head, head.Length, false);
+                    bool png = head[1] == 'P' && head[2] == 'N' && head[3] == 'G';
+                    return new Texture2D(png ? BigEndian(head, 16) : 1, png ? BigEndian(head, 20) : 1) { name = name };
                 case ".wav":
                 case ".ogg":
                 case ".mp3":
@@ -104,6 +108,8 @@ namespace UnityEngine
             }
             return null;
         }
+
+        static int BigEndian(byte[] b, int at) { return (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3]; }
     }
 
     public class WWW : IDisposable
@@ -119,7 +125,9 @@ namespace UnityEngine
             m_task = Send(url, postData, headers);
         }
 
-        public bool isDone { get { return m_task.IsCompleted; } }
+        // Game time here runs ahead of the clock, so a request is done the frame after it is made: the
+        // coroutine waiting on it waits for the answer, as if the network answered within a frame.
+        public bool isDone { get { Wait(); return m_task.IsCompleted; } }
         public string text { get { Wait(); return m_text; } }
         public string error { get { Wait(); return m_error; } }
         public Dictionary<string, string> responseHeaders { get { Wait(); return m_responseHeaders; } }
