@@ -99,9 +99,15 @@ public abstract class EngineTestBase : IDisposable
     /// <summary>A character as its prefab holds it: one part per Current* slot, each a quad, empty until equipped.</summary>
     protected static T Dressed<T>(string name, Vector3 at) where T : Character
     {
-        T c = new GameObject(name).AddComponent<T>();
-        c.transform.position = at;
-        c.gameObject.AddComponent<MeshRenderer>();
+        GameObject go = new GameObject(name);
+        go.transform.position = at;
+        return Dressed<T>(go);
+    }
+
+    protected static T Dressed<T>(GameObject go) where T : Character
+    {
+        go.AddComponent<MeshRenderer>();
+        T c = go.AddComponent<T>();
         c.CurrentWeapon = Part<Weapon>(c, "Weapon");
         c.CurrentBodyArmour = Part<Armour>(c, "Body");
         c.CurrentLegsArmour = Part<Armour>(c, "Legs");

@@ -246,34 +246,12 @@ public class WorldMapTests : EngineTestBase
         }
     }
 
-    /// <summary>A character as the scene holds it: a renderer and one item slot child for each equipment place.</summary>
+    /// <summary>A character as the scene holds it, its string fields "" as a scene's are.</summary>
     static T Character<T>(GameObject go) where T : Character
     {
-        go.AddComponent<MeshRenderer>();
-        T c = go.AddComponent<T>();
-        // A scene's string fields hold "", not null.
+        T c = Dressed<T>(go);
         c.Name = string.Empty;
-        c.CurrentWeapon = Slot<Weapon>(go, "Weapon");
-        c.CurrentBodyArmour = Slot<Armour>(go, "Body");
-        c.CurrentLegsArmour = Slot<Armour>(go, "Legs");
-        c.CurrentHelmet = Slot<Armour>(go, "Hat");
-        c.CurrentSecondary = Slot<Secondary>(go, "Secondary");
-        c.CurrentSupport = Slot<Support>(go, "Support");
-        c.CurrentFace = Slot<Accessory>(go, "Face");
-        c.CurrentHair = Slot<Accessory>(go, "Hair");
-        c.CurrentFacialhair = Slot<Accessory>(go, "FacialHair");
-        c.CurrentSkin = Slot<Accessory>(go, "Skin");
-        c.CurrentTatoo = Slot<Accessory>(go, "Tatoo");
         return c;
-    }
-
-    static T Slot<T>(GameObject owner, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = owner.transform;
-        go.AddComponent<MeshFilter>();
-        go.AddComponent<MeshRenderer>();
-        return go.AddComponent<T>();
     }
 
     /// <summary>Clicks the OnGUI button with this text once a pop-up lays it out, then lets the pop-up close.</summary>
