@@ -29,9 +29,9 @@ namespace Photon
 
 public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered }
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting, InitializingApplication }
+public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
 
-public enum PeerState { Uninitialized, Connecting, Connected, Joining, Joined, Leaving, Disconnecting, Disconnected }
+public enum PeerState { Uninitialized, Connecting, Connected, Joining, Joined, Disconnecting, Disconnected }
 
 public class NetworkingPeer
 {
@@ -102,7 +102,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return m_writing; } }
-    public bool isReading { get { return !m_writing; } }
     public void SendNext(object obj) { m_data.Enqueue(obj); }
     public object ReceiveNext() { return m_data.Count > 0 ? m_data.Dequeue() : null; }
 }

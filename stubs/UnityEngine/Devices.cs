@@ -13,7 +13,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float depth;
         public int cullingMask = -1;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
@@ -98,7 +97,7 @@ namespace UnityEngine
         static readonly Queue<Step> s_queue = new Queue<Step>();
         static Touch s_touch;
         static bool s_touching;
-        static bool s_down, s_up;
+        static bool s_down;
         static Vector3 s_acceleration;
 
         /// <summary>The device's part: a finger goes down, moves, and lifts, one step a frame.</summary>
@@ -118,21 +117,18 @@ namespace UnityEngine
         /// <summary>The device's part: the phone held at this tilt until the next call.</summary>
         public static void Tilt(Vector3 acceleration) { s_acceleration = acceleration; }
 
-        /// <summary>Whether queued input is still waiting for frames.</summary>
-        public static bool Pending { get { return s_queue.Count > 0; } }
-
         internal static void Reset()
         {
             s_queue.Clear();
             s_touching = false;
-            s_down = s_up = false;
+            s_down = false;
             s_touch = new Touch();
             s_acceleration = Vector3.zero;
         }
 
         internal static void BeginFrame()
         {
-            s_down = s_up = false;
+            s_down = false;
             s_touch.deltaPosition = Vector2.zero;
             if (s_queue.Count == 0)
             {
@@ -151,7 +147,6 @@ namespace UnityEngine
             s_touch.deltaPosition = step.position - s_touch.position;
             s_touch.position = step.position;
             s_touch.phase = step.phase;
-            if (step.phase == TouchPhase.Ended) s_up = true;
         }
 
         internal static void EndFrame()
@@ -173,13 +168,12 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return new Vector3(s_touch.position.x, s_touch.position.y, 0f); } }
         public static bool GetMouseButton(int button) { return button == 0 && s_touching; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
         public static Vector3 acceleration { get { return s_acceleration; } }
         public static float GetAxis(string axisName) { return 0f; }
         public static bool GetKey(string name) { return false; }
     }
 
-    public enum AudioSpeakerMode { Raw = 0, Mono = 1, Stereo = 2 }
+    public enum AudioSpeakerMode { Raw = 0, Stereo = 2 }
 
     public static class AudioSettings
     {
@@ -206,7 +200,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public bool playOnAwake = true;
-        public bool mute;
         public float minDistance = 1f;
 
         /// <summary>A clip plays for its length in game time unless it loops.</summary>
@@ -219,7 +212,6 @@ namespace UnityEngine
         }
 
         public void Stop() { m_playing = false; }
-        public void Pause() { m_playing = false; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }

@@ -11,11 +11,11 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12,
-        mouseDown = 0, mouseUp = 1, mouseDrag = 3, repaint = 7, layout = 8, used = 12
+        MouseDown = 0, MouseUp = 1, MouseDrag = 3, Repaint = 7, Layout = 8, Used = 12,
+        mouseDown = 0, mouseUp = 1, mouseDrag = 3, repaint = 7, layout = 8
     }
 
-    public enum FocusType { Native, Keyboard, Passive }
+    public enum FocusType { Passive }
 
     public class Event
     {
@@ -40,7 +40,6 @@ namespace UnityEngine
     public class GUIStyleState
     {
         public Texture2D background;
-        public Color textColor;
     }
 
     public class RectOffset
@@ -55,21 +54,15 @@ namespace UnityEngine
         public int fontSize;
         public float fixedHeight;
         public float fixedWidth;
-        public bool wordWrap;
         public TextAnchor alignment;
         public GUIStyleState normal = new GUIStyleState();
         public GUIStyleState active = new GUIStyleState();
-        public GUIStyleState hover = new GUIStyleState();
-        public RectOffset padding = new RectOffset();
-        public RectOffset margin = new RectOffset();
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { name = other.name; font = other.font; fontSize = other.fontSize; fixedHeight = other.fixedHeight; fixedWidth = other.fixedWidth; alignment = other.alignment; }
 
         /// <summary>Old Unity turned a style name into the current skin's style.</summary>
         public static implicit operator GUIStyle(string str) { return GUI.skin.FindStyle(str); }
-
-        public static GUIStyle none { get { return new GUIStyle { name = "none" }; } }
 
         public float CalcHeight(GUIContent content, float width) { return fixedHeight > 0f ? fixedHeight : GUILayout.LineHeight; }
     }

@@ -91,8 +91,6 @@ namespace UnityEngine
         internal bool m_awoken;
         internal bool m_started;
 
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) { return Begin(routine, null); }
 
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -150,7 +148,5 @@ namespace UnityEngine
             MethodInfo m = Engine.FindMethod(GetType(), methodName, false);
             if (m != null) Engine.Invoke(this, m, null);
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

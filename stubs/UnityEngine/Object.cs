@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
 
-        public int GetInstanceID() { return m_id; }
-
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         // A component made with new, which no GameObject holds, is null too, as in Unity.
@@ -49,8 +47,6 @@ namespace UnityEngine
         }
 
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -96,9 +92,6 @@ namespace UnityEngine
         public HeaderAttribute(string header) { }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute { }
-
     public class Component : Object
     {
         internal GameObject m_gameObject;
@@ -114,7 +107,6 @@ namespace UnityEngine
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
-        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
         public T GetComponent<T>() where T : class { return m_gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
@@ -186,8 +178,6 @@ namespace UnityEngine
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
-
-        public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy
         {
@@ -385,12 +375,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value.x, value.y, value.z); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return MathHelp.ToEuler(localRotation); }
-            set { localRotation = Quaternion.Euler(value.x, value.y, value.z); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * new Vector3(0f, 0f, 1f); }
@@ -426,8 +410,6 @@ namespace UnityEngine
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
         }
-
-        public void Translate(Vector3 translation) { localPosition = localPosition + localRotation * translation; }
 
         public Transform Find(string name)
         {

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
     public struct LayerMask
     {
@@ -113,7 +113,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         /// <summary>The world box around the mesh's vertices.</summary>
         public override Bounds bounds

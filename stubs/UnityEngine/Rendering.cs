@@ -15,11 +15,11 @@ namespace UnityEngine
     }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum TransparencySortMode { Default, Perspective, Orthographic }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum TextAlignment { Left, Center, Right }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
+    public enum TextAlignment { Left, Center }
+    public enum TextAnchor { UpperLeft }
+    public enum ScaleMode { ScaleToFit }
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
 
     public class Shader : Object
     {
@@ -168,9 +168,6 @@ namespace UnityEngine
             colors = new Color[0];
             triangles = new int[0];
         }
-
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component
@@ -208,10 +205,6 @@ namespace UnityEngine
             set { m_material = value; }
         }
 
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-
-        public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
-
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Bounds bounds
@@ -232,7 +225,6 @@ namespace UnityEngine
     {
         public void SetVertexCount(int count) { }
         public void SetPosition(int index, Vector3 position) { }
-        public void SetWidth(float start, float end) { }
         public void SetColors(Color start, Color end) { }
     }
 
@@ -254,7 +246,6 @@ namespace UnityEngine
         public Font font;
         public float characterSize = 1f;
         public TextAlignment alignment;
-        public TextAnchor anchor;
         public Color color = Color.white;
     }
 
@@ -318,8 +309,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string name) { Play(name); }
-
         public void Stop() { m_playing = null; }
 
         public void Stop(string name) { if (m_playing == name) m_playing = null; }
@@ -334,6 +323,4 @@ namespace UnityEngine
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
-
-    public class GUIText : Behaviour { public string text; }
 }
