@@ -29,9 +29,9 @@ namespace Photon
 
 public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered }
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
+public enum ConnectionState { Disconnected, Connecting, Connected }
 
-public enum PeerState { Uninitialized, Connecting, Connected, Joining, Joined, Disconnecting, Disconnected }
+public enum PeerState { Uninitialized, Connected, Joining, Joined, Disconnected }
 
 public class NetworkingPeer
 {

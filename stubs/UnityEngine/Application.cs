@@ -18,15 +18,15 @@ namespace UnityEngine
         Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, Unknown, Hungarian = Hugarian
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
-    public enum ScreenOrientation { Unknown, LandscapeLeft, LandscapeRight }
+    public enum ScreenOrientation { LandscapeLeft, LandscapeRight }
 
-    public enum FullScreenMovieControlMode { Full, CancelOnInput, Hidden }
+    public enum FullScreenMovieControlMode { Full, CancelOnInput }
 
-    public enum FullScreenMovieScalingMode { None, AspectFit, Fill }
+    public enum FullScreenMovieScalingMode { AspectFit }
 
-    public enum TouchScreenKeyboardType { Default, NamePhonePad }
+    public enum TouchScreenKeyboardType { NamePhonePad }
 
     /// <summary>Old Unity kept this as a plain int constant.</summary>
     public static class SleepTimeout
@@ -190,7 +190,6 @@ namespace UnityEngine
 
         public string text { get { Poll(); return m_text; } set { m_text = value; } }
         public bool active { get { Poll(); return m_active; } set { m_active = value; } }
-        public bool done { get { Poll(); return !m_active; } }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type, bool autocorrection, bool multiline, bool secure, bool alert, string placeholder)
         {

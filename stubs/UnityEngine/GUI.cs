@@ -12,7 +12,7 @@ namespace UnityEngine
     public enum EventType
     {
         MouseDown = 0, MouseUp = 1, MouseDrag = 3, Repaint = 7, Layout = 8, Used = 12,
-        mouseDown = 0, mouseUp = 1, mouseDrag = 3, repaint = 7, layout = 8
+        mouseDown = 0, mouseUp = 1, mouseDrag = 3, repaint = 7
     }
 
     public enum FocusType { Passive }
@@ -34,32 +34,16 @@ namespace UnityEngine
         public Texture image;
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(Texture image) { this.image = image; }
-    }
-
-    public class GUIStyleState
-    {
-        public Texture2D background;
-    }
-
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
     }
 
     public class GUIStyle
     {
         public string name = "";
         public Font font;
-        public int fontSize;
         public float fixedHeight;
         public float fixedWidth;
-        public TextAnchor alignment;
-        public GUIStyleState normal = new GUIStyleState();
-        public GUIStyleState active = new GUIStyleState();
 
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other) { name = other.name; font = other.font; fontSize = other.fontSize; fixedHeight = other.fixedHeight; fixedWidth = other.fixedWidth; alignment = other.alignment; }
 
         /// <summary>Old Unity turned a style name into the current skin's style.</summary>
         public static implicit operator GUIStyle(string str) { return GUI.skin.FindStyle(str); }
@@ -220,10 +204,6 @@ namespace UnityEngine
         }
 
         public static bool Button(Rect position, string text) { return Button(position, (object)text, null); }
-        public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, (object)text, style); }
-        public static bool Button(Rect position, Texture image) { return Button(position, (object)image, null); }
-        public static bool Button(Rect position, Texture image, GUIStyle style) { return Button(position, (object)image, style); }
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Button(position, (object)content, style); }
 
         static bool Button(Rect position, object content, GUIStyle style)
         {
@@ -231,15 +211,11 @@ namespace UnityEngine
             return Clicked(position);
         }
 
-        public static void Label(Rect position, string text) { Record("label", text, position); }
         public static void Label(Rect position, string text, GUIStyle style) { Record("label", text, position); }
         public static void Label(Rect position, Texture image) { Record("label", image, position); }
-        public static void Label(Rect position, Texture image, GUIStyle style) { Record("label", image, position); }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { Record("label", content, position); }
 
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
     }
 
     public static class GUILayoutUtility
@@ -383,8 +359,6 @@ namespace UnityEngine
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
 
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return BeginScrollView(scrollPosition, options); }
-
         public static void EndScrollView() { EndGroup(); }
 
         public static void FlexibleSpace() { }
@@ -398,21 +372,14 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options) { Label((object)text, null, options); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { Label((object)text, style, options); }
         public static void Label(Texture image, params GUILayoutOption[] options) { Label((object)image, null, options); }
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { Label((object)image, style, options); }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { Label((object)content, style, options); }
 
         static void Label(object content, GUIStyle style, GUILayoutOption[] options) { GUI.Record("label", content, Next(options, style)); }
 
-        public static void Box(string text, params GUILayoutOption[] options) { GUI.Record("box", text, Next(options, null)); }
         public static void Box(Texture image, params GUILayoutOption[] options) { GUI.Record("box", image, Next(options, null)); }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Record("box", text, Next(options, style)); }
-        public static void Box(Texture image, GUIStyle style, params GUILayoutOption[] options) { GUI.Record("box", image, Next(options, style)); }
 
         public static bool Button(string text, params GUILayoutOption[] options) { return Button((object)text, null, options); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return Button((object)text, style, options); }
-        public static bool Button(Texture image, params GUILayoutOption[] options) { return Button((object)image, null, options); }
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return Button((object)image, style, options); }
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return Button((object)content, style, options); }
 
         static bool Button(object content, GUIStyle style, GUILayoutOption[] options)
         {

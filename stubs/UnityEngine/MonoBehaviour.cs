@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: MonoBehaviour with its coroutines and Invoke, and the yield
+// Stand-in for the Unity engine: MonoBehaviour with its coroutines, and the yield
 // instructions a coroutine may return (WaitForSeconds, WaitForEndOfFrame, a nested Coroutine,
 // AsyncOperation, WWW).
 using System;
@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         internal bool m_isDone;
         public bool isDone { get { return m_isDone; } }
-        public float progress { get { return m_isDone ? 1f : 0f; } }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -127,26 +126,9 @@ namespace UnityEngine
             foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this && co.m_methodName == methodName) co.m_done = true;
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this && co.m_routine == routine) co.m_done = true;
-        }
-
-        const string InvokeTag = "\0Invoke";
-
         public void StopAllCoroutines()
         {
-            // Invoke is no coroutine in Unity: StopAllCoroutines leaves it alone.
-            foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this && co.m_methodName != InvokeTag) co.m_done = true;
-        }
-
-        public void Invoke(string methodName, float time) { Begin(InvokeLater(methodName, time), InvokeTag); }
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            MethodInfo m = Engine.FindMethod(GetType(), methodName, false);
-            if (m != null) Engine.Invoke(this, m, null);
+            foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this) co.m_done = true;
         }
     }
 }

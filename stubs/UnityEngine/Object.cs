@@ -103,20 +103,13 @@ namespace UnityEngine
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
 
         public T GetComponent<T>() where T : class { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
         public T[] GetComponents<T>() where T : class { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() where T : class { return m_gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() where T : class { return m_gameObject.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
         public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, null, options); }
     }
@@ -174,8 +167,6 @@ namespace UnityEngine
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
 
@@ -249,12 +240,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components) if (!c.m_destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>() where T : class
         {
             List<T> list = new List<T>();
@@ -282,9 +267,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -397,13 +379,7 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
-        public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles.x, eulerAngles.y, eulerAngles.z); }
-
-        public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
-
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-
-        public void LookAt(Transform target) { LookAt(target.position, new Vector3(0f, 1f, 0f)); }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         int m_mask;
-        public int value { get { return m_mask; } set { m_mask = value; } }
         public static implicit operator int(LayerMask mask) { return mask.m_mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_mask = intVal }; }
 
@@ -179,15 +178,12 @@ namespace UnityEngine
         /// <summary>Only a mesh collider gives a texture coordinate; a box gives zero, as in Unity.</summary>
         public Vector2 textureCoord;
         public Collider collider { get { return m_collider; } }
-        public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
     }
 
     public class Collision
     {
         internal Collider m_collider;
-        public Collider collider { get { return m_collider; } }
         public Transform transform { get { return m_collider.transform; } }
-        public GameObject gameObject { get { return m_collider.gameObject; } }
     }
 
     public class Rigidbody : Component
@@ -239,8 +235,6 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity, -5); }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, -5); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
         {

@@ -13,7 +13,7 @@ namespace UnityEngine
         public static Color color;
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Repeat }
     public enum TransparencySortMode { Default, Perspective, Orthographic }
     public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
     public enum TextAlignment { Left, Center }
@@ -31,7 +31,6 @@ namespace UnityEngine
         internal int m_width, m_height;
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public TextureWrapMode wrapMode;
     }
 
     public class Texture2D : Texture
@@ -78,14 +77,6 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
         public void Compress(bool highQuality) { }
-
-        public bool Resize(int width, int height)
-        {
-            m_width = width;
-            m_height = height;
-            m_pixels = new Color[width * height];
-            return true;
-        }
 
         public void Apply() { }
 
@@ -145,35 +136,11 @@ namespace UnityEngine
         public int[] triangles = new int[0];
 
         public int vertexCount { get { return vertices.Length; } }
-
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-                Vector3 min = vertices[0], max = vertices[0];
-                foreach (Vector3 v in vertices)
-                {
-                    min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                    max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-                }
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            uv = new Vector2[0];
-            colors = new Color[0];
-            triangles = new int[0];
-        }
     }
 
     public class MeshFilter : Component
     {
         Mesh m_mesh;
-        public Mesh sharedMesh;
 
         /// <summary>Blank placeholder: a unit quad, as the scenes' plane meshes would give.</summary>
         public Mesh mesh
@@ -206,17 +173,6 @@ namespace UnityEngine
         }
 
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter mf = GetComponent<MeshFilter>();
-                Vector3 s = transform.lossyScale;
-                Vector3 size = mf != null ? mf.mesh.bounds.size : new Vector3(1f, 1f, 1f);
-                return new Bounds(transform.position, new Vector3(size.x * Mathf.Abs(s.x), size.y * Mathf.Abs(s.y), size.z * Mathf.Abs(s.z)));
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -231,12 +187,10 @@ namespace UnityEngine
     public class ParticleEmitter : Component
     {
         public bool emit;
-        public bool enabled = true;
     }
 
     public class Font : Object
     {
-        public Material material = new Material(Shader.Find("Font"));
     }
 
     [RequireComponent(typeof(MeshRenderer))]
@@ -246,34 +200,27 @@ namespace UnityEngine
         public Font font;
         public float characterSize = 1f;
         public TextAlignment alignment;
-        public Color color = Color.white;
     }
 
     public class TextAsset : Object
     {
         internal string m_text;
-        internal byte[] m_bytes;
         internal TextAsset() { }
         /// <summary>A text a scene or a test hands in (a sprite's animation data).</summary>
-        public TextAsset(string text) { m_text = text; m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
+        public TextAsset(string text) { m_text = text; }
         public string text { get { return m_text; } }
-        public byte[] bytes { get { return m_bytes; } }
     }
 
     public class AnimationClip : Object
     {
-        public float length = 1f;
     }
 
     public class AnimationState
     {
         public string name;
         public float speed = 1f;
-        public float time;
         public float length = 1f;
         public WrapMode wrapMode;
-        public bool enabled;
-        public AnimationClip clip;
     }
 
     /// <summary>Animations hold their state; a clip "plays" for its length in game time.</summary>
@@ -282,8 +229,6 @@ namespace UnityEngine
         readonly Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();
         string m_playing;
         float m_endTime;
-        public AnimationClip clip;
-        public WrapMode wrapMode;
 
         public AnimationState this[string name]
         {
@@ -298,8 +243,6 @@ namespace UnityEngine
         public bool isPlaying { get { return m_playing != null && (Time.time < m_endTime || this[m_playing].wrapMode == WrapMode.Loop); } }
 
         public bool IsPlaying(string name) { return isPlaying && m_playing == name; }
-
-        public bool Play() { return Play(clip != null ? clip.name : "default"); }
 
         public bool Play(string name)
         {
@@ -316,8 +259,6 @@ namespace UnityEngine
         public void Rewind(string name) { if (m_playing == name) Play(name); }
 
         public AnimationClip GetClip(string name) { return new AnimationClip { name = name }; }
-
-        public void AddClip(AnimationClip clip, string newName) { this[newName].clip = clip; }
 
         public IEnumerator<AnimationState> GetEnumerator() { return m_states.Values.GetEnumerator(); }
 

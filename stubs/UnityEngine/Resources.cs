@@ -49,8 +49,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 
         public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -83,7 +81,7 @@ namespace UnityEngine
                 case ".json":
                 case ".bytes":
                     byte[] bytes = File.ReadAllBytes(file);
-                    return new TextAsset { name = name, m_bytes = bytes, m_text = System.Text.Encoding.UTF8.GetString(bytes) };
+                    return new TextAsset { name = name, m_text = System.Text.Encoding.UTF8.GetString(bytes) };
                 case ".png":
                 case ".jpg":
                     // A PNG keeps its size (the IHDR width and height): the atlas maths divide by it.
