@@ -33,7 +33,6 @@ public class BattleTests : EngineTestBase
         DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
 
         Prefab(PREFABS + "Trails/Trail", g => g.AddComponent<Trail>());
-        Prefab(PREFABS + "GUI/AchiviementPopUp", g => { g.AddComponent<MeshRenderer>(); g.AddComponent<BoxCollider>(); g.transform.position = new Vector3(0f, 100f, 0f); });
         foreach (string type in new[] { "Desert", "Industrial" })
         {
             Prefab(PREFABS + "BattleScene/Scenario/" + type, g => { });

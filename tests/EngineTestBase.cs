@@ -19,6 +19,8 @@ public abstract class EngineTestBase : IDisposable
 {
     static readonly List<Action> s_freshStatics = SnapshotStatics();
     protected readonly string m_dataPath;
+    /// <summary>The exceptions logged while the test ran; any one left here fails the test.</summary>
+    protected readonly List<string> m_logged = new List<string>();
 
     /// <summary>Notes every static field's first value (a collection's first content) to put back before each test.</summary>
     static List<Action> SnapshotStatics()
@@ -61,11 +63,15 @@ public abstract class EngineTestBase : IDisposable
         foreach (Action restore in s_freshStatics) restore();
         m_dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Application.SetPersistentDataPath(m_dataPath);
+        Application.RegisterLogCallback((condition, stack, type) => { if (type == LogType.Exception) m_logged.Add(condition + "\n" + stack); });
+        Engine.AddAsset("ProjectAssets/Prefabs/GUI/AchiviementPopUp", Banner());
     }
 
     public virtual void Dispose()
     {
         Engine.Reset();
+        Application.RegisterLogCallback(null);
+        Assert.True(m_logged.Count == 0, "Exceptions logged:\n" + string.Join("\n", m_logged));
         try { Directory.Delete(m_dataPath, true); } catch (IOException) { }
     }
 
@@ -143,5 +149,31 @@ public abstract class EngineTestBase : IDisposable
     {
         Input.Tap(ScreenOf(c));
         Engine.Run(seconds);
+    }
+
+    /// <summary>The achievement banner as its prefab holds it, above the view until an achievement shows it.</summary>
+    protected static GameObject Banner()
+    {
+        return Engine.BuildPrefab(() =>
+        {
+            GameObject banner = new GameObject("AchiviementPopUp");
+            banner.transform.position = new Vector3(0f, 100f, 0f);
+            banner.AddComponent<MeshFilter>();
+            banner.AddComponent<MeshRenderer>();
+            banner.AddComponent<BoxCollider>().size = new Vector3(4f, 1f, 0.1f);
+            banner.AddComponent<AtlasLabel>().m_atlasType = AtlasResources.AtlasType.Generic;
+            GameObject icon = new GameObject("Icon");
+            icon.transform.parent = banner.transform;
+            icon.AddComponent<MeshFilter>();
+            icon.AddComponent<MeshRenderer>();
+            icon.AddComponent<AtlasLabel>().m_atlasType = AtlasResources.AtlasType.Achievements;
+            foreach (string name in new[] { "Tittle_Label", "Description_Label" })
+            {
+                GameObject label = new GameObject(name);
+                label.transform.parent = banner.transform;
+                label.AddComponent<TextMesh>();
+            }
+            return banner;
+        });
     }
 }

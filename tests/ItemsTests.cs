@@ -232,7 +232,6 @@ public class ItemsTests : EngineTestBase
         MainCamera();
         new GameObject("Manager").AddComponent<BMManager>();
         new GameObject("AudioManager").AddComponent<AudioManager>();
-        Engine.AddAsset("ProjectAssets/Prefabs/GUI/AchiviementPopUp", Engine.BuildPrefab(() => new GameObject("AchiviementPopUp")));
         new GameObject("Popup").AddComponent<Popup>();
         m_player = Dressed<Player>("Player", new Vector3(0f, 0f, 30f));
         m_player.Level = level;

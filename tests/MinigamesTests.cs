@@ -42,7 +42,6 @@ public class MinigamesTests : EngineTestBase
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Scenario/Desert", Engine.BuildPrefab(() => new GameObject("Desert")));
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Dome", Engine.BuildPrefab(() => new GameObject("Dome", typeof(MeshRenderer))));
         Engine.AddAsset("ProjectAssets/Prefabs/Trails/Trail", Engine.BuildPrefab(() => new GameObject("Trail", typeof(Trail))));
-        Engine.AddAsset("ProjectAssets/Prefabs/GUI/AchiviementPopUp", Engine.BuildPrefab(() => new GameObject("AchiviementPopUp")));
         Engine.AddToScene(Engine.BuildPrefab(() => new GameObject("PopUp", typeof(Popup))));
         Engine.AddToScene(Engine.BuildPrefab(() => Part<Loading>("Loading", null).gameObject));
         Engine.Frame();

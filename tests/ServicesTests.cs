@@ -20,7 +20,6 @@ using Type = AtlasResources.AtlasType;
 /// </summary>
 public class ServicesTests : EngineTestBase
 {
-    const string BannerPath = "ProjectAssets/Prefabs/GUI/AchiviementPopUp";
     const string WeaponAtlasPath = "ProjectAssets/Textures/Characters/Player/Atlas/Base/Editor/Weapon";
     // A blank 32x32 PNG, for a character atlas smaller than the 64x64 GUI atlases.
     const string Png32 = "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAYAAABzenr0AAAAGklEQVR42u3BAQEAAACCIP+vbkhAAQAAAO8GECAAAcm1w7EAAAAASUVORK5CYII=";
@@ -500,34 +499,9 @@ public class ServicesTests : EngineTestBase
         MainCamera();
         new GameObject("Manager").AddComponent<BMManager>();
         new GameObject("AudioManager").AddComponent<AudioManager>();
-        Engine.AddAsset(BannerPath, Banner());
         return new GameObject("PopUp").AddComponent<Popup>();
     }
 
-    /// <summary>The achievement banner as its prefab holds it.</summary>
-    static GameObject Banner()
-    {
-        return Engine.BuildPrefab(() =>
-        {
-            GameObject banner = new GameObject("AchiviementPopUp");
-            banner.AddComponent<MeshFilter>();
-            banner.AddComponent<MeshRenderer>();
-            banner.AddComponent<BoxCollider>().size = new Vector3(4f, 1f, 0.1f);
-            banner.AddComponent<AtlasLabel>().m_atlasType = Type.Generic;
-            GameObject icon = new GameObject("Icon");
-            icon.transform.parent = banner.transform;
-            icon.AddComponent<MeshFilter>();
-            icon.AddComponent<MeshRenderer>();
-            icon.AddComponent<AtlasLabel>().m_atlasType = Type.Achievements;
-            foreach (string name in new[] { "Tittle_Label", "Description_Label" })
-            {
-                GameObject label = new GameObject(name);
-                label.transform.parent = banner.transform;
-                label.AddComponent<TextMesh>();
-            }
-            return banner;
-        });
-    }
 
     /// <summary>The options screen as its prefab lays it out; presses reach it as HCManager hands them on.</summary>
     static HCOptions Options()
