@@ -32,7 +32,6 @@ public static class Program
         {
             return RunPlatformServer(args.Length > 1 ? int.Parse(args[1]) : 0);
         }
-        string firstScene = args.Length > 0 ? args[0] : "Brand";
 
         PlatformStandIn.PlatformServer server = null;
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_HOST_MAP")))
@@ -47,7 +46,7 @@ public static class Program
             Type[] scripts = scene.Value;
             Engine.AddScene(scene.Key, () => BuildScene(scripts));
         }
-        Engine.LoadScene(firstScene);
+        Engine.LoadScene("Brand");
 
         string line;
         while ((line = Console.ReadLine()) != null)

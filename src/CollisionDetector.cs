@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Added to a thrown projectile: keeps the first collision the engine reports, so Secondary can
+/// Added to a thrown projectile: notes the latest collision the engine reports, so Secondary can
 /// tell when the throw has landed and what it hit.
 /// </summary>
 public class CollisionDetector : MonoBehaviour

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The tutorials' highlight: one glowing quad laid just in front of the object it points at, its
-/// brightness pulsing until a call with no target clears it. Only one exists at a time.
+/// The tutorials' highlight: an object with a renderer laid just in front of the object it points
+/// at, its tint's alpha pulsing until a call with no target clears it. Only one exists at a time.
 /// </summary>
 public class FlickeringBright : MonoBehaviour
 {

@@ -1375,11 +1375,11 @@ public class HCInventoryCharacter : HUDController {
 		if(m_equipped){
 			if(m_upgradeable){
 				int itemPrice = (int)ItemSelector.GetItemStats(ID, m_player.Level, m_player)["Value"] - (int)m_itemHolder["Value"];
-				StartCoroutine(Popup.Alert(Popup.AlertType.Upgrade, LangText.GetText("MSG_UPGRADE").Replace("_ITEMNAME_", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE_", itemPrice.ToString()), itemPrice));
+				StartCoroutine(Popup.Alert(Popup.AlertType.Upgrade, LangText.GetText("MSG_UPGRADE").Replace("_ITEMNAME", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE", itemPrice.ToString()), itemPrice));
 			}
 		}else if(m_canSell){
 			// The popup shows the same half-value refund that SellItem pays.
-			StartCoroutine(Popup.Alert(Popup.AlertType.Sell, LangText.GetText("MSG_SELL").Replace("_ITEMNAME_", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE_", ((int)m_itemHolder["Value"]/2).ToString()), 1, LangText.GetText("SELL")));
+			StartCoroutine(Popup.Alert(Popup.AlertType.Sell, LangText.GetText("MSG_SELL").Replace("_ITEMNAME", LangText.GetText("ITEM_NAME_" + ID.ToString())).Replace("_VALUE", ((int)m_itemHolder["Value"]/2).ToString()), 1, LangText.GetText("SELL")));
 		}
 	}
 	

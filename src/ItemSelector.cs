@@ -448,9 +448,7 @@ public class ItemSelector
 	/// the level of their first inventory row and every other ID to StoreInventory at the player's
 	/// level. Each ID joins the unlock list of its unlock level and the ID lists the game-complete
 	/// percentage counts against; an ID whose TextureID names a faction in the scene joins the
-	/// faction rewards, defeated or not, since a won boss duel drops the name from
-	/// HCMap.s_factionsNamesList before this runs. Both callers pass firstLoad false, and a new game
-	/// calls it once its starting items are in the inventory, so neither flag changes the lists.
+	/// faction rewards. The two flags change nothing in the lists.
 	/// </summary>
 	public static IEnumerator GetItemsList (bool firstLoad, bool newGame = false)
 	{
