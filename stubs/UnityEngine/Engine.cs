@@ -515,6 +515,12 @@ namespace UnityEngine
         {
             string name = s_pendingScene;
             s_pendingScene = null;
+            // A kept object (with its children) outlives the load; a kept child leaves the parent
+            // that the load destroys.
+            foreach (GameObject g in s_objects.ToArray())
+            {
+                if (g.m_dontDestroy && g.transform.m_parent != null && !g.transform.root.gameObject.m_dontDestroy) g.transform.parent = null;
+            }
             foreach (GameObject g in s_objects.ToArray())
             {
                 if (g.transform.m_parent == null && !g.m_dontDestroy) DestroyNow(g);

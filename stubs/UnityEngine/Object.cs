@@ -52,8 +52,7 @@ namespace UnityEngine
         {
             if (IsNull(target)) return;
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go == null) { target.m_dontDestroy = true; return; }
-            go.transform.root.gameObject.m_dontDestroy = true;
+            (go ?? target).m_dontDestroy = true;
         }
 
         public static Object[] FindSceneObjectsOfType(Type type) { return Engine.FindOfType(type, false); }
