@@ -228,13 +228,20 @@ public abstract class MapTestBase : EngineTestBase
         Link(territories[3], territories[5]);
         Link(territories[6], territories[7]);
 
-        Engine.AddAsset("ProjectAssets/Prefabs/Map/BossFaction", Engine.BuildPrefab(() =>
+        Engine.AddAsset("ProjectAssets/Prefabs/Map/BossFaction", Boss("BossFaction"));
+        // A saved game's rival bosses, as DataBase.LoadGame instantiates them.
+        Engine.AddAsset("Prefabs/GameComponent/AI", Boss("AI"));
+    }
+
+    static GameObject Boss(string name)
+    {
+        return Engine.BuildPrefab(() =>
         {
-            GameObject boss = new GameObject("BossFaction");
+            GameObject boss = new GameObject(name);
             Character<NonPlayer>(boss);
             boss.AddComponent<AtlasLabel>();
             return boss;
-        }));
+        });
     }
 
     protected static void Link(Territory t, params Territory[] near)
