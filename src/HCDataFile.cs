@@ -202,7 +202,9 @@ public class HCDataFile : HUDController
 	{
 		AudioManager.StopAudioPlay();
 		// The controller must survive the scene change so this coroutine can keep running after
-		// WorldMap loads. It destroys itself once the load is handed off.
+		// WorldMap loads. It destroys itself once the load is handed off. It leaves the manager
+		// first, so the old manager does not survive with it.
+		transform.parent = null;
 		DontDestroyOnLoad(this.gameObject);
 		AsyncOperation async = Application.LoadLevelAsync("WorldMap");
 		yield return async;

@@ -195,7 +195,9 @@ public abstract class MapTestBase : EngineTestBase
         // The panel sits off the right edge, its tab in view.
         m.m_HCControlPanel = Screen<HCControlPanel>(root.transform);
         m.m_HCControlPanel.transform.position = new Vector3(-20f, -1.5f, 0f);
-        m.loading = Screen<Loading>(root.transform);
+        // The loading screen is a scene object of its own, kept across loads (Loading.Start).
+        m.loading = Screen<Loading>(null);
+        m_roots.Add(m.loading.gameObject);
         List(m.m_HCStatsCharacter.Stats_Scroll, "AchiviementOffSlot_Button");
         List(m.m_HCInventoryCharacter.Top_Scroll, "Top_Button");
         List(m.m_HCInventoryCharacter.Item_Scroll, "Item_Button");

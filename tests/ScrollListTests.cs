@@ -17,7 +17,6 @@ public class ScrollListTests : MapTestBase
     static void Saves(params string[] names)
     {
         SaveFileTests.NewRun();
-        DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
         Player player = SaveFileTests.PlayedGame(names[0]);
         for (int id = 1; id <= names.Length; id++)
         {
@@ -39,7 +38,7 @@ public class ScrollListTests : MapTestBase
         list.m_draggable = true;
         list.m_perspective = false;
         list.m_arrows = new ButtonMesh[0];
-        // Its slots are one spacing high.
+        // A copy of the slot keeps the slot's local scale: one spacing high.
         list.parentObject.transform.localScale = Vector3.one;
         HCMain main = menu.m_HCMain;
         Engine.Run(1f);
@@ -72,6 +71,7 @@ public class ScrollListTests : MapTestBase
         Engine.AddScene("WorldMap", () => Scene(WorldMap));
         Tap(centre, 8f);
         Assert.Equal("WorldMap", Application.loadedLevelName);
+        Assert.Null(Object.FindObjectOfType(typeof(Menu)));
         Assert.Equal(HCManager.ModeState.Map, HCManager.s_currentMenuMode);
         Player player = HCManager.GetHCManager().m_player;
         Assert.Equal(new object[] { "Ana", 4, 250 }, new object[] { player.Name, player.Level, player.Money });

@@ -230,4 +230,63 @@ public class WorldMapTests : MapTestBase
         Assert.Empty(Errors("HCHeader.SetButtonAction"));
         Assert.Empty(Errors("BMManager_ReturnButton"));
     }
+
+    [Fact]
+    public void TheGameDataScreenSavesOverwritesLoadsAndDeletesSlotsOfTheWorldFile()
+    {
+        HCManager m = Map();
+        // The autosave made on the way into the first battle (HCMap.LoadBattle).
+        DataBase.SaveGame(0);
+        Engine.AddScene("WorldMap", () => Scene(WorldMap));
+        Func<HCManager, int, ButtonMesh> slot = (manager, id) => manager.m_HCDataFile.DataFile_Scroll.GetVisibleButtons().First(b => b.m_ID == id);
+        // The slot's World line, as the file on disk holds it.
+        Func<int, string> world = id =>
+        {
+            DataBase.s_worldData = null;
+            DataBase.DecryptDataFile(DataBase.WORLD_FILE_NAME);
+            return System.Text.Encoding.UTF8.GetString(DataBase.s_worldData).Split('\n').FirstOrDefault(l => l.StartsWith("<World id=\"" + id + "\""));
+        };
+        Action<HCManager> gameData = manager =>
+        {
+            // A copy of the slot keeps the slot's local scale: one spacing high.
+            manager.m_HCDataFile.DataFile_Scroll.parentObject.transform.localScale = Vector3.one;
+            Tap(manager.m_HCHeader.QuitMenu_Button);
+            Open(manager.m_HCHeader.GameData_Button, HCManager.ModeState.SaveGameData);
+        };
+
+        gameData(m);
+        Assert.Equal(LangText.GetText("EMPTY"), slot(m, 1).m_textMeshArray[0].text);
+        Tap(slot(m, 1));
+        Click(LangText.GetText("OK"));
+        Assert.Contains("name=\"" + m.m_player.Name + "\"", world(1));
+
+        m.m_player.Money = 777;
+        Tap(slot(m, 1));
+        Assert.True(Shows(LangText.GetText("LA_OVERWRITE")));
+        Click(LangText.GetText("YES"));
+        Click(LangText.GetText("OK"));
+        Assert.Contains("money=\"777\"", world(1));
+        Assert.Equal(2, DataBase.CountGames());
+
+        m.m_player.Money = 5;
+        Open(m.m_HCHeader.Load_Button, HCManager.ModeState.LoadGameData);
+        Tap(slot(m, 1));
+        Click(LangText.GetText("YES"));
+        Engine.Run(8f);
+        HCManager loaded = HCManager.GetHCManager();
+        Assert.Equal(HCManager.ModeState.Map, HCManager.s_currentMenuMode);
+        Assert.Equal(1, HCManager.s_gameID);
+        Assert.Equal(777, loaded.m_player.Money);
+
+        // An autosave since, as a purchase or a battle makes it.
+        loaded.m_player.Money = 5;
+        DataBase.SaveGame(0);
+        gameData(loaded);
+        Open(loaded.m_HCHeader.Delete_Button, HCManager.ModeState.DeleteGameData);
+        Tap(slot(loaded, 1));
+        Assert.True(Shows(LangText.GetText("MSG_AREYOUSURE")));
+        Click(LangText.GetText("YES"));
+        Assert.Null(world(1));
+        Assert.Contains("money=\"5\"", world(0));
+    }
 }
