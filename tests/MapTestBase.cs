@@ -195,7 +195,9 @@ public abstract class MapTestBase : EngineTestBase
         // The panel sits off the right edge, its tab in view.
         m.m_HCControlPanel = Screen<HCControlPanel>(root.transform);
         m.m_HCControlPanel.transform.position = new Vector3(-20f, -1.5f, 0f);
-        m.loading = Screen<Loading>(root.transform);
+        // The loading screen is a scene object of its own, kept across loads (Loading.Start).
+        m.loading = Screen<Loading>(null);
+        m_roots.Add(m.loading.gameObject);
         List(m.m_HCStatsCharacter.Stats_Scroll, "AchiviementOffSlot_Button");
         List(m.m_HCInventoryCharacter.Top_Scroll, "Top_Button");
         List(m.m_HCInventoryCharacter.Item_Scroll, "Item_Button");
@@ -228,13 +230,20 @@ public abstract class MapTestBase : EngineTestBase
         Link(territories[3], territories[5]);
         Link(territories[6], territories[7]);
 
-        Engine.AddAsset("ProjectAssets/Prefabs/Map/BossFaction", Engine.BuildPrefab(() =>
+        Engine.AddAsset("ProjectAssets/Prefabs/Map/BossFaction", Boss("BossFaction"));
+        // A saved game's rival bosses, as DataBase.LoadGame instantiates them.
+        Engine.AddAsset("Prefabs/GameComponent/AI", Boss("AI"));
+    }
+
+    static GameObject Boss(string name)
+    {
+        return Engine.BuildPrefab(() =>
         {
-            GameObject boss = new GameObject("BossFaction");
+            GameObject boss = new GameObject(name);
             Character<NonPlayer>(boss);
             boss.AddComponent<AtlasLabel>();
             return boss;
-        }));
+        });
     }
 
     protected static void Link(Territory t, params Territory[] near)
