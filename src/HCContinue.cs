@@ -105,9 +105,7 @@ public class HCContinue : HUDController {
     {
         AudioManager.StopAudioPlay();
         // The object survives the scene load so the coroutine can continue in WorldMap, then
-        // destroys itself after handing the game ID to HCManager. It leaves the menu first, so
-        // the menu does not survive with it.
-        transform.parent = null;
+        // destroys itself after handing the game ID to HCManager.
         DontDestroyOnLoad(gameObject);
         AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/Click") as AudioClip, 0.5f, false, 1f, false, true);
         AsyncOperation async = Application.LoadLevelAsync("WorldMap");

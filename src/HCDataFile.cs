@@ -202,9 +202,7 @@ public class HCDataFile : HUDController
 	{
 		AudioManager.StopAudioPlay();
 		// The controller must survive the scene change so this coroutine can keep running after
-		// WorldMap loads. It destroys itself once the load is handed off. It leaves the manager
-		// first, so the old manager does not survive with it.
-		transform.parent = null;
+		// WorldMap loads. It destroys itself once the load is handed off.
 		DontDestroyOnLoad(this.gameObject);
 		AsyncOperation async = Application.LoadLevelAsync("WorldMap");
 		yield return async;
