@@ -7,11 +7,11 @@ using Mode = HCInventoryCharacter.InventoryMode;
 using Tab = HCInventoryCharacter.ItemMode;
 
 /// <summary>
-/// The store and inventory screen with a player and the shipped catalogue. Taps go through BMManager
-/// to HCInventoryCharacter.SetButtonAction, as HCManager hands them on; popup buttons are clicked
-/// where the popup lays them out.
+/// The store and inventory screen in the world map's HCManager, with the player of a new game and
+/// the shipped catalogue. Taps go through BMManager to HCManager, which hands them to the header
+/// and the open screen; popup buttons are clicked where the popup lays them out.
 /// </summary>
-public class ItemsTests : EngineTestBase
+public class ItemsTests : MapTestBase
 {
     // The starting kit as character creation leaves it: weapon, body, legs, support, secondary,
     // face, hair and skin, all worn.
@@ -19,36 +19,11 @@ public class ItemsTests : EngineTestBase
         new[] { 74, 1, 1 }, new[] { 53, 1, 1 }, new[] { 37, 1, 1 }, new[] { 67, 1, 1 } };
 
     HCInventoryCharacter m_screen;
+    HCHeader m_header;
     Player m_player;
 
-    public ItemsTests()
+    public ItemsTests(Xunit.Abstractions.ITestOutputHelper output) : base(output)
     {
-        TextBox.waiting = false;
-        TextBox.createBox = false;
-        BMManager.s_active = true;
-        Settings.ShowPremiumShoppingTutorial = false;
-        Settings.s_diamonds = 0;
-        HCMap.s_factionsNamesList = new List<string>();
-        HCMap.s_factionsList = new List<Faction>();
-        LangText.SetUp();
-        LangText.LoadLanguage(SystemLanguage.English);
-        DataBase.SetEncrypterAES();
-        // Data/Items.xml from the bundled catalogue, as when no list was downloaded.
-        typeof(UniversalGUI).GetMethod("WriteDefaultItemXML", BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new object[] { DataBase.CreateFolder("Data") + "/Items.xml" });
-        ItemSelector.LoadOfferItems();
-        BMManager.ReturnButton += Route;
-    }
-
-    public override void Dispose()
-    {
-        BMManager.ReturnButton -= Route;
-        base.Dispose();
-    }
-
-    void Route(ButtonMesh button)
-    {
-        if (button != null) m_screen.SetButtonAction(button);
     }
 
     [Fact]
@@ -62,7 +37,8 @@ public class ItemsTests : EngineTestBase
         Tap(TabOf(Tab.Secondary));
         Assert.Equal(new[] { 78, 75, 76, 77 }, Listed());
 
-        m_screen.SetUp(Mode.Store);
+        Open(Mode.Inventory);
+        Open(Mode.Store);
         Assert.Equal(11, m_screen.m_itemModeHashtable.Count);
     }
 
@@ -215,62 +191,53 @@ public class ItemsTests : EngineTestBase
     public void FactionRewardsStayListedAfterTheBossDuelDropsTheFactionName()
     {
         Scene(3, 0, Kit);
-        new GameObject("BlackWidows").AddComponent<Faction>().Name = "BlackWidows";
-        HCMap.s_factionsNamesList = new List<string> { "Player_Faction" };
+        // As HCManager.LoadFactions does after the Black Widows' boss duel is won.
+        HCMap.s_factionsNamesList.Remove("BlackWidows");
 
         m_screen.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
         Engine.Run(0.2f);
 
-        Assert.Equal(new[] { 8, 64 }, ItemSelector.UnlockItemsFactions);
+        Assert.Equal(new[] { 7, 8, 9, 10, 11, 63, 64, 65, 66 }, ItemSelector.UnlockItemsFactions);
     }
 
     // ---- the scene ----
 
-    /// <summary>The player with its slots and inventory, the screen, header, popup and TBMaticTM, lists loaded as a map load leaves them.</summary>
+    /// <summary>The map of a new game holding the screen, its player at this level with this money and inventory, gear and lists reloaded as a map load does.</summary>
     void Scene(int level, int money, int[][] inventory, bool loaded = true)
     {
-        MainCamera();
-        new GameObject("Manager").AddComponent<BMManager>();
-        new GameObject("AudioManager").AddComponent<AudioManager>();
-        new GameObject("Popup").AddComponent<Popup>();
-        m_player = Dressed<Player>("Player", new Vector3(0f, 0f, 30f));
+        HCManager m = Map(map =>
+        {
+            // The scene holds the screen as its prefab lays it out, not the map builder's plain one.
+            map.m_HCInventoryCharacter.transform.parent = null;
+            map.m_HCInventoryCharacter = InventoryScreen(map.transform);
+        });
+        m_screen = m.m_HCInventoryCharacter;
+        m_header = m.m_HCHeader;
+        m_player = m.m_player;
         m_player.Level = level;
         m_player.Money = money;
+        m_player.Inventory.Clear();
         m_player.Inventory.AddRange(inventory.Select(r => (int[])r.Clone()));
-
-        TBMaticTM tm = new GameObject("TBMaticTM").AddComponent<TBMaticTM>();
-        tm.m_textureBlenderMaticTM_Camera = new GameObject("TBMaticTM_Camera").AddComponent<Camera>();
-        tm.m_charPlaceholder = Dressed<Player>("TBMaticTM_Placeholder", new Vector3(0f, 0f, 40f));
-        tm.m_animCharPlacerholder = new Character[0];
-
-        // Only the header's money label and helmet and wear toggles are used here; its own start
-        // belongs to the map screen.
-        HCHeader header = new GameObject("HCHeader").AddComponent<HCHeader>();
-        header.enabled = false;
-        header.m_player = m_player;
-        header.PlayerCurrentMoney = new GameObject("PlayerCurrentMoney").AddComponent<TextMesh>();
-        header.Helmet_Button = Button("Helmet_Button", new Vector3(0f, 0f, 50f));
-        header.Wear_Button = Button("Wear_Button", new Vector3(1f, 0f, 50f));
-
-        m_screen = Screen();
-        m_screen.StartCoroutine(Settings.CreateStats());
-        // The sound pool grows a channel a frame.
-        Engine.Run(0.3f);
-        if (!loaded) return;
-        m_screen.StartCoroutine(ItemSelector.LoadPlayerEquip(m_player));
-        m_screen.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
+        if (!loaded)
+        {
+            ItemSelector.UnlockItems.Clear();
+            return;
+        }
+        // As HCManager.LoadFactions does.
+        m.StartCoroutine(ItemSelector.LoadPlayerEquip(m_player));
+        m.StartCoroutine(HCInventoryCharacter.LoadStoreList(true));
         Engine.Run(1f);
     }
-
 
     /// <summary>
     /// The screen's objects as its prefab lays them out: tabs on the left, the item list at inPos,
     /// the detail panel off to the side with its stat slots, and the three action buttons.
     /// </summary>
-    static HCInventoryCharacter Screen()
+    static HCInventoryCharacter InventoryScreen(Transform parent)
     {
         HCInventoryCharacter s = new GameObject("HCInventoryCharacter").AddComponent<HCInventoryCharacter>();
         Transform t = s.transform;
+        t.parent = parent;
         s.inPos = Node("inPos", t, new Vector3(-1f, 4f, 0f));
         s.outPos = Node("outPos", t, new Vector3(-30f, 4f, 0f));
         s.Top_Scroll = List("Top_Scroll", "Top_Button", t, new Vector3(-7f, 4.5f, 0f));
@@ -329,11 +296,12 @@ public class ItemsTests : EngineTestBase
 
     // ---- driving it ----
 
-    /// <summary>Opens the screen as HCManager.ChangeMode does, then waits for the list to slide in.</summary>
+    /// <summary>Opens the screen from its header button, past the store's offers on the first visit, then waits for the list to slide in.</summary>
     void Open(Mode mode)
     {
-        m_screen.SetUp(mode);
-        Engine.Run(1.5f);
+        bool offers = mode == Mode.Store && HCManager.s_currentMenuMode == HCManager.ModeState.Map;
+        Tap(mode == Mode.Store ? m_header.Store_Button : m_header.Inventory_Button, 1.5f);
+        if (offers) Click(LangText.GetText("OK"));
     }
 
     void Equip(Tab tab, int id, ButtonMesh action)

@@ -314,10 +314,10 @@ public abstract class MapTestBase : EngineTestBase
         DataBase.s_worldData = null;
     }
 
-    /// <summary>A new game as the menu starts it, up to character creation with its tutorial read.</summary>
-    protected HCManager NewGame()
+    /// <summary>A new game as the menu starts it, up to character creation with its tutorial read; dress lays out what a test's screen holds beyond the map scene.</summary>
+    protected HCManager NewGame(Action<HCManager> dress = null)
     {
-        Scene(() => { Root("Platform").AddComponent<Platform>(); WorldMap(); });
+        Scene(() => { Root("Platform").AddComponent<Platform>(); WorldMap(); if (dress != null) dress(m_roots.Find(r => r.name == "HCManager").GetComponent<HCManager>()); });
         HCManager m = (HCManager)Object.FindObjectOfType(typeof(HCManager));
         // What the boot scene did before: the item list is in place.
         UniversalGUI.DownloadItemsXML();
@@ -329,9 +329,9 @@ public abstract class MapTestBase : EngineTestBase
     }
 
     /// <summary>The map of a game past its first tutorials, opened as LoadFactions opens it after the first battle.</summary>
-    protected HCManager Map()
+    protected HCManager Map(Action<HCManager> dress = null)
     {
-        HCManager m = NewGame();
+        HCManager m = NewGame(dress);
         Settings.ShowCreateCharaTutorial = Settings.ShowMapTutorial = Settings.ShowShoppingTutorial = Settings.ShowPremiumShoppingTutorial = false;
         m.StartCoroutine(m.m_HCMap.LoadMap(true));
         HCManager.ChangeMode(HCManager.ModeState.Map);
