@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Mode = HCInventoryCharacter.InventoryMode;
@@ -200,6 +199,29 @@ public class ItemsTests : MapTestBase
         Assert.Equal(new[] { 7, 8, 9, 10, 11, 63, 64, 65, 66 }, ItemSelector.UnlockItemsFactions);
     }
 
+    [Fact]
+    public void DiamondPurchaseIsUnpaidAndCoinBundlesCostDiamonds()
+    {
+        Scene(3, 1000, Kit);
+        Settings.s_diamonds = 100;
+        HCOnlineCharacter store = HCManager.GetHCManager().m_HCOnlineCharacter;
+        Tap(m_header.PremiumShop_Button, 1f);
+
+        Tap(store.Diamond_Button);
+        Assert.Equal(6, store.Premium_Scroll.m_buttonListArray.Count);
+        Tap(Slot(store));
+        Engine.Run(1f);
+        Assert.Equal(100, Settings.s_diamonds);
+
+        Tap(store.Money_Button);
+        Assert.Equal(5, store.Premium_Scroll.m_buttonListArray.Count);
+        Tap(Slot(store));
+        Answer("YES");
+        Engine.Run(2f);
+        Assert.Equal(75, Settings.s_diamonds);
+        Assert.Equal(6000, m_player.Money);
+    }
+
     // ---- the scene ----
 
     /// <summary>The map of a new game holding the screen, its player at this level with this money and inventory, gear and lists reloaded as a map load does.</summary>
@@ -207,9 +229,11 @@ public class ItemsTests : MapTestBase
     {
         HCManager m = Map(map =>
         {
-            // The scene holds the screen as its prefab lays it out, not the map builder's plain one.
+            // The scene holds the store and inventory screen as its prefab lays it out, not the map
+            // builder's plain one, and the premium store's list below its tabs.
             map.m_HCInventoryCharacter.transform.parent = null;
             map.m_HCInventoryCharacter = InventoryScreen(map.transform);
+            map.m_HCOnlineCharacter.Premium_Scroll.transform.position = new Vector3(0f, -1f, 0f);
         });
         m_screen = m.m_HCInventoryCharacter;
         m_header = m.m_HCHeader;
@@ -315,6 +339,9 @@ public class ItemsTests : MapTestBase
     {
         return m_screen.Top_Scroll.GetVisibleButtons().First(b => b.m_ID == (int)tab);
     }
+
+    /// <summary>The premium list's slot in view: its first pack.</summary>
+    static ButtonMesh Slot(HCOnlineCharacter store) { return store.Premium_Scroll.GetVisibleButtons().First(b => b.collider.enabled); }
 
     ButtonMesh Entry(int id)
     {

@@ -197,61 +197,6 @@ public class OnlineTests : EngineTestBase
         Assert.False(PhotonNetwork.room.visible);
     }
 
-    [Fact]
-    public void DiamondPurchaseIsUnpaidAndCoinBundlesCostDiamonds()
-    {
-        MainCamera();
-        new GameObject("Manager").AddComponent<BMManager>();
-        new GameObject("PopUp").AddComponent<Popup>();
-        Player me = new GameObject("Player").AddComponent<Player>();
-        me.Money = 1000;
-        Settings.s_diamonds = 100;
-        HCHeader header = Root<HCHeader>("HCHeader", null).GetComponent<HCHeader>();
-        HCOnlineCharacter store = Root<HCOnlineCharacter>("HCOnlineCharacter", go =>
-        {
-            ScrollList list = Child(go, "Premium_Scroll", new Vector3(0f, -1f, 0f)).gameObject.AddComponent<ScrollList>();
-            list.parentObject = ButtonUnder(list.transform, "OnlineSlot_Button");
-            // The list's own drag area lies behind its slots.
-            ((BoxCollider)list.collider).center = new Vector3(0f, 0f, 2f);
-            list.m_viewArea = list.collider;
-            list.m_perspective = false;
-            list.m_distanceBetweenObjects = 0.6f;
-            go.GetComponent<HCOnlineCharacter>().Premium_Scroll = list;
-        }).GetComponent<HCOnlineCharacter>();
-        store.Diamond_Button.m_textureName = "Diamond";
-        store.Favorite_Button.m_textureName = "Favorite";
-        store.Money_Button.m_textureName = "Money";
-        Engine.AddToScene(header.gameObject);
-        Engine.AddToScene(store.gameObject);
-        // As the world map does: the header gets every tap, the open screen the taps on buttons.
-        BMManager.ButtonHandler route = b => { header.SetButtonAction(b); if (b != null) store.SetButtonAction(b); };
-        BMManager.ReturnButton += route;
-        try
-        {
-            Engine.Run(1f);
-            Tap(store.Diamond_Button);
-            Assert.Equal(6, store.Premium_Scroll.m_buttonListArray.Count);
-            Tap(Slot(store));
-            Engine.Run(1f);
-            Assert.Equal(100, Settings.s_diamonds);
-
-            Tap(store.Money_Button);
-            Assert.Equal(5, store.Premium_Scroll.m_buttonListArray.Count);
-            Tap(Slot(store));
-            ClickGui(LangText.GetText("YES"));
-            Engine.Run(2f);
-            Assert.Equal(75, Settings.s_diamonds);
-            Assert.Equal(6000, me.Money);
-        }
-        finally
-        {
-            BMManager.ReturnButton -= route;
-        }
-    }
-
-    /// <summary>The list's slot in view: its first pack.</summary>
-    static ButtonMesh Slot(HCOnlineCharacter store) { return store.Premium_Scroll.GetVisibleButtons().First(b => b.collider.enabled); }
-
     // ---- the duel's steps ----
 
     void StartDuel(int rivalHealth)

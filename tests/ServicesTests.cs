@@ -18,7 +18,7 @@ using Type = AtlasResources.AtlasType;
 /// game does not ship (a second language, a character atlas, a sprite's clip list), the test adds
 /// it to its own copy of the Resources folder.
 /// </summary>
-public class ServicesTests : EngineTestBase
+public class ServicesTests : MapTestBase
 {
     const string WeaponAtlasPath = "ProjectAssets/Textures/Characters/Player/Atlas/Base/Editor/Weapon";
     // A blank 32x32 PNG, for a character atlas smaller than the 64x64 GUI atlases.
@@ -28,7 +28,7 @@ public class ServicesTests : EngineTestBase
     readonly string m_shipped = Resources.Root;
     string m_resources;
 
-    public ServicesTests()
+    public ServicesTests(Xunit.Abstractions.ITestOutputHelper output) : base(output)
     {
         TextBox.waiting = false;
         TextBox.createBox = false;
@@ -249,7 +249,6 @@ public class ServicesTests : EngineTestBase
         LangText.SetUp();
         LangText.ChangeLanguage(SystemLanguage.English);
         DataBase.SetEncrypterAES();
-        PopupScene();
         HCOptions options = Options();
         Engine.Run(0.5f);
         Assert.Equal(LangText.GetText("SAVE"), options.Save_Button.GetTextArray()[0]);
@@ -271,7 +270,6 @@ public class ServicesTests : EngineTestBase
     [Fact]
     public void BattleMusicPlaysItsIntroThenLoopsAndSwitchesAndTheOptionsSlidersSetTheVolumes()
     {
-        PopupScene();
         HCOptions options = Options();
         Engine.Run(0.5f);
         AudioClip intro = new AudioClip { name = "Intro", length = 2f };
@@ -503,28 +501,13 @@ public class ServicesTests : EngineTestBase
     }
 
 
-    /// <summary>The options screen as its prefab lays it out; presses reach it as HCManager hands them on.</summary>
-    static HCOptions Options()
+    /// <summary>The world map's options screen, opened from the header's quit menu; presses reach it through HCManager.</summary>
+    HCOptions Options()
     {
-        HCOptions options = new GameObject("HCOptions").AddComponent<HCOptions>();
-        options.Save_Button = Button("Save_Button", new Vector3(4f, -3f, 0f), options.transform, 1);
-        options.Low_Button = Button("Low_Button", new Vector3(-4f, -3f, 0f), options.transform, 1);
-        options.Calibrate_Slider = Slider("Calibrate_Slider", 2f, options.transform);
-        options.FX_Slider = Slider("FX_Slider", 1f, options.transform);
-        options.Music_Slider = Slider("Music_Slider", 0f, options.transform);
-        options.Sensitivity_Slider = Slider("Sensitivity_Slider", -1f, options.transform);
-        BMManager.ReturnButton += b => { if (b != null) options.SetButtonAction(b); };
-        return options;
-    }
-
-    static ButtonMesh Slider(string name, float y, Transform parent)
-    {
-        ButtonMesh slider = Button(name, new Vector3(0f, y, 0f), parent);
-        slider.GetComponent<BoxCollider>().size = new Vector3(1.24f, 0.5f, 0.1f);
-        GameObject knob = new GameObject("ManagerSlider");
-        knob.transform.parent = slider.transform;
-        knob.transform.localPosition = Vector3.zero;
-        return slider;
+        HCManager m = Map();
+        Tap(m.m_HCHeader.QuitMenu_Button);
+        Tap(m.m_HCHeader.Options_Button, 1f);
+        return m.m_HCOptions;
     }
 
     static Vector2 Along(ButtonMesh slider, float part)
@@ -649,7 +632,7 @@ public class ServicesTests : EngineTestBase
     {
         Engine.Run(1f);
         GUIRecord button = GUI.LastFrame.Last(r => r.kind == "button" && r.text == LangText.GetText(label));
-        Input.Tap(new Vector2(button.rect.x + button.rect.width / 2f, Screen.height - (button.rect.y + button.rect.height / 2f)));
+        Input.Tap(new Vector2(button.rect.x + button.rect.width / 2f, UnityEngine.Screen.height - (button.rect.y + button.rect.height / 2f)));
         Engine.Run(0.5f);
     }
 }
