@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -45,8 +44,9 @@ public class ItemsTests : MapTestBase
     public void AGiftedItemLeavesTheStoreList()
     {
         Scene(3, 100, Kit);
-        // The secret cave's reward, as its popup hands it over.
+        // The secret cave's reward, as its popup hands it over, and its "bought" notice answered.
         HCInventoryCharacter.BuyItem(84, 3, true);
+        Answer("OK");
         Open(Mode.Store);
 
         Assert.Equal(84, m_player.CurrentWeapon.ID);
@@ -230,10 +230,13 @@ public class ItemsTests : MapTestBase
         HCManager m = Map(map =>
         {
             // The scene holds the store and inventory screen as its prefab lays it out, not the map
-            // builder's plain one, and the premium store's list below its tabs.
+            // builder's plain one; the premium store's list lies below its tabs, its slot a plain
+            // box (its packs show no icons).
             map.m_HCInventoryCharacter.transform.parent = null;
             map.m_HCInventoryCharacter = InventoryScreen(map.transform);
-            map.m_HCOnlineCharacter.Premium_Scroll.transform.position = new Vector3(0f, -1f, 0f);
+            ScrollList premium = map.m_HCOnlineCharacter.Premium_Scroll;
+            premium.transform.position = new Vector3(0f, -1f, 0f);
+            foreach (string part in new[] { "Icon", "Icon2", "ProgressBarParent" }) premium.parentObject.transform.FindChild(part).parent = null;
         });
         m_screen = m.m_HCInventoryCharacter;
         m_header = m.m_HCHeader;
