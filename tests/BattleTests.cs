@@ -14,15 +14,16 @@ using Object = UnityEngine.Object;
 public class BattleTests : EngineTestBase
 {
     const string PREFABS = "ProjectAssets/Prefabs/";
-    DuelManager m_manager;
-    Player m_player;
-    HCPlayer m_hud;
-    HCBattle m_battle;
+    // Static, so the map's tests can fight a battle with the same builders and hands.
+    internal static DuelManager m_manager;
+    internal static Player m_player;
+    internal static HCPlayer m_hud;
+    internal static HCBattle m_battle;
 
     // ---- the battle scene and its prefabs ----
 
     /// <summary>Loads the Battle scene with a player carrying these items (id, level) and starts mode.</summary>
-    void StartBattle(HCMap.EventMode mode, int[][] items, int health = 20000, Func<bool> ready = null, int level = 10)
+    internal static void StartBattle(HCMap.EventMode mode, int[][] items, int health = 20000, Func<bool> ready = null, int level = 10)
     {
         UnityEngine.Random.seed = 7;
         // What the world map leaves behind: the statistics, the factions and the items list.
@@ -31,7 +32,18 @@ public class BattleTests : EngineTestBase
         HCMap.s_factionsNamesList = new List<string> { "DesertWalkers" };
         DataBase.SetEncrypterAES();
         DataBase.EncryptDataFile("Items.xml", ((TextAsset)Resources.Load("ProjectAssets/Misc/Items/Items")).text);
+        BattleScene(items, health, level);
+        Engine.LoadScene("Battle");
+        Engine.Frame();
+        // What the saved game gives the player (DataBase.LoadPlayer reads it from the save).
+        for (IEnumerator equip = ItemSelector.LoadPlayerEquip(m_player); equip.MoveNext();) { }
+        m_manager.SetUp(mode, "DesertWalkers", "Dune", "Home", Territory.Type.Desert, 0);
+        RunUntil(ready ?? (() => m_player.Active), 20f);
+    }
 
+    /// <summary>Registers the Battle scene and its prefabs, its player carrying these items (id, level).</summary>
+    internal static void BattleScene(int[][] items, int health = 20000, int level = 10)
+    {
         Prefab(PREFABS + "Trails/Trail", g => g.AddComponent<Trail>());
         foreach (string type in new[] { "Desert", "Industrial" })
         {
@@ -99,6 +111,7 @@ public class BattleTests : EngineTestBase
             m_battle.transform.position = new Vector3(0f, -0.45f, 1f);
             m_battle.YouWin.gameObject.AddComponent<Sprite>();
             m_battle.TapToContinueBox.gameObject.AddComponent<Animation>();
+            m_battle.TapToContinue_Button.transform.parent = m_battle.TapToContinueBox;
 
             // The loading screen, the platform and the popups come from the scenes before (kept on load).
             if (Object.FindObjectOfType(typeof(Loading)) == null)
@@ -130,12 +143,24 @@ public class BattleTests : EngineTestBase
             m_manager.player = m_player;
             m_manager.m_battlecontroller = m_battle;
         });
-        Engine.LoadScene("Battle");
-        Engine.Frame();
-        // What the saved game gives the player (DataBase.LoadPlayer reads it from the save).
-        for (IEnumerator equip = ItemSelector.LoadPlayerEquip(m_player); equip.MoveNext();) { }
-        m_manager.SetUp(mode, "DesertWalkers", "Dune", "Home", Territory.Type.Desert, 0);
-        RunUntil(ready ?? (() => m_player.Active), 20f);
+    }
+
+    /// <summary>The tutorial's HUD, its scarecrow and the first battle's HUD that follows it.</summary>
+    internal static void TutorialPrefabs()
+    {
+        Prefab(PREFABS + "GUI/Battle/Events/BattleTutorial", g =>
+        {
+            HCBattleTutorial tutorial = Hud<HCBattleTutorial>(g);
+            g.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+            foreach (ButtonMesh slider in new[] { tutorial.Sensitivity_Button, tutorial.Accelerometer_Button }) Child<Transform>(slider, "ManagerSlider");
+        });
+        Engine.AddAsset(PREFABS + "GameWorld/Enemies/ScareCrow", Engine.BuildPrefab(() =>
+        {
+            ScareCrow scarecrow = Figure(Dressed<ScareCrow>("ScareCrow", new Vector3(0f, 0f, 60f)), 0.55f);
+            scarecrow.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            return scarecrow.gameObject;
+        }));
+        Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
     }
 
     static void Prefab(string path, Action<GameObject> build)
@@ -173,7 +198,7 @@ public class BattleTests : EngineTestBase
     /// A HUD as its prefab holds it: a small object for every unset button, text, renderer,
     /// transform, game object and camera field, spread out so no two buttons overlap.
     /// </summary>
-    T Hud<T>(GameObject g) where T : HUDController
+    static T Hud<T>(GameObject g) where T : HUDController
     {
         T hud = g.AddComponent<T>();
         int slot = 0;
@@ -205,7 +230,7 @@ public class BattleTests : EngineTestBase
         return hud;
     }
 
-    static void RunUntil(Func<bool> done, float seconds)
+    internal static void RunUntil(Func<bool> done, float seconds)
     {
         for (float t = 0f; t < seconds && !done(); t += 1f / 30f) Engine.Frame();
     }
@@ -213,7 +238,7 @@ public class BattleTests : EngineTestBase
     // ---- the player's hands ----
 
     /// <summary>Pushes the stick toward the target, in short touches, until the sight is on it.</summary>
-    void Aim(Character target)
+    static void Aim(Character target)
     {
         ButtonMesh stick = m_hud.Arrows_Joystick;
         for (int i = 0; i < 200; i++)
@@ -238,7 +263,7 @@ public class BattleTests : EngineTestBase
     }
 
     /// <summary>A shake of the phone, until the reload is done.</summary>
-    void Shake()
+    static void Shake()
     {
         Input.Tilt(new Vector3(0.3f, 0f, 0f));
         RunUntil(() => m_player.reloading, 2f);
@@ -247,7 +272,7 @@ public class BattleTests : EngineTestBase
     }
 
     /// <summary>Aims and fires until the enemy falls, shaking to reload when the gun is empty.</summary>
-    void Kill(NonPlayer enemy)
+    internal static void Kill(NonPlayer enemy)
     {
         for (int i = 0; i < 30 && !enemy.IsDie && m_manager.GetEnemyList().Contains(enemy); i++)
         {
@@ -280,7 +305,7 @@ public class BattleTests : EngineTestBase
         Assert.Fail("no popup button " + text);
     }
 
-    static int ShownMoney(HCBattle battle)
+    internal static int ShownMoney(HCBattle battle)
     {
         return int.Parse(battle.MoneyValue_Label.text.Split(' ')[0]);
     }
@@ -401,19 +426,7 @@ public class BattleTests : EngineTestBase
     [Fact]
     public void BattleTutorialTeachesLookingAimingAndThrowingThenStartsTheFirstBattle()
     {
-        Prefab(PREFABS + "GUI/Battle/Events/BattleTutorial", g =>
-        {
-            HCBattleTutorial tutorial = Hud<HCBattleTutorial>(g);
-            g.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
-            foreach (ButtonMesh slider in new[] { tutorial.Sensitivity_Button, tutorial.Accelerometer_Button }) Child<Transform>(slider, "ManagerSlider");
-        });
-        Engine.AddAsset(PREFABS + "GameWorld/Enemies/ScareCrow", Engine.BuildPrefab(() =>
-        {
-            ScareCrow scarecrow = Figure(Dressed<ScareCrow>("ScareCrow", new Vector3(0f, 0f, 60f)), 0.55f);
-            scarecrow.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            return scarecrow.gameObject;
-        }));
-        Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
+        TutorialPrefabs();
         StartBattle(HCMap.EventMode.Tutorial, new[] { new[] { 0, 1 }, new[] { 74, 1 } }, ready: () => m_manager.GetAllLoaded());
         HCBattleTutorial hud = (HCBattleTutorial)m_manager.m_controller;
         NonPlayer scarecrow = m_manager.GetEnemyList()[0];

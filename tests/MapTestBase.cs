@@ -195,7 +195,9 @@ public abstract class MapTestBase : EngineTestBase
         // The panel sits off the right edge, its tab in view.
         m.m_HCControlPanel = Screen<HCControlPanel>(root.transform);
         m.m_HCControlPanel.transform.position = new Vector3(-20f, -1.5f, 0f);
-        m.loading = Screen<Loading>(root.transform);
+        // The loading screen is a scene object of its own beside the manager, kept on a load.
+        m.loading = Root("Loading").AddComponent<Loading>();
+        Children(m.loading);
         List(m.m_HCStatsCharacter.Stats_Scroll, "AchiviementOffSlot_Button");
         List(m.m_HCInventoryCharacter.Top_Scroll, "Top_Button");
         List(m.m_HCInventoryCharacter.Item_Scroll, "Item_Button");
@@ -231,6 +233,14 @@ public abstract class MapTestBase : EngineTestBase
         Engine.AddAsset("ProjectAssets/Prefabs/Map/BossFaction", Engine.BuildPrefab(() =>
         {
             GameObject boss = new GameObject("BossFaction");
+            Character<NonPlayer>(boss);
+            boss.AddComponent<AtlasLabel>();
+            return boss;
+        }));
+        // A saved game's rival bosses come back from their own prefab (DataBase.LoadGame), the same figure.
+        Engine.AddAsset("Prefabs/GameComponent/AI", Engine.BuildPrefab(() =>
+        {
+            GameObject boss = new GameObject("AI");
             Character<NonPlayer>(boss);
             boss.AddComponent<AtlasLabel>();
             return boss;
