@@ -107,6 +107,22 @@ public class WorldMapTests : MapTestBase
         Assert.NotEqual(face, player.CurrentFace.ID);
         Tap(create.Right_Button);
         Assert.True(Shows(LangText.GetText("MSG_CREATE_PLAYER")));
+
+        // YES starts the new character's tutorial battle, the game saved first.
+        int[] worn = player.GetEquipedItems().Keys.OrderBy(id => id).ToArray();
+        Character.Class chosen = player.currentClass;
+        BattleTests.BattleScene(new int[0][]);
+        BattleTests.TutorialPrefabs();
+        Click(LangText.GetText("YES"));
+        BattleTests.RunUntil(() => BattleTests.m_manager.GetAllLoaded(), 20f);
+        Assert.Equal("Battle", Application.loadedLevelName);
+        Assert.IsType<HCBattleTutorial>(BattleTests.m_manager.m_controller);
+        Assert.Equal(1, DataBase.CountGames());
+        // The battle's player is the one read back from the save.
+        Player fighter = BattleTests.m_player;
+        Assert.Equal("Bob", fighter.Name);
+        Assert.Equal(chosen, fighter.currentClass);
+        Assert.Equal(worn, fighter.Inventory.Select(item => item[0]).OrderBy(id => id).ToArray());
     }
 
     [Fact]
@@ -137,6 +153,33 @@ public class WorldMapTests : MapTestBase
         Settings.s_EnerGLeft = Settings.s_maxEnerG / 2;
         TapNothing();
         Assert.Equal(0f, m.m_HCHeader.GameLeftBoxColorBar.GetComponent<MeshFilter>().mesh.vertices[2].y, 3);
+    }
+
+    [Fact]
+    public void DuelWonHandsTheMoneyAndExperienceShownBackToTheMapsPlayer()
+    {
+        // A seasoned player one point short of level 11, saved as the map saves before a battle.
+        Player player = Map().m_player;
+        player.Level = 10;
+        player.Experience = player.GetEXPtoLevelUp(10) - 1;
+        player.Health = 20000;
+        player.Speed = player.Aim = player.Precision = player.Luck = player.Reload = 50;
+        DataBase.SaveGame();
+        Engine.AddScene("WorldMap", () => Scene(WorldMap));
+        BattleTests.StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 5, 10 } });
+        foreach (NonPlayer enemy in BattleTests.m_manager.GetEnemyList().ToArray()) BattleTests.Kill(enemy);
+        Engine.Run(12f);
+        HCBattle results = BattleTests.m_battle;
+        Assert.True(DuelManager.s_battleWin);
+        int money = BattleTests.ShownMoney(results);
+        string level = results.Level_Label.text;
+
+        Tap(results.TapToContinue_Button, 10f);
+        Assert.Equal("WorldMap", Application.loadedLevelName);
+        player = ((HCManager)Object.FindObjectOfType(typeof(HCManager))).m_player;
+        Assert.Equal(money, player.Money);
+        Assert.Equal(11, player.Level);
+        Assert.Equal(LangText.GetText("LA_LEVEL") + " " + player.Level, level);
     }
 
     void Open(ButtonMesh button, HCManager.ModeState mode)
