@@ -211,6 +211,7 @@ public class ItemsTests : MapTestBase
         Assert.Equal(6, store.Premium_Scroll.m_buttonListArray.Count);
         Tap(Slot(store));
         Engine.Run(1f);
+        Assert.Contains("Purchase pack2: unpaid", m_log.ToString());
         Assert.Equal(100, Settings.s_diamonds);
 
         Tap(store.Money_Button);

@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 public abstract class MapTestBase : EngineTestBase
 {
     int m_slot;
-    readonly StringWriter m_log = new StringWriter();
+    protected readonly StringWriter m_log = new StringWriter();
     readonly TextWriter m_out = Console.Out;
 
     readonly Xunit.Abstractions.ITestOutputHelper m_output;
