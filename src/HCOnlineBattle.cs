@@ -554,7 +554,8 @@ public class HCOnlineBattle : HCBattle
                 else
                 {
                     string msg = LangText.GetText("ON_WAITING_PLAYERS");
-                    StartCoroutine(Popup.Alert(Popup.AlertType.PlayOnline,msg));
+                    // A plain alert: the PlayOnline one starts the world map header's search.
+                    StartCoroutine(Popup.Alert(Popup.AlertType.Simple,msg));
                     Player.GetPlayer().photonView.RPC("askRetry",PhotonTargets.OthersBuffered);
                 }
             }

@@ -115,9 +115,9 @@ public class HCOnlineCharacter : HUDController
 		// list, so they only stay valid until the next update.
 		LoadPremium();
 
-        // The duel manager's presence decides which panel gets refreshed: the battle game-left
-        // counter or the header.
-        if ( (bool)OnlineManager.GetOnlineDuelManager() )
+        // The battle HUD's presence decides which panel gets refreshed: the battle game-left
+        // counter or the header (the duel manager outlives the duel into the world map's first frame).
+        if ( (bool)HCOnlineBattle.GetOnlineBattle() )
         {
             HCOnlineBattle.GetOnlineBattle().LaunchSetGameLeft(); // Refresh GameLeft for no Character panels
         }

@@ -12,21 +12,29 @@ using Object = UnityEngine.Object;
 /// two local views; what the rival's client sends comes in through RPCFrom, and what this client
 /// sends to it is read from PhotonNetwork.Sent.
 /// </summary>
-public class OnlineTests : EngineTestBase
+public class OnlineTests : MapTestBase
 {
     const int RIVAL_VIEW = 2001;
     PhotonPlayer m_rival;
 
-    public OnlineTests()
+    public OnlineTests(Xunit.Abstractions.ITestOutputHelper output) : base(output)
     {
         Engine.AddAsset("OnlinePlayer", Engine.BuildPrefab(OnlinePlayerPrefab));
         Engine.AddAsset("ProjectAssets/Prefabs/Trails/Trail", Engine.BuildPrefab(() => { GameObject go = new GameObject("Trail"); go.AddComponent<Trail>(); return go; }));
+        Engine.AddAsset("ProjectAssets/Textures/Characters/Player/Base/Weapons/First/Anim/Revolver_Anim", new Texture2D(64, 64));
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Scenario/Desert_CubeMap", Engine.BuildPrefab(() => new GameObject("Desert")));
         Engine.AddScene("Online", BuildOnlineScene);
-        Engine.AddScene("WorldMap", () => { });
+        // The world map the duel returns to, and the saved game it loads again.
+        Engine.AddScene("WorldMap", () => Scene(WorldMap));
         // What the boot and the world map leave: settings, language, item list, statistics, the
-        // audio pool. No platform: with no leaderboards loaded, saving sends no scores.
+        // audio pool, the platform placed by the boot scene. With no leaderboards loaded, saving
+        // sends no scores.
         DataBase.SetEncrypterAES();
+        DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\"><Faction name=\"Player_Faction\" ia=\"false\">"
+            + "<Boss name=\"Me\" level=\"1\" constitution=\"10\" dexterity=\"10\" health=\"100\" speed=\"10\" reload=\"10\" accuracy=\"10\" luck=\"10\" money=\"500\" skillpoints=\"0\" experience=\"0\" haircolor=\"Brown\" class=\"Gunner\" currentTerritory=\"Odd City\"/>"
+            + "<Inventory><item id=\"0\" level=\"1\" equipped=\"1\"/></Inventory><ConquestTerritories><Territory name=\"Odd City\"/></ConquestTerritories></Faction>"
+            + "<Statistics><Stat ID=\"1\" Value=\"0\"/></Statistics><StatisticsOnline><StatOnline ID=\"0\" Value=\"0\"/></StatisticsOnline></World></SavedGames>");
+        new GameObject("Platform").AddComponent<Platform>();
         new GameObject("Settings").AddComponent<Settings>();
         new GameObject("AudioManager").AddComponent<AudioManager>();
         Engine.Run(1f);
@@ -256,6 +264,8 @@ public class OnlineTests : EngineTestBase
 
     void StartDuel(int rivalHealth)
     {
+        // The sight sways at random while it waits; one sway for every run.
+        UnityEngine.Random.seed = 7;
         PhotonNetwork.ConnectUsingSettings("1.0");
         PhotonNetwork.playerName = "Me";
         Fighter(PhotonNetwork.player.customProperties, 100);
@@ -283,7 +293,7 @@ public class OnlineTests : EngineTestBase
     {
         Engine.Run(1f);
         Rect r = GUI.LastFrame.Last(g => g.kind == "button" && g.text == text).rect;
-        Input.Tap(new Vector2(r.x + r.width / 2f, Screen.height - r.y - r.height / 2f));
+        Input.Tap(new Vector2(r.x + r.width / 2f, UnityEngine.Screen.height - r.y - r.height / 2f));
         Engine.Run(0.2f);
     }
 
@@ -300,7 +310,7 @@ public class OnlineTests : EngineTestBase
     {
         properties["Stats"] = new Dictionary<string, int> { { "Level", 1 }, { "Health", health }, { "Constitution", 10 }, { "Speed", 10 }, { "Reload", 10 }, { "Dexterity", 10 }, { "Luck", 10 }, { "Accuracy", 10 } };
         properties["Equip"] = new Dictionary<int, int> { { 0, 1 }, { 80, 1 } };
-        properties["HairColor"] = Character.HairColor.Brown;
+        properties["HairColor"] = global::Character.HairColor.Brown;
         properties["Money"] = 500;
     }
 
@@ -341,6 +351,11 @@ public class OnlineTests : EngineTestBase
             Root<HCOnlinePlayer>("HCOnlinePlayer", go =>
             {
                 HCOnlinePlayer controller = go.GetComponent<HCOnlinePlayer>();
+                // The HUD starts switched off; the manager switches it on with its player.
+                controller.m_active = false;
+                // The stick rests at the middle of its pad.
+                controller.Arrows_Joystick = ButtonUnder(go.transform, "Arrows_Joystick");
+                controller.Arrows_Joystick.m_dragObject.transform.localPosition = Vector3.zero;
                 (controller.Joystick = Child(go, "Joystick", Vector3.zero).gameObject).AddComponent<BoxCollider>();
                 (controller.Buttons = Child(go, "Buttons", Vector3.zero).gameObject).AddComponent<BoxCollider>();
                 (controller.AimModeBar = Child(go, "AimModeBar", Vector3.zero).gameObject.AddComponent<MeshRenderer>()).gameObject.AddComponent<BoxCollider>();
@@ -381,7 +396,10 @@ public class OnlineTests : EngineTestBase
         Transform holder = Child(go, "WeaponRenderer", Vector3.zero);
         holder.gameObject.AddComponent<BoxCollider>();
         player.CurrentWeapon = Child(holder.gameObject, "Weapon", Vector3.zero).gameObject.AddComponent<Weapon>();
+        player.CurrentWeapon.gameObject.AddComponent<MeshRenderer>();
         player.CurrentWeapon.sprite = player.CurrentWeapon.gameObject.AddComponent<Sprite>();
+        player.CurrentWeapon.sprite.FPS = 12;
+        player.CurrentWeapon.sprite.XmlAnimData = new TextAsset("<Animations><Animation Name=\"Idle\" TextureID=\"0\" StartFrame=\"0\" EndFrame=\"0\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/><Animation Name=\"Shoot\" TextureID=\"0\" StartFrame=\"1\" EndFrame=\"1\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/></Animations>");
         player.CurrentWeapon.gameObject.AddComponent<Animation>();
         FillAll(go);
         return go;

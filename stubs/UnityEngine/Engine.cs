@@ -339,7 +339,10 @@ namespace UnityEngine
                 {
                     GameObject g = all[i];
                     bool wasActive = g.activeInHierarchy;
-                    foreach (Component c in g.m_components.ToArray()) DestroyComponent(c, wasActive);
+                    // As in Unity, each component's OnDestroy still finds the object's other components.
+                    Component[] components = g.m_components.ToArray();
+                    foreach (Component c in components) DestroyComponent(c, wasActive, false);
+                    foreach (Component c in components) c.m_destroyed = true;
                     g.m_destroyed = true;
                     s_objects.Remove(g);
                 }
@@ -357,7 +360,7 @@ namespace UnityEngine
             obj.m_destroyed = true;
         }
 
-        static void DestroyComponent(Component c, bool wasActive)
+        static void DestroyComponent(Component c, bool wasActive, bool mark = true)
         {
             if (c.m_destroyed) return;
             MonoBehaviour mb = c as MonoBehaviour;
@@ -366,7 +369,7 @@ namespace UnityEngine
                 if (wasActive && mb.enabled) Call(mb, "OnDisable");
                 Call(mb, "OnDestroy");
             }
-            c.m_destroyed = true;
+            c.m_destroyed = mark;
             if (mb != null) foreach (Coroutine co in s_coroutines) if (co.m_owner == mb) co.m_done = true;
         }
 
