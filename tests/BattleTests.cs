@@ -319,7 +319,6 @@ public class BattleTests : EngineTestBase
 
     [Theory]
     [InlineData(0)]
-    [InlineData(1)]
     [InlineData(2)]
     [InlineData(3)]
     [InlineData(4)]

@@ -14,8 +14,8 @@ public class MinigamesTests : EngineTestBase
 
     /// <summary>
     /// What the scenes before leave (the items file, a save whose player has MONEY coins and the
-    /// shotgun, one shot a pull; the map's faction list, the stats, the popup manager and the
-    /// loading screen), then the battle scene: camera, TBMaticTM, DuelManager with its player,
+    /// shotgun, one shot a pull; the map's faction list, the stats, the platform, the popup manager
+    /// and the loading screen), then the battle scene: camera, TBMaticTM, DuelManager with its player,
     /// player HUD and battle HUD. SetUp is called as HCMap does; the event's prefab is given.
     /// </summary>
     DuelManager Battle(HCMap.EventMode mode, Func<GameObject> eventPrefab)
@@ -42,6 +42,7 @@ public class MinigamesTests : EngineTestBase
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Scenario/Desert", Engine.BuildPrefab(() => new GameObject("Desert")));
         Engine.AddAsset("ProjectAssets/Prefabs/BattleScene/Dome", Engine.BuildPrefab(() => new GameObject("Dome", typeof(MeshRenderer))));
         Engine.AddAsset("ProjectAssets/Prefabs/Trails/Trail", Engine.BuildPrefab(() => new GameObject("Trail", typeof(Trail))));
+        Engine.AddToScene(Engine.BuildPrefab(() => new GameObject("Platform", typeof(Platform))));
         Engine.AddToScene(Engine.BuildPrefab(() => new GameObject("PopUp", typeof(Popup))));
         Engine.AddToScene(Engine.BuildPrefab(() => Part<Loading>("Loading", null).gameObject));
         Engine.Frame();
@@ -160,17 +161,12 @@ public class MinigamesTests : EngineTestBase
         Assert.Equal(MONEY - 100 - 90 + 180, Player.GetPlayer().Money);
         Assert.Equal(1, Settings.StatList[4].Value);
         Assert.Equal(1, Settings.StatList[21].Value);
-    }
 
-    [Fact]
-    public void Odd23DealsOnlyTheDecksCards()
-    {
-        // The atlas reader adds a "Void" frame to every atlas; seed 141 draws it as the first card
-        // from a deck read with it.
-        HCOdd23 hc = (HCOdd23)Battle(HCMap.EventMode.Game, () => Part<HCOdd23>("Odd23", null).gameObject).m_controller;
-        UnityEngine.Random.seed = 141;
-        Engine.Run(3f);
-        Tap(hc.Bet_Button, 3f);
+        // Round 3: the atlas reader adds a "Void" frame to every atlas; seed 44 would draw it as
+        // the first card from a deck read with it.
+        Tap(hc.Continue_Button, 3f);
+        UnityEngine.Random.seed = 44;
+        Tap(hc.Bet_Button, 6f);
         Assert.DoesNotContain("Void", GameObject.FindGameObjectsWithTag("Card").Select(g => g.name));
         Assert.True(hc.m_playerScore > 0 && hc.m_opponentScore > 0);
     }
