@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -374,6 +375,53 @@ public class BattleTests : EngineTestBase
 
         Assert.True(enemy.CurrentHealth < health);
         Assert.Equal(77, m_hud.m_useSecondary);
+    }
+
+    [Fact]
+    public void DynamiteHurtsTheEnemyNearItsBlastAndNotOneFarAway()
+    {
+        StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 0, 1 }, new[] { 74, 1 } });
+        // With the sight lowered all the way, the least throw bursts some 140 ahead and 20 up:
+        // one enemy stands under it, the other 110 beyond.
+        NonPlayer near = m_manager.GetEnemyList()[1], far = m_manager.GetEnemyList()[0];
+        near.transform.position = new Vector3(0f, 0f, 140f);
+        far.transform.position = new Vector3(0f, 0f, 250f);
+        int nearHealth = near.CurrentHealth, farHealth = far.CurrentHealth;
+        Vector2 down = ScreenOf(m_hud.Arrows_Joystick) + new Vector2(0f, -30f);
+        Input.Press(down);
+        Engine.Run(2f);
+        Input.Release(down);
+
+        Hold(m_hud.SecondaryWeapon_Button);
+        Engine.Run(4f);
+
+        Assert.True(near.CurrentHealth < nearHealth);
+        Assert.Equal(farHealth, far.CurrentHealth);
+    }
+
+    [Fact]
+    public void DebugConsoleListsTheLogAndItsWinEndsTheDuelWon()
+    {
+        StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 } });
+        // The console is a scene object; it takes the log from when it is enabled.
+        Engine.AddToScene(Engine.BuildPrefab(() => new GameObject("GUIDebug", typeof(GUIDebug))));
+        Engine.Frame();
+        ClickGui("+");
+        Debug.Log("a line for the console");
+        Engine.Frame();
+        Assert.Contains(GUI.LastFrame, r => r.kind == "label" && r.text == "a line for the console");
+
+        ClickGui("WIN");
+        Engine.Run(12f);
+        Assert.True(DuelManager.s_battleWin);
+        Assert.Equal(1f, Settings.StatList[17].Value);
+    }
+
+    static void ClickGui(string text)
+    {
+        Rect r = GUI.LastFrame.First(g => g.kind == "button" && g.text == text).rect;
+        Input.Tap(new Vector2(r.x + r.width / 2f, Screen.height - r.y - r.height / 2f));
+        Engine.Run(0.2f);
     }
 
     [Fact]
