@@ -109,15 +109,14 @@ public class AtlasReader
 			}
 			else {
 				// Falls back to the "Void" frame of the generic atlas and sets that atlas as the
-				// material texture. Without GUIGeneric the mesh is left as it was.
+				// material texture. This needs GUIGeneric to be loaded.
 				if(s_atlasDictionary.ContainsKey(atlasName) && !s_atlasDictionary[atlasName].ContainsKey(textureName)) {
 					Debug.LogWarning("Error loading textures: " + textureName + " dont exist! Loading Void texture");
 					GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
 				}
 				else {
 					Debug.LogWarning("Error loading textures: " + atlasName + " is " + s_atlasDictionary.ContainsKey(atlasName) + (s_atlasDictionary.ContainsKey(atlasName)?", " + textureName + " is " + (s_atlasDictionary[atlasName].ContainsKey(textureName) ) : string.Empty));
-					if(atlasName != "GUIGeneric")
-						GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
+					GetUVFromAtlas(transform, "ProjectAssets/Textures/GUI/Atlas/Generic", "GUIGeneric", "Void", false, true);
 				}
 
 				

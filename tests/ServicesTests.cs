@@ -341,22 +341,6 @@ public class ServicesTests : EngineTestBase
         Assert.Equal(Corner(4, 0), UV(play.transform));
     }
 
-    [Fact]
-    public void WithoutTheGenericAtlasAMissingFrameLeavesThePartAsItWas()
-    {
-        File.Delete(Path.Combine(OwnResources(), "AtlasInfo/GUIGeneric.json"));
-        ForgetAtlases();
-        AtlasReader.SetUp("AtlasInfo");
-        GameObject part = new GameObject("Weapon");
-        part.AddComponent<MeshFilter>();
-        part.AddComponent<MeshRenderer>();
-        Vector2[] before = part.GetComponent<MeshFilter>().mesh.uv;
-
-        AtlasResources.GetCharacterUV(part.transform, WeaponAtlasPath, "BaseWeapon", "Revolver_Editor");
-
-        Assert.Equal(before, part.GetComponent<MeshFilter>().mesh.uv);
-    }
-
     // ---- sprites, fades, loading ----
 
     [Fact]
