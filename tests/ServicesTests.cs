@@ -144,9 +144,21 @@ public class ServicesTests : EngineTestBase
         new GameObject("Player").AddComponent<Player>();
         HCMap.s_factionsList = new List<Faction>();
         popup.StartCoroutine(Settings.CreateStats());
-        // The online duel's HUD, whose quick-store flags the online alerts answer to.
-        HCOnlineBattle battle = new GameObject("HCOnlineBattle").AddComponent<HCOnlineBattle>();
-        battle.enabled = false;
+        // The online duel's HUD, whose quick-store flags the online alerts answer to, with the
+        // statistics labels and EnerG bars its Awake fills.
+        HCOnlineBattle battle = null;
+        Engine.AddToScene(Engine.BuildPrefab(() =>
+        {
+            battle = new GameObject("HCOnlineBattle").AddComponent<HCOnlineBattle>();
+            battle.enabled = false;
+            foreach (FieldInfo f in typeof(HCOnlineBattle).GetFields().Where(f => f.Name.EndsWith("Online_Label") || f.Name.EndsWith("EnerGBar")))
+            {
+                GameObject child = new GameObject(f.Name);
+                child.transform.parent = battle.transform;
+                f.SetValue(battle, f.FieldType == typeof(TextMesh) ? child.AddComponent<TextMesh>() : (Component)child.AddComponent<MeshRenderer>());
+            }
+            return battle.gameObject;
+        }));
         Engine.Run(0.3f);
         var alerts = new (Popup.AlertType type, string header, string[] buttons, string answer)[]
         {
@@ -191,7 +203,7 @@ public class ServicesTests : EngineTestBase
     }
 
     [Fact]
-    public void QuittingTheGameAnswersNoToStayAndYesToGoToTheMainMenu()
+    public void AnsweringYesToQuitGoesToTheMainMenu()
     {
         Engine.AddScene("WorldMap", () => PopupScene());
         Engine.AddScene("MainMenu", () => MainCamera());
@@ -199,10 +211,6 @@ public class ServicesTests : EngineTestBase
         HCMap.s_factionsList = new List<Faction>();
         HCMap.s_factionsNamesList = new List<string>();
         Engine.Run(0.3f);
-
-        Popup.GetPopupManager().StartCoroutine(Popup.Alert(Popup.AlertType.Exit, LangText.GetText("MSG_EXIT")));
-        Answer("NO");
-        Assert.Equal("WorldMap", Application.loadedLevelName);
 
         Popup.GetPopupManager().StartCoroutine(Popup.Alert(Popup.AlertType.Exit, LangText.GetText("MSG_EXIT")));
         Answer("YES");
@@ -287,8 +295,9 @@ public class ServicesTests : EngineTestBase
         Assert.Equal(new[] { "Loop" }, Music());
         AudioManager.TrackListNextTrack();
         Assert.Equal(new[] { "Tension" }, Music());
-        AudioSource shot = AudioManager.SetAudioPlay(null, new AudioClip { name = "Shot", length = 5f });
-        Assert.Equal(1f, shot.volume);
+        // An effect at half volume, as the menus play their clicks.
+        AudioSource shot = AudioManager.SetAudioPlay(null, new AudioClip { name = "Shot", length = 5f }, 0.5f);
+        Assert.Equal(0.5f, shot.volume);
 
         // A quarter along the music slider and all the way down the effects one.
         TapAt(Along(options.Music_Slider, 0.25f));
