@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -169,22 +170,18 @@ public class SaveFileTests : EngineTestBase
         Assert.Equal(3, DataBase.CountGames());
         int[] ids = DataBase.GetGamesID().Take(3).ToArray();
         Assert.Equal(new[] { 0, 1, 2 }, ids.OrderBy(i => i));
-        // Each slot's player, as the list reads them: slot 0 is the autosave of the last save.
-        Player player2 = MapScene();
-        List<string> names = new List<string>();
-        for (int id = 0; id < 3; id++)
-        {
-            player2.StartCoroutine(DataBase.LoadPlayer(id, player2));
-            Engine.Run(0.1f);
-            names.Add(player2.Name);
-        }
-        Assert.Equal(new[] { "Third", "Second", "Third" }, names);
+        // Each slot's player, as the lists read them: slot 0 is the autosave of the last save.
+        foreach (int id in ids) DataBase.ReadGame(id);
+        string[] names = (string[])typeof(DataBase).GetField("m_name", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.Equal(new[] { "Third", "Second", "Third" }, names.Take(3));
     }
 
     [Fact]
     public void TheSettingsFileKeepsItsValuesForTheNextRun()
     {
         CultureInfo culture = CultureInfo.CurrentCulture;
+        // The Platform the boot scene keeps in every scene.
+        new GameObject("Platform").AddComponent<Platform>();
         GameObject settings = new GameObject("Settings");
         settings.AddComponent<Settings>();
         // The first start writes the file with its defaults; then the player changes some.
@@ -200,8 +197,8 @@ public class SaveFileTests : EngineTestBase
         Settings.SaveSettings();
 
         NewRun();
-        Settings.SFXVolume = 1f;
-        Settings.s_diamonds = 0;
+        Settings.SFXVolume = Settings.MusicVolume = 1f;
+        Settings.s_diamonds = Settings.s_EnerGLeft = 0;
         Settings.s_DayPass = false;
         LangText.CurrentLang = SystemLanguage.Afrikaans;
         try
