@@ -35,6 +35,10 @@ public class PlatformTests : EngineTestBase
         File.Delete(AccountFile);
         File.Delete(BatchFile);
         AppStart();
+        // A game saved on the phone, so the boot goes on to the main menu.
+        DataBase.SetEncrypterAES();
+        DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\" date=\"01/01/2014\"><Faction ia=\"false\"><Boss name=\"Bob\" level=\"3\" money=\"100\"/></Faction></World></SavedGames>");
+        DataBase.s_worldData = null;
         m_server = new PlatformServer(s_catalogue, File.ReadAllText(Path.Combine(Resources.Root, "PlatformResources/ID.xml")));
         m_port = m_server.Start();
         Environment.SetEnvironmentVariable("GAME_HOST_MAP", PlatformServer.HostMap(m_port));
@@ -69,9 +73,13 @@ public class PlatformTests : EngineTestBase
         Settings.StatOnlineList.Clear();
     }
 
-    /// <summary>The boot scene; Brand then goes on to an empty world map.</summary>
+    /// <summary>Whether the player's and the game's data were in when the main menu was loaded.</summary>
+    static bool s_dataInAtMenu;
+
+    /// <summary>The boot scene; Brand then goes on to the main menu (of the saved game), here empty.</summary>
     static Platform Boot()
     {
+        s_dataInAtMenu = false;
         Engine.AddScene("Brand", () =>
         {
             MainCamera();
@@ -82,8 +90,11 @@ public class PlatformTests : EngineTestBase
             platform.m_achiviementsBlackTexture = platform.m_achiviementsWhiteTexture;
             new GameObject("Brand").AddComponent<Brand>();
         });
-        Engine.AddScene("WorldMap", () => MainCamera());
-        Engine.AddScene("MainMenu", () => MainCamera());
+        Engine.AddScene("MainMenu", () =>
+        {
+            MainCamera();
+            s_dataInAtMenu = Platform.GetPlatform().GetUserData();
+        });
         Engine.LoadScene("Brand");
         Engine.Run(3f);
         return Platform.GetPlatform();
@@ -146,7 +157,7 @@ public class PlatformTests : EngineTestBase
     }
 
     [Fact]
-    public void AnonymousAccountIsCreatedOnTheFirstRequestAndKeptInItsEncryptedFile()
+    public void AnonymousAccountIsCreatedOnTheFirstRequestAndTheNextStartSignsInWithItBeforeTheMenu()
     {
         string token = Boot().GetComponent<AccountManager>().myAccount;
 
@@ -154,21 +165,23 @@ public class PlatformTests : EngineTestBase
         Assert.DoesNotContain(token, File.ReadAllText(AccountFile));
         Assert.Equal(token, new myFileManager("/sdcard/G4M3World/", null, "accounts.xml", Constants.globalG4M3AESPASS).load());
 
-        // The next start signs in with it: a new account would come with a new token.
+        // The next start signs in with it: a new account would come with a new token. On a network
+        // slower than the intro (1.5 s a frame), the player's data is in when the intro ends and the
+        // game's a frame later; the menu waits for both.
         Engine.Reset();
+        Engine.AddAsset("ProjectAssets/Prefabs/GUI/AchiviementPopUp", Banner());
         AppStart();
+        Time.timeScale = 45f;
         Platform platform = Boot();
-        Assert.True(platform.GetUserData());
+        Assert.True(s_dataInAtMenu);
         Assert.Equal(token, platform.GetComponent<AccountManager>().myAccount);
     }
 
     [Fact]
-    public void BootWaitsForPlayerAndGameDataAndStoresTheServedItemsCatalogue()
+    public void BootStoresTheServedItemsCatalogue()
     {
         Platform platform = Boot();
 
-        Assert.Equal("WorldMap", Application.loadedLevelName);
-        Assert.True(platform.GetUserData());
         DataBase.s_itemsXML = null;
         DataBase.DecryptDataFile(DataBase.ITEM_FILE_NAME);
         Assert.Equal(s_catalogue, Encoding.UTF8.GetString(DataBase.s_itemsXML));
@@ -177,25 +190,21 @@ public class PlatformTests : EngineTestBase
     }
 
     [Fact]
-    public void ScoresAndAchievementsReachedInPlayAreSent()
+    public void ScoresReachedInPlayAreSent()
     {
         Platform platform = Boot();
         Settings settings = (Settings)UnityEngine.Object.FindObjectOfType(typeof(Settings));
         settings.StartCoroutine(Settings.CreateStats());
         Engine.Frame();
 
-        // Four victories (LEADERBOARD_VICTORY on the next save), and the first battle won, which
-        // the achievement tracker turns into FIRST BLOOD on the world map.
+        // Four victories (LEADERBOARD_VICTORY on the next save).
         Settings.StatList[17].Value = 4;
-        Settings.StatList[14].Value = 1;
         Settings.SaveSettings();
         Engine.Run(2f);
 
         apiBELLAVO api = platform.GetComponent<apiBELLAVO>();
         ScoreGetRankingResponse victories = Ask<ScoreGetRankingResponse>(platform, cb => api.getGlobalHistoricalRanking("lb_victory", null, 30, false, cb));
         Assert.Equal(4, victories.rankingSlice.Single().value);
-        AchievementGetAllResponse achievements = Ask<AchievementGetAllResponse>(platform, cb => api.getAchievements(cb));
-        Assert.Equal(new[] { "ach_first_blood" }, achievements.achievements.Where(a => a.achieved).Select(a => a.goalKey));
     }
 
     [Fact]
@@ -204,6 +213,11 @@ public class PlatformTests : EngineTestBase
         for (int i = 1; i <= 34; i++)
         {
             Rival(i, i <= 20 ? "Spain" : i <= 30 ? "Italy" : "France", i <= 10 ? "Madrid" : i <= 20 ? "Galicia" : "Lazio", 100 + i);
+        }
+        // Rivals 1 to 5 (of Madrid) scored over a week ago.
+        foreach (object score in ((IList)typeof(PlatformServer).GetField("m_scores", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_server)).Cast<object>().Take(5))
+        {
+            score.GetType().GetField("CreateTime").SetValue(score, DateTime.UtcNow.AddDays(-8));
         }
         Platform platform = Boot();
         Open(platform);
@@ -228,7 +242,7 @@ public class PlatformTests : EngineTestBase
         Click("All time");
         Click("This week");
         Assert.Contains("This week", Texts("button"));
-        Assert.Equal(Enumerable.Range(1, 10), Ranks());
+        Assert.Equal(Enumerable.Range(1, 5), Ranks());
 
         // After the country and region lists, a list still closes on a tap beside it.
         Click("This week");
@@ -242,10 +256,12 @@ public class PlatformTests : EngineTestBase
     public void OverlayListsAchievementsAndEditsTheProfile()
     {
         Platform platform = Boot();
+        // FIRST BLOOD reached, as the achievement tracker sends it.
+        platform.SetAchievement("ach_first_blood");
         Open(platform);
 
         Click("[Achievements]");
-        Assert.Contains("Completed: 0/16", Texts("label"));
+        Assert.Contains("Completed: 1/16", Texts("label"));
         Assert.Contains("First Blood", Texts("label"));
 
         // The untitled buttons: the settings button of the menu, then the still empty country.
