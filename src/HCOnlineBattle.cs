@@ -554,7 +554,6 @@ public class HCOnlineBattle : HCBattle
                 else
                 {
                     string msg = LangText.GetText("ON_WAITING_PLAYERS");
-                    // A plain alert: the PlayOnline one starts the world map header's search.
                     StartCoroutine(Popup.Alert(Popup.AlertType.Simple,msg));
                     Player.GetPlayer().photonView.RPC("askRetry",PhotonTargets.OthersBuffered);
                 }

@@ -116,7 +116,7 @@ public class HCOnlineCharacter : HUDController
 		LoadPremium();
 
         // The battle HUD's presence decides which panel gets refreshed: the battle game-left
-        // counter or the header (the duel manager outlives the duel into the world map's first frame).
+        // counter or the header.
         if ( (bool)HCOnlineBattle.GetOnlineBattle() )
         {
             HCOnlineBattle.GetOnlineBattle().LaunchSetGameLeft(); // Refresh GameLeft for no Character panels

@@ -151,6 +151,14 @@ public abstract class EngineTestBase : IDisposable
         Engine.Run(seconds);
     }
 
+    /// <summary>A game saved on the phone: one slot, so the boot goes on to the main menu.</summary>
+    protected static void SaveOneGame()
+    {
+        DataBase.SetEncrypterAES();
+        DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\" date=\"01/01/2014\"><Faction ia=\"false\"><Boss name=\"Bob\" level=\"3\" money=\"100\"/></Faction></World></SavedGames>");
+        DataBase.s_worldData = null;
+    }
+
     /// <summary>The achievement banner as its prefab holds it, above the view until an achievement shows it.</summary>
     protected static GameObject Banner()
     {

@@ -316,13 +316,6 @@ public abstract class MapTestBase : EngineTestBase
         fill.AddComponent<BoxCollider>();
     }
 
-    protected void SaveOneGame()
-    {
-        DataBase.SetEncrypterAES();
-        DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\" date=\"01/01/2014\"><Faction ia=\"false\"><Boss name=\"Bob\" level=\"3\" money=\"100\"/></Faction></World></SavedGames>");
-        DataBase.s_worldData = null;
-    }
-
     /// <summary>A new game as the menu starts it, up to character creation with its tutorial read; dress lays out what a test's screen holds beyond the map scene.</summary>
     protected HCManager NewGame(Action<HCManager> dress = null)
     {

@@ -35,10 +35,7 @@ public class PlatformTests : EngineTestBase
         File.Delete(AccountFile);
         File.Delete(BatchFile);
         AppStart();
-        // A game saved on the phone, so the boot goes on to the main menu.
-        DataBase.SetEncrypterAES();
-        DataBase.EncryptDataFile(DataBase.WORLD_FILE_NAME, "<SavedGames><World id=\"0\" date=\"01/01/2014\"><Faction ia=\"false\"><Boss name=\"Bob\" level=\"3\" money=\"100\"/></Faction></World></SavedGames>");
-        DataBase.s_worldData = null;
+        SaveOneGame();
         m_server = new PlatformServer(s_catalogue, File.ReadAllText(Path.Combine(Resources.Root, "PlatformResources/ID.xml")));
         m_port = m_server.Start();
         Environment.SetEnvironmentVariable("GAME_HOST_MAP", PlatformServer.HostMap(m_port));
