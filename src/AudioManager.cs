@@ -80,9 +80,9 @@ public class AudioManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes one idle channel per clip out of the pool so effects cannot reuse it; loops needs at
-	/// least clips.Length entries. GetIdleAudio sets volume to 1, so the clamp leaves
-	/// Settings.MusicVolume.
+	/// Takes one idle channel per clip out of the pool so effects cannot reuse it, or adds one under
+	/// the manager while none is idle; loops needs at least clips.Length entries. Either way volume
+	/// is 1, so the clamp leaves Settings.MusicVolume.
 	/// </summary>
 	public static void SetUpTrack(AudioClip[] clips, bool[] loops)
 	{
@@ -92,6 +92,10 @@ public class AudioManager : MonoBehaviour
 		for (int i = 0; i < clips.Length; i++)
         {
 			AudioSource audio = manager.GetIdleAudio();
+			if (audio == null) {
+				audio = new GameObject("sound_pool").AddComponent<AudioSource>();
+				audio.transform.parent = manager.transform;
+			}
             manager.AudioChannels.Remove(audio);
 			audio.clip = clips[i];
 			audio.loop = loops[i];
@@ -204,7 +208,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     private AudioSource GetIdleAudio()
     {
-		AudioSource output = new AudioSource();
+		AudioSource output = null;
         for (int i = 0; i < AudioChannels.Count; ++i)
         {
             if (!AudioChannels[i].isPlaying)
