@@ -395,11 +395,11 @@ public class ButtonMesh : MonoBehaviour {
         Vector3 scrollBar = Vector3.zero;
         if (DuelManager.GetDuelManager() && DuelManager.s_eventMode != HCMap.EventMode.Game)
         {
-            Player.GetPlayer(false).m_playercontroller.m_HUDcamera.WorldToScreenPoint(transform.position);
+            scrollBar = Player.GetPlayer(false).m_playercontroller.m_HUDcamera.WorldToScreenPoint(transform.position);
         }
         else
         {
-            Camera.mainCamera.WorldToScreenPoint(transform.position);
+            scrollBar = Camera.mainCamera.WorldToScreenPoint(transform.position);
         }
         bool touchMoved = false;
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
