@@ -217,7 +217,9 @@ public class DuelManager : UniversalManager {
 			if (m_controller){
 				m_controller.SetActive(false, true);
 			}
-			player.m_playercontroller.m_active = false;
+			if (player.m_playercontroller){
+				player.m_playercontroller.m_active = false;
+			}
 			BMManager.AllowMultitouch(false, true);
 			m_battlecontroller.StartCoroutine(m_battlecontroller.SetResume(win, moneyWin));
 		}
@@ -398,9 +400,11 @@ public class DuelManager : UniversalManager {
 		}
 		float counter = Time.time;
 		float timer = Time.time + time;
+		bool alarmPlayed = false;
 		while (counter < timer){
 			// Timbre para dar aviso de que empieza.
-			if (s_countDownTimer < 10.0f && ((int)(s_countDownTimer)% 1000 == 0)){
+			if (!alarmPlayed && s_countDownTimer < 10.0f && ((int)(s_countDownTimer)% 1000 == 0)){
+				alarmPlayed = true;
 				AudioManager.SetAudioPlay(Camera.mainCamera.gameObject, Resources.Load("Audio/SFX/Battle FX/Alarms/CountDown") as AudioClip, 1f);
 			}
 			counter = Time.time;
@@ -978,7 +982,9 @@ public class DuelManager : UniversalManager {
 						break;
 					}
 				}
-				offSetProximity = new Vector3(UnityEngine.Random.Range(distanceRange.x, distanceRange.y), 0f, UnityEngine.Random.Range(distanceRange.z, distanceRange.w));
+				if (!calculationDone){
+					offSetProximity = new Vector3(UnityEngine.Random.Range(distanceRange.x, distanceRange.y), 0f, UnityEngine.Random.Range(distanceRange.z, distanceRange.w));
+				}
 			}
 		}
 		return offSetProximity;
