@@ -51,7 +51,8 @@ public class FadingAlpha : MonoBehaviour
 					for (int i = 0; i < go.transform.GetChildCount(); i++){
 						// Children fade from LimitMin on the same timing, while the parent lerps
 						// from its current alpha.
-						UpdateAlpha( go.transform.GetChild(i).gameObject, Mathf.Lerp(LimitMin, LimitMax, timeCounter * speed), property);
+						if (go.transform.GetChild(i).renderer)
+							UpdateAlpha( go.transform.GetChild(i).gameObject, Mathf.Lerp(LimitMin, LimitMax, timeCounter * speed), property);
 					}
 				}
 				
@@ -77,7 +78,7 @@ public class FadingAlpha : MonoBehaviour
 						if (go.transform.GetChild(i).childCount > 0){
 							for (int x = 0; x < go.transform.GetChild(i).GetChildCount(); x++){
 								if (go.transform.GetChild(i).GetChild(x).renderer)
-									UpdateAlpha( go.transform.GetChild(i).GetChild(x).gameObject, Mathf.Lerp(go.transform.GetChild(i).renderer.material.GetColor(property).a, LimitMin, timeCounter * speed), property);
+									UpdateAlpha( go.transform.GetChild(i).GetChild(x).gameObject, Mathf.Lerp((go.transform.GetChild(i).renderer ? go.transform.GetChild(i).renderer : go.renderer).material.GetColor(property).a, LimitMin, timeCounter * speed), property);
 							}
 						}
 					}
