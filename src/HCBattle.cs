@@ -308,8 +308,8 @@ public class HCBattle : HUDController
 			yield return new WaitForSeconds(1.0f);
 			
 			m_earnedExp = DuelManager.s_eventMode == HCMap.EventMode.ShotBottles ? 0 : GetEarnedEXP(perfect);
-			// A loss keeps 40% of the exp. The value set on the previous line is overwritten here.
-			m_earnedExp = Mathf.CeilToInt((Win ? 1.0f : 0.4f) * GetEarnedEXP(perfect));
+			// A loss keeps 40% of the exp.
+			m_earnedExp = Mathf.CeilToInt((Win ? 1.0f : 0.4f) * m_earnedExp);
 			int _counterexp = m_earnedExp;
 			int _initexp = m_player.Experience;
 			int _finalexp = 0;
