@@ -38,6 +38,7 @@ public class HCControlPanel : HUDController
     /// this controller's buttons, and it is reset at the end of every call.
     /// </summary>
     private bool m_hitControlPanel;
+    private IEnumerator m_zoomCoroutine;
     #endregion
     #region Methods
 
@@ -374,21 +375,24 @@ public class HCControlPanel : HUDController
     private void DealZoom()
     {
         // Stops any zoom transition already running, so two TransformToPosition coroutines never
-        // fight over the player transform. This also stops any drag coroutine on this controller.
-        StopAllCoroutines();
+        // fight over the player transform. Other coroutines on this controller keep running.
+        if (m_zoomCoroutine != null)
+            StopCoroutine(m_zoomCoroutine);
 
         if(m_changeZoom)
         {
             m_changeZoom = false;
             // Zooming out moves the player to the start position at scale 20. Zooming in moves to
             // the zoom position at scale 45. Both take 1.0 for the transition.
-            StartCoroutine(TransformToPosition(m_player.transform, HCManager.s_charStartPosition, new Vector3(20.0f, 20.0f, 20.0f), 1.0f));
+            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charStartPosition, new Vector3(20.0f, 20.0f, 20.0f), 1.0f);
+            StartCoroutine(m_zoomCoroutine);
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomOut") as AudioClip, 0.5f, false, 1.0f, false, true);
         }
         else
         {
             m_changeZoom = true;
-            StartCoroutine(TransformToPosition(m_player.transform, HCManager.s_charZoomPosition, new Vector3(45.0f, 45.0f, 45.0f), 1.0f));
+            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charZoomPosition, new Vector3(45.0f, 45.0f, 45.0f), 1.0f);
+            StartCoroutine(m_zoomCoroutine);
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomIn") as AudioClip, 0.5f, false, 1.0f, false, true);
         }
     }

@@ -126,6 +126,11 @@ namespace UnityEngine
             foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this && co.m_methodName == methodName) co.m_done = true;
         }
 
+        public void StopCoroutine(IEnumerator routine)
+        {
+            foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this && co.m_routine == routine) co.m_done = true;
+        }
+
         public void StopAllCoroutines()
         {
             foreach (Coroutine co in Engine.s_coroutines) if (co.m_owner == this) co.m_done = true;
