@@ -621,8 +621,9 @@ public class HCCreateCharacter : HUDController
     private void ChangeStep(Step step)
     {
         // Stops any step slide already in progress before starting the new one. This also stops a
-        // pending SetName, which would leave m_showKeyboard true.
+        // pending SetName, so m_showKeyboard is cleared here.
         StopAllCoroutines();
+        m_showKeyboard = false;
         switch(step)
         {
             case Step.Step1:

@@ -91,6 +91,10 @@ public class WorldMapTests : MapTestBase
             Assert.Equal(LangText.GetText("LA_DEFAULT_NAME"), player.Name);
             Click(LangText.GetText("OK"));
         }
+        // Going to the next step and back while the keyboard is open leaves the name button working.
+        Tap(create.Name_Button);
+        Tap(create.Right_Button);
+        Tap(create.Left_Button);
         Tap(create.Name_Button);
         TouchScreenKeyboard.Type("Bob!");
         Engine.Run(0.2f);

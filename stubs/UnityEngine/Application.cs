@@ -193,6 +193,9 @@ namespace UnityEngine
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type, bool autocorrection, bool multiline, bool secure, bool alert, string placeholder)
         {
+            // A phone shows one keyboard: a new one takes the place of any still open.
+            foreach (TouchScreenKeyboard open in s_open) open.m_active = false;
+            s_open.Clear();
             TouchScreenKeyboard k = new TouchScreenKeyboard { m_text = text };
             s_open.Add(k);
             return k;
