@@ -532,7 +532,15 @@ public class HCHeader : HUDController
         HCHeader _header = GetHeader();                
         if (_value)
         {
-            _header.SetModes(HCManager.s_currentMenuMode);  
+            if (HCManager.s_currentMenuMode == HCManager.ModeState.LoadGameData
+                || HCManager.s_currentMenuMode == HCManager.ModeState.DeleteGameData)
+            {
+                _header.SetModes(HCManager.ModeState.SaveGameData);
+            }
+            else
+            {
+                _header.SetModes(HCManager.s_currentMenuMode);
+            }
         }
         else
         {

@@ -237,6 +237,9 @@ public class WorldMapTests : MapTestBase
         Tap(header.QuitMenu_Button);
         Open(header.GameData_Button, HCManager.ModeState.SaveGameData);
         Open(header.Load_Button, HCManager.ModeState.LoadGameData);
+        // The platform opened and closed over the load screen gives the header's buttons back.
+        Tap(header.G4M3_Button);
+        Tap(header.G4M3_Button);
         Open(header.Delete_Button, HCManager.ModeState.DeleteGameData);
 
         Open(header.Back_Button, HCManager.ModeState.Map);
