@@ -85,6 +85,7 @@ public class HCManager : UniversalManager
         m_State.Add(HCManager.ModeState.StoreCharacter, (HUDController)m_HCInventoryCharacter);
         
         s_currentHC = null;
+        s_currentMenuMode = HCManager.ModeState.None;
 
         m_HCDataFile.SetActive(false, true);
         m_HCInventoryCharacter.SetActive(false, true);
