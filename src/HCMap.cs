@@ -140,12 +140,17 @@ public class HCMap : HUDController
         Destroy(explosion,0.5f);
         UnityEngine.Object[] list = Resources.LoadAll("Audio/SFX/Weapons/Secondary/Explosion");
         AudioManager.SetAudioPlay(explosion.gameObject, list[UnityEngine.Random.Range(0, list.Length)] as AudioClip);
+        int removedIndex = s_factionsList.IndexOf(faction);
         s_factionsList.Remove(faction);
+        if (removedIndex >= 0 && removedIndex < hcmap.CurrentTurnFactionIndex)
+        {
+            hcmap.CurrentTurnFactionIndex--;
+        }
         Destroy(faction.Boss.gameObject);
         Destroy(faction.gameObject);
-        // Reorders the remaining factions by TurnIndex, from highest to lowest, after the boss is
-        // removed. CurrentTurnFactionIndex is not adjusted here.
-        s_factionsList = s_factionsList.OrderByDescending(x=>x.TurnIndex).ToList();
+        // Reorders the remaining factions by TurnIndex, from lowest to highest, after the boss is
+        // removed. CurrentTurnFactionIndex is shifted above when a faction before it is removed.
+        s_factionsList = s_factionsList.OrderBy(x=>x.TurnIndex).ToList();
         if(!Settings.AchivementList[7].m_isDone)
         {
             Settings.StatList[7].Value++;
@@ -549,6 +554,8 @@ public class HCMap : HUDController
                 s_factionsList[i].TurnIndex = i;
             }
             s_factionsList[0].Turn = true;
+            CurrentTurnFactionIndex = s_factionsList.Count - 1;
+            CheckNextTurn(s_factionsList[0]);
         }
         else if (f != null)
         {
