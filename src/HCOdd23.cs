@@ -819,7 +819,7 @@ public class HCOdd23 : HUDController
                 // Doubling is offered only on the first two cards, with a score of 11 to 13, while
                 // neither side has doubled and both can still pay.
                 if (!m_playerDoubled && !m_opponentDoubled && !m_playerHold
-                    && m_playerHand.Count == 2 && m_playerScore > 10 && m_playerScore < 14 && m_player.Money >= m_playerBet && m_opponentMoney > 0)
+                    && m_playerHand.Count == 2 && m_playerScore > 10 && m_playerScore < 14 && m_player.Money >= m_playerBet && m_opponentMoney >= m_opponentBet)
                 {
                     // The sound only plays the first time the button appears.
                     if (!Double_Button.m_active)

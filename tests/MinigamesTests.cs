@@ -172,6 +172,25 @@ public class MinigamesTests : EngineTestBase
     }
 
     [Fact]
+    public void Odd23OffersNoDoubleTheDealerCannotPay()
+    {
+        HCOdd23 hc = (HCOdd23)Battle(HCMap.EventMode.Game, () => Part<HCOdd23>("Odd23", null).gameObject).m_controller;
+        UnityEngine.Random.seed = 1;
+        Engine.Run(3f);
+
+        // Three steps up from the least bet: the dealer matches 463 coins with fewer left; the
+        // player, who could pay it again, is dealt 11 on two cards.
+        for (int i = 0; i < 3; i++) Tap(hc.RightArrow_Button);
+        Tap(hc.Bet_Button, 4f);
+        Tap(hc.Deal_Button, 4f);
+        Assert.Equal(463, hc.m_opponentBet);
+        Assert.InRange(hc.m_opponentMoney, 1, hc.m_opponentBet - 1);
+        Assert.True(Player.GetPlayer().Money >= hc.m_playerBet);
+        Assert.Equal(11, hc.m_playerScore);
+        Assert.False(hc.Double_Button.m_active);
+    }
+
+    [Fact]
     public void BottleContestPaysAQuarterOfTheBetPerBottleAfterTheFirst()
     {
         // The Bottles prefab: HCBottleContest with its bet panel, and five bottles, each with a
