@@ -82,6 +82,7 @@ public class HCOnlineBattle : HCBattle
     private bool m_doWin20PercentHealt;    
     private bool m_showingResume;
     public bool m_startCountdown;
+    private bool m_countdownRunning;
     private int m_headShots;
     private int m_roundShots;
     #endregion
@@ -202,7 +203,10 @@ public class HCOnlineBattle : HCBattle
         {
             // While the resume is showing, this runs every update. Labels, energy bars and button
             // prices follow any purchase or energy change without explicit refresh calls.
-            TapToRetry_Button.SetTextArray(new string[]{LangText.GetText("TAP_TO_RETRY")});
+            if(!m_countdownRunning)
+            {
+                TapToRetry_Button.SetTextArray(new string[]{LangText.GetText("TAP_TO_RETRY")});
+            }
 			
             SetGameLeft();
             ShowStatsOnline();
@@ -240,6 +244,7 @@ public class HCOnlineBattle : HCBattle
         // The name must match the string used in StartCoroutine("Countdown", ...). Only coroutines
         // started by name can be stopped this way.
         StopCoroutine("Countdown");
+        m_countdownRunning = false;
         
         Debug.Log("Reset Resume!");        
         StartCoroutine(manager.LoadSound());
@@ -334,6 +339,7 @@ public class HCOnlineBattle : HCBattle
         // unlocked.
         m_tapToRetry = false;
         m_startCountdown = false;
+        m_countdownRunning = false;
         m_retryAsked = false;
 		m_tapToContinue = false;        
         m_quickStore = false;
@@ -572,6 +578,7 @@ public class HCOnlineBattle : HCBattle
     
     private IEnumerator Countdown(float time = COUNTDOWN_TIME)
     {
+        m_countdownRunning = true;
         float timeLeft = time;
         string tapToRetryText = LangText.GetText("TAP_TO_RETRY");
         
