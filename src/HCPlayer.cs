@@ -730,6 +730,11 @@ public class HCPlayer : HUDController{
 		RaycastHit hit;
 		if (Physics.Raycast(ray, out hit))
 		{
+			if (Target != null && Target != hit.collider.GetComponent<Character>())
+			{
+				Target.IsPointed = false;
+				Target = null;
+			}
 			if (hit.collider.GetComponent<Character>())
 			{
 				m_player.m_collidePointerPosition = hit.point;
