@@ -417,9 +417,9 @@ public class Item : MonoBehaviour
                 case "FullSuit":
                     smallPath += (string)item["Type"] + (isEditor == true ? string.Empty : indexName);
                     deathName = (string)item["TextureID"] + "_Death_" + isEditorString;
-                    // FullSuit adds the handling suffix only for the Body half. Unlike GetUV, this
-                    // overload keeps SubType as the name prefix in game view too.
-                    indexName = (string)item["SubType"] + (string)item["TextureID"] + "_" + isEditorString + (fullArmourType == Armour.ArmourType.Body ? isEditor == true ? string.Empty : chara.CurrentWeapon.Handling == Weapon.WeaponHandling.SingleHand ? "_1M" : "_2M" : string.Empty);
+                    // FullSuit adds the handling suffix only for the Body half. As in GetUV, game
+                    // view uses Body or Legs as the name prefix, picked by fullArmourType.
+                    indexName = ((isEditor == true ? (string)item["SubType"] : fullArmourType == Armour.ArmourType.Body ? "Body" : "Legs")) + (string)item["TextureID"] + "_" + isEditorString + (fullArmourType == Armour.ArmourType.Body ? isEditor == true ? string.Empty : chara.CurrentWeapon.Handling == Weapon.WeaponHandling.SingleHand ? "_1M" : "_2M" : string.Empty);
                     defaultPath += isEditor == true ? string.Empty : (string)item["TextureID"];
                     textures = new Texture2D[2] { AtlasResources.GetCharacterTexture(defaultPath, smallPath, indexName, !isEditor, !isEditor), AtlasResources.GetCharacterTexture(defaultPath, smallPath, deathName, !isEditor, !isEditor) };
                     break;
