@@ -101,49 +101,49 @@ public class ItemSelector
 						switch (armourType)
 						{
 						case "Head":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentHelmet, player);
+							player.CurrentHelmet = (Armour)ItemSelector.GetItem(item[0], item[1], player.CurrentHelmet, player);
 							break;
 						case "Body":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentBodyArmour, player);
+							player.CurrentBodyArmour = (Armour)ItemSelector.GetItem(item[0], item[1], player.CurrentBodyArmour, player);
 							break;
 						case "Legs":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentLegsArmour, player);
+							player.CurrentLegsArmour = (Armour)ItemSelector.GetItem(item[0], item[1], player.CurrentLegsArmour, player);
 							break;
 						// A full suit fills both the body and legs slots with the same item.
 						case "FullSuit":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentBodyArmour, player);
-							ItemSelector.GetItem(item[0], item[1], player.CurrentLegsArmour, player);
+							player.CurrentBodyArmour = (Armour)ItemSelector.GetItem(item[0], item[1], player.CurrentBodyArmour, player);
+							player.CurrentLegsArmour = (Armour)ItemSelector.GetItem(item[0], item[1], player.CurrentLegsArmour, player);
 							break;
 						}
                         break;
 					case "Secondary":
-						ItemSelector.GetItem(item[0], item[1], player.CurrentSecondary, player);
+						player.CurrentSecondary = (Secondary)ItemSelector.GetItem(item[0], item[1], player.CurrentSecondary, player);
 						break;
 					
                     case "Weapon":
-						ItemSelector.GetItem(item[0], item[1], player.CurrentWeapon, player);
+						player.CurrentWeapon = (Weapon)ItemSelector.GetItem(item[0], item[1], player.CurrentWeapon, player);
                         break;
 					case "Support":
-						ItemSelector.GetItem(item[0], item[1], player.CurrentSupport, player);
+						player.CurrentSupport = (Support)ItemSelector.GetItem(item[0], item[1], player.CurrentSupport, player);
 						break;
 					case "Accessory":
 						string accessoryType = (string)itemStats["SubType"];
 						switch (accessoryType)
 						{
 						case "Face":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentFace, player);
+							player.CurrentFace = (Accessory)ItemSelector.GetItem(item[0], item[1], player.CurrentFace, player);
 							break;
 						case "FacialHair":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentFacialhair, player);
+							player.CurrentFacialhair = (Accessory)ItemSelector.GetItem(item[0], item[1], player.CurrentFacialhair, player);
 							break;
 						case "Hair":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentHair, player);
+							player.CurrentHair = (Accessory)ItemSelector.GetItem(item[0], item[1], player.CurrentHair, player);
 							break;
 						case "Skin":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentSkin, player);
+							player.CurrentSkin = (Accessory)ItemSelector.GetItem(item[0], item[1], player.CurrentSkin, player);
 							break;
 						case "Tatoo":
-							ItemSelector.GetItem(item[0], item[1], player.CurrentTatoo, player);
+							player.CurrentTatoo = (Accessory)ItemSelector.GetItem(item[0], item[1], player.CurrentTatoo, player);
 							break;
 						}
 						break;

@@ -118,7 +118,8 @@ public class SaveFileTests : EngineTestBase
     [Fact]
     public void ASavedGameLoadsBackWithItsPlayerFactionsTerritoriesAndStatistics()
     {
-        PlayedGame("Laura");
+        // Trousers worn, a slot the loading player has no object for yet.
+        PlayedGame("Laura").Inventory.Add(new int[] { 20, 1, 1 });
         Assert.True(DataBase.SaveGame(2));
 
         Engine.Reset();
@@ -133,7 +134,8 @@ public class SaveFileTests : EngineTestBase
         Assert.Equal(Character.Class.Gunner, player.currentClass);
         Assert.Equal(Character.HairColor.Ginger, player.currentHairColor);
         Assert.Equal(new[] { 4, 250, 2 }, new[] { player.Level, player.Money, player.skillPoints });
-        Assert.Equal(new[] { "0,10,1", "12,1,0" }, player.Inventory.Select(i => string.Join(",", i)));
+        Assert.Equal(new[] { "0,10,1", "12,1,0", "20,1,1" }, player.Inventory.Select(i => string.Join(",", i)));
+        Assert.Equal(Armour.ArmourType.Legs, player.CurrentLegsArmour.Type);
         // The equipped weapon took item 0's stats at its saved level.
         Assert.Equal(Weapon.WeaponClass.Gun, player.CurrentWeapon.Class);
         Assert.Equal(40, player.CurrentWeapon.Power);
