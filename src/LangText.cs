@@ -31,8 +31,8 @@ public class LangText {
 	}
 	
 	public static void ChangeLanguage(SystemLanguage lang){
-		// An empty table triggers SetUp and a retry; with no packs bundled at all, this recursion
-		// never ends.
+		// An empty table triggers SetUp and a retry; with no packs bundled at all, no retry is
+		// made.
 		if (LanguageAssets.Count > 0 && AvailableLangs.Count > 0) {
 			if (AvailableLangs.Contains(lang)) {
 				CurrentLang = lang;
@@ -45,7 +45,9 @@ public class LangText {
 			}
 		} else {
 			SetUp();
-			ChangeLanguage(lang);
+			if (LanguageAssets.Count > 0 && AvailableLangs.Count > 0) {
+				ChangeLanguage(lang);
+			}
 		}
 
     }
