@@ -60,9 +60,9 @@ public class ListBox {
                 }
             }
 
-            // The blank button sits under the list area so clicks there are caught instead of
-            // reaching controls behind it.
-            GUI.Button(new Rect(listRect.x, listRect.y, listRect.width, listStyle.CalcHeight(listContent[0], 1.0f) * 4), string.Empty);
+            // A blank button-styled box sits under the list area; a blank button placed after the
+            // list catches clicks there instead of letting them reach controls behind it.
+            GUI.Box(new Rect(listRect.x, listRect.y, listRect.width, listStyle.CalcHeight(listContent[0], 1.0f) * 4), string.Empty, GUI.skin.button);
 
             // The visible area is fixed at four rows; longer lists scroll.
             GUILayout.BeginArea(new Rect(listRect.x, listRect.y, listRect.width, listStyle.CalcHeight(listContent[0], 1.0f) * 4));
@@ -75,6 +75,11 @@ public class ListBox {
 
             GUILayout.EndScrollView();
             GUILayout.EndArea();
+
+            if (Event.current.type != EventType.Repaint)
+            {
+                GUI.Button(new Rect(listRect.x, listRect.y, listRect.width, listStyle.CalcHeight(listContent[0], 1.0f) * 4), string.Empty);
+            }
         }
 
         // Returns the selected text every pass, open or not; the first option until the user picks

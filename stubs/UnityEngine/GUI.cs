@@ -211,6 +211,7 @@ namespace UnityEngine
             return Clicked(position);
         }
 
+        public static void Box(Rect position, string text, GUIStyle style) { Record("box", text, position); }
         public static void Label(Rect position, string text, GUIStyle style) { Record("label", text, position); }
         public static void Label(Rect position, Texture image) { Record("label", image, position); }
 
