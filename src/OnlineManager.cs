@@ -517,7 +517,6 @@ public class OnlineManager : DuelManager
 
                 StartCoroutine( EnemyDefeated( np ) );
                 np.SetActive( false );
-                GameOver( true );
             }
         }
     }

@@ -188,6 +188,8 @@ public class OnlineTests : MapTestBase
     [Fact]
     public void RoomNobodyJoinedStartsAgainstABot()
     {
+        // The sight sways and the bot steps aside at random; one draw for every run.
+        UnityEngine.Random.seed = 7;
         PhotonNetwork.ConnectUsingSettings("1.0");
         Fighter(PhotonNetwork.player.customProperties, 100);
         PhotonNetwork.CreateRoom("1-alone", true, true, 2, RoomProperties(), null);
@@ -201,6 +203,15 @@ public class OnlineTests : MapTestBase
         Assert.Same(Me(), bot.Target);
         Assert.Equal(15f, bot.transform.position.z);
         Assert.False(PhotonNetwork.room.visible);
+
+        // The bot shot dead in the sight fades out before the duel ends as a win.
+        bot.CurrentHealth = 1;
+        bot.transform.position = new Vector3(0f, 0f, 15f);
+        Fire();
+        Assert.True(bot.IsDie);
+        Assert.False(OnlineManager.GetGameOverStatus());
+        Engine.Run(3f);
+        Assert.True(OnlineManager.GetGameOverStatus() && DuelManager.s_battleWin);
     }
 
     // ---- the duel's steps ----
