@@ -232,9 +232,9 @@ public class Platform : UniversalGUI
 	{
 		GUI.skin = m_skin;
 
-		// While a request is loading with the panel open, the current event is consumed before
-		// drawing, so no button reacts until EndLoading.
-		if(m_isLoading && m_showPlatform)
+		// While a request is loading with the panel open, input events are consumed before
+		// drawing, so no button reacts until EndLoading. Layout and Repaint still run.
+		if(m_isLoading && m_showPlatform && Event.current.type != EventType.Layout && Event.current.type != EventType.Repaint)
 		{
 			Event.current.Use();
 		}
@@ -353,6 +353,7 @@ public class Platform : UniversalGUI
 			StartCoroutine(m_apiBELLAVO.getGame (GetGameHandler));
 			
 			m_userDataResponse = response;
+			m_errorUserData = null;
 			
 			if (m_userDataResponse.nick != null) 
 			{
@@ -938,7 +939,7 @@ public class Platform : UniversalGUI
 					m_regionButton = m_returnedButton;
 					// Choosing National or Local with no stored country and region first forces
 					// country and region selection. Leaderboard requests are paused through
-					// m_waitForUpdate until SelectRegionHandler accepts the update.
+					// m_waitForUpdate until SelectRegionHandler answers or a popup is cancelled.
 					if(m_regionButton.Equals(LangText.GetText("NATIONAL")) || m_regionButton.Equals(LangText.GetText("LOCAL")))
 				{
 					if (m_country == string.Empty && m_region == string.Empty)
@@ -1001,6 +1002,10 @@ public class Platform : UniversalGUI
 			
 			StartCoroutine(SelectRegion());
 		}
+		else
+		{
+			m_waitForUpdate = false;
+		}
 	}
 
 	private IEnumerator SelectRegion ()
@@ -1051,6 +1056,10 @@ public class Platform : UniversalGUI
 				StartCoroutine(m_apiBELLAVO.updateUser (m_nick, m_countryU, m_regionU, SelectRegionHandler));
 			}
 		}
+		else
+		{
+			m_waitForUpdate = false;
+		}
 	}
 
 	public void SelectRegionHandler(UserUpdateResponse response)
@@ -1079,6 +1088,7 @@ public class Platform : UniversalGUI
 			{
 				Debug.Log("SelectRegion failed, errors: "+JsonWriter.Serialize(response.errors));
 			}
+			m_waitForUpdate = false;
 		}
 	}
 	
@@ -1303,6 +1313,15 @@ public class Platform : UniversalGUI
 			}
 		}
 
+		if(m_rankingResponse == null)
+		{
+			GUILayout.BeginVertical();
+			GUILayout.Space(m_actualWorkArea.height*0.89f);
+			GUILayout.EndVertical();
+
+			yield break;
+		}
+
 		m_scrollPosition = GUILayout.BeginScrollView(m_scrollPosition, GUI.skin.label, GUILayout.Height(m_actualWorkArea.height*0.82f),GUILayout.Width(m_actualWorkArea.width*0.74f));
 		if(!TextBoxPlatform.createBox)
 		{
@@ -1427,7 +1446,7 @@ public class Platform : UniversalGUI
 			
 			string style = "LabelLight";
 			
-			if(m_rankingResponse.rankingSlice[i].userKey.Equals(m_userDataResponse.key))
+			if(m_userDataResponse != null && m_rankingResponse.rankingSlice[i].userKey.Equals(m_userDataResponse.key))
 			{
 				style = "LabelPlayer";
 			}
@@ -1514,14 +1533,19 @@ public class Platform : UniversalGUI
 	{
 		AskAchievements();
 
-		// Reads achievements every frame. This relies on m_achievementResponse having been set by
-		// a completed request.
-		m_achievementResponseList = m_achievementResponse.achievements.ToArray();
+		// Reads achievements every frame. An empty list is used until a response with achievements
+		// has arrived.
+		m_achievementResponseList = (m_achievementResponse != null && m_achievementResponse.achievements != null) ? m_achievementResponse.achievements.ToArray() : new AchievementGetAllResponseItem[0];
 		
 		if(m_errorAchievements != null)
 		{
 			ConexionError(m_errorAchievements);
 			
+			yield break;
+		}
+
+		if(m_achievementResponse == null)
+		{
 			yield break;
 		}
 
