@@ -29,6 +29,7 @@ public class SecondaryTest : MonoBehaviour
 		// from the sine part.
 		m_initialSpeed = player.transform.forward*(CalculateSpeed(m_launchScalar, m_launchAngle).x)+player.transform.up*(CalculateSpeed(m_launchScalar, m_launchAngle).y);
 		m_secondaryWeapon.position = player.transform.position;
+		m_secondaryWeapon.rigidbody.velocity = Vector3.zero;
 		Launch();
 	}
 
