@@ -48,9 +48,9 @@ public class Sprite : MonoBehaviour
 			
 		}
 
-		// With PlayAutomatically set but no clip loaded, Animation is still null here and the Play
-		// call dereferences it.
-		if (PlayAutomatically)
+		// With PlayAutomatically set but no clip loaded, Animation is still null here and nothing
+		// is played.
+		if (PlayAutomatically && Animation != null)
 		{
 			Play(Animation.animName, false, false, 0);
 		}
@@ -86,8 +86,8 @@ public class Sprite : MonoBehaviour
         }
     }
 	/// <summary>
-	/// Unlike Play, this never calls Stop, so a second SpriteAnimation coroutine can run beside the
-	/// one already playing.
+	/// Unlike Play, this never calls Stop; while a clip is playing, the named clip is queued
+	/// instead.
 	/// </summary>
 	public void Enqueue(string name, bool random = false, bool destroy = false, int fps= 0)//Plays an animation with the specific name, sets a random animation if specified to.
 	{
@@ -100,6 +100,11 @@ public class Sprite : MonoBehaviour
 		{
 			if (animationClip.animName == name)
 			{
+				if (_isPlaying)
+				{
+					_animationQueue.Enqueue(animationClip);
+					return;
+				}
 				Animation = animationClip;
 				var firstFrame = 0;
 				if (random) firstFrame = UnityEngine.Random.Range(0, Animation.frames.Length - 1);
