@@ -34,6 +34,8 @@ public class TextBox : UniversalGUI {
 
     internal static List<bool> valuesList;
 
+    private static int boxId;
+
     #endregion
 
     #region delegates & events
@@ -280,6 +282,7 @@ public class TextBox : UniversalGUI {
         if (layout.ContainsKey("checkboxValues"))
             valuesList = (List<bool>)layout["checkboxValues"];
 
+        int id = ++boxId;
         waiting = true;
         createBox = true;
 
@@ -288,8 +291,10 @@ public class TextBox : UniversalGUI {
         if (layout.ContainsKey("lifetime")) {
             lifetime = (float)layout["lifetime"];
             yield return new WaitForSeconds(lifetime);
-            waiting = false;
-            createBox = false;
+            if (id == boxId) {
+                waiting = false;
+                createBox = false;
+            }
         }
     }
     #endregion

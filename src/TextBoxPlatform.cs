@@ -39,6 +39,7 @@ public class TextBoxPlatform : MonoBehaviour
     private int estadoPulsaciones = 0;               // Estado de pulsación:
     private static int speed = 5;
     private static float lifetime = 0;
+    private static int s_boxId = 0;                  // Número del último popUp abierto.
     public static bool createBox = false;            // Bandera de activación de popUp.
     public static bool endCreatingBox = false;       // Bandera de finalización de creación del popUp.
     public static bool s_waiting = false;            // Bandera de activación de espera entre popUps.
@@ -532,6 +533,7 @@ public class TextBoxPlatform : MonoBehaviour
         }        
 
         // From here the popup is shown and later NewBox calls wait.
+        int id = ++s_boxId;
         s_waiting = true;
         createBox = true;
 
@@ -542,8 +544,12 @@ public class TextBoxPlatform : MonoBehaviour
         {
             lifetime = (float)layout["lifetime"];
             // A timed popup closes itself after lifetime seconds and reports popUpClosed, even if
-            // a button already closed it.
+            // a button already closed it, unless a newer popup has opened since.
             yield return new WaitForSeconds(lifetime);
+            if (id != s_boxId)
+            {
+                yield break;
+            }
             s_waiting = false;
             createBox = false;
 
