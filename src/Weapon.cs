@@ -218,6 +218,7 @@ public class Weapon : Item
 			if(Type == WeaponType.Auto)
 			{					
 				impact = RayTraceShoot(chara,target,ray);					
+				Shooting = false;
 			} // Si es automatica, la ejecución de la corroutina termina al terminar la accion de disparar.
 			else
 			{
@@ -349,7 +350,7 @@ public class Weapon : Item
 			// 100 and 100 give no spread.
 			float radio = 1-(((float)chara.CurrentWeapon.Accuracy/100)+((float)chara.Precision/100))/2;
 
-			float dist = ((1f-Range)/100f)*(Vector3.Distance(chara.transform.position,target.transform.position)/100);
+			float dist = (1f-((float)Range/100f))*(Vector3.Distance(chara.transform.position,target.transform.position)/100);
 
 			Vector3 dir =new Vector3(UnityEngine.Random.Range(-radio,radio)*max_rect*dist,UnityEngine.Random.Range(-radio,radio)*max_rect*dist,ray.direction.z);				
 			if (chara.GetComponent<Player>() || chara.GetComponent<NonPlayer>().m_imABoss) 
@@ -381,7 +382,8 @@ public class Weapon : Item
 				if (Physics.RaycastAll(ray).Length > 0)
 				{	
 					RaycastHit[] decals = Physics.RaycastAll(ray);			
-					// Hits are walked in array order; the first obstacle absorbs the shot and
+					System.Array.Sort(decals, (a, b) => a.distance.CompareTo(b.distance));
+					// Hits are walked nearest first; the first obstacle absorbs the shot and
 					// stops the loop, while characters do not stop it.
 					foreach(RaycastHit decal in decals)
 					{ 	
