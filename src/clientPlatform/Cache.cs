@@ -23,8 +23,8 @@ namespace clientPlatform
 		//Los dos comparadores
 		static TtlComparer ttlComp= new TtlComparer ();
 		/// <summary>
-		/// Both sorted tables use DateTime keys, and SortedList rejects duplicate keys, so two
-		/// entries stamped with the same DateTime.Now cannot both be added.
+		/// Both sorted tables use DateTime keys, and SortedList rejects duplicate keys, so a
+		/// stamp already present is moved forward by one tick before it is added.
 		/// </summary>
 		static UsedComparer usedComp= new UsedComparer ();
 		
@@ -118,6 +118,11 @@ namespace clientPlatform
 		/// </summary>
 		public static void put (string key,string value){
 			
+			//Si la entrada anterior ha caducado la borramos
+			item old= (item)valueTable [key];
+			if (old != null && old.ttl.CompareTo (DateTime.Now) < 0)
+				deleteByUsedIndex (usedTable.IndexOfKey (old.usedT));
+			
 			//Si estamos en el máximo borramos un item
 			if (valueTable.Count >= size) {
 				int i= ttlTable.Count;
@@ -146,6 +151,10 @@ namespace clientPlatform
 			
 			//Creamos la entrada en la cache
 			item newValue= new item (key,value);
+			while (ttlTable.ContainsKey (newValue.ttl))
+				newValue.ttl= newValue.ttl.AddTicks (1);
+			while (usedTable.ContainsKey (newValue.usedT))
+				newValue.usedT= newValue.usedT.AddTicks (1);
 			
 			//La añadimos a esta tabla, indexada por key
 			valueTable.Add (key,newValue);
@@ -192,6 +201,8 @@ namespace clientPlatform
 			// A SortedList key cannot change in place. The entry is removed and re-added under the
 			// new time, which moves it to the most-recent end.
 			usedTable.RemoveAt (indexUsed);
+			while (usedTable.ContainsKey (value.usedT))
+				value.usedT= value.usedT.AddTicks (1);
 			usedTable.Add (value.usedT,value);
 			
 			return value.value;
