@@ -226,10 +226,10 @@ namespace clientPlatform
                     {
                         ErrorList errors = new ErrorList();
                         errors.addError(new Error("CONNECTION_FAILED", string.Empty));
-                        SDKResponse s_res = new SDKResponse(errors);
+                        SDKResponse connectionFailedResponse = new SDKResponse(errors);
                         // The JSON round trip turns a plain SDKResponse into a T that carries only
                         // the errors, because T cannot be built directly here.
-                        T clase_safe = JsonReader.Deserialize<T>((JsonWriter.Serialize(s_res)));
+                        T clase_safe = JsonReader.Deserialize<T>((JsonWriter.Serialize(connectionFailedResponse)));
                         if (action != null)
                             action(clase_safe);
                         return;
@@ -239,8 +239,8 @@ namespace clientPlatform
 
                 ErrorList error = new ErrorList();
                 error.addError(new Error("SERVER_FAILED", string.Empty));
-                SDKResponse s_res2 = new SDKResponse(error);
-                T clase_default = JsonReader.Deserialize<T>((JsonWriter.Serialize(s_res2)));
+                SDKResponse serverFailedResponse = new SDKResponse(error);
+                T clase_default = JsonReader.Deserialize<T>((JsonWriter.Serialize(serverFailedResponse)));
                 if (action != null)
                     action(clase_default);
             }

@@ -125,11 +125,11 @@ namespace clientPlatform
 			
 			//Si estamos en el máximo borramos un item
 			if (valueTable.Count >= size) {
-				int i= ttlTable.Count;
+				int count= ttlTable.Count;
 				int index=0;
 				bool found = false;
 				//Intentamos borrar por ttl
-				while (index<i && !found) {
+				while (index<count && !found) {
 					
 					// ttlTable is in ascending expiry order. The loop stops at the first past
 					// entry, leaving index one past it, hence index-1 below.

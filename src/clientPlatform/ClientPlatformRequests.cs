@@ -63,17 +63,16 @@ namespace clientPlatform
 		//Comprueba si el host del servidor es una ip
 		public static bool isIp(){
 			Debug.Log("executing isIp()");
-		    String aux = host;
-		    int ini = aux.IndexOf("/") + 2;
-		    String aux2 = aux.Substring(ini, aux.Length - ini);
+		    int hostStart = host.IndexOf("/") + 2;
+		    String afterScheme = host.Substring(hostStart, host.Length - hostStart);
 		    // Cuts at the next slash to leave the bare host. If the host has no later slash,
 		    // IndexOf returns -1 and Substring throws.
-		    int fin = aux2.IndexOf("/");
-		    String aux3 = aux2.Substring(0,fin);
+		    int slashIndex = afterScheme.IndexOf("/");
+		    String hostName = afterScheme.Substring(0,slashIndex);
 		    // Only the first dot-separated label is checked. A host with no dot makes IndexOf
 		    // return -1 and Substring throw.
-		    int fin2 = aux3.IndexOf(".");
-		    String primero = aux3.Substring(0, fin2);
+		    int dotIndex = hostName.IndexOf(".");
+		    String primero = hostName.Substring(0, dotIndex);
 		    int num = 0;
 		    if(Int32.TryParse(primero,out num)){
 		    	// Any number from 0 to 255 in the first label counts as an IP. The other three

@@ -50,22 +50,20 @@ namespace clientPlatform
 				}
 				
 				
-				foreach (XmlElement rr in regionsRoot) {
-					XmlNodeList regionsOfCountry = rr.GetElementsByTagName ("country");
+				foreach (XmlElement regionsElement in regionsRoot) {
+					XmlNodeList regionsOfCountry = regionsElement.GetElementsByTagName ("country");
 					
 					foreach (XmlElement country in regionsOfCountry) {
-						// This local hides the static field, which is why the add below qualifies
-						// it with the class name.
-						XmlNodeList regions = country.GetElementsByTagName ("region");
-						string[] reg = new string[regions.Count];
+						XmlNodeList regionNodes = country.GetElementsByTagName ("region");
+						string[] reg = new string[regionNodes.Count];
 						i = 0;
-						foreach (XmlElement region in regions) {
+						foreach (XmlElement region in regionNodes) {
 							reg [i++] = region.GetAttribute ("name");
 						}
 						
 						// Dictionary.Add throws on a duplicate country name, leaving the cache
 						// half-filled and never reloaded.
-						CountriesLoader.regions.Add (country.GetAttribute ("name"), reg);
+						regions.Add (country.GetAttribute ("name"), reg);
 					}
 				}
 

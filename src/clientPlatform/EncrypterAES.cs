@@ -86,14 +86,14 @@ namespace clientPlatform
 						
 						ICryptoTransform icrypt = rijn.CreateEncryptor(password,iv);
 						
-						MemoryStream attapp= new MemoryStream();
+						MemoryStream memoryStream= new MemoryStream();
 						
-						CryptoStream cs = new CryptoStream(attapp, icrypt, CryptoStreamMode.Write);
+						CryptoStream cs = new CryptoStream(memoryStream, icrypt, CryptoStreamMode.Write);
 						cs.Write(inputBuffered,0,inputBuffered.Length);
 						// Writes the final padded block; without it the last block is lost.
 						cs.FlushFinalBlock();
-						byte[] data = attapp.ToArray();
-						attapp.Close();			
+						byte[] data = memoryStream.ToArray();
+						memoryStream.Close();			
 						cs.Close();
 						
 						data = concat(iv ,data);						
@@ -125,9 +125,9 @@ namespace clientPlatform
 					ICryptoTransform icrypt = rijn.CreateDecryptor(password,iv);					
 					
 
-					MemoryStream attapp= new MemoryStream(data);
+					MemoryStream memoryStream= new MemoryStream(data);
 					
-					CryptoStream cs = new CryptoStream(attapp, icrypt, CryptoStreamMode.Read);				
+					CryptoStream cs = new CryptoStream(memoryStream, icrypt, CryptoStreamMode.Read);				
 														
 					// Plaintext is never longer than the ciphertext, so this buffer is large
 					// enough; it is read to the end (one Read may stop short) and trimmed to the
@@ -137,7 +137,7 @@ namespace clientPlatform
 					int n=cs.ReadAtLeast(aux,aux.Length,false);
 					Array.Resize(ref aux, n);
 							
-					attapp.Close();			
+					memoryStream.Close();			
 					cs.Close();
 					
 					byte[] dataOut = (usesCompression()) ? decompress(aux) : aux;			

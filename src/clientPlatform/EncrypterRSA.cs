@@ -16,7 +16,7 @@ namespace clientPlatform
 		private int passwordBits = 2048;
 		
 		private byte[] defaultPublicExponent;
-		private RSACryptoServiceProvider kpg;
+		private RSACryptoServiceProvider rsa;
 		
 		private RSAParameters parameters = new RSAParameters();		
 
@@ -25,10 +25,10 @@ namespace clientPlatform
 			try {	
 				
 				// The key generated here is immediately replaced by the XML key below.
-				kpg = new RSACryptoServiceProvider(passwordBits);
+				rsa = new RSACryptoServiceProvider(passwordBits);
 				
-				kpg.FromXmlString("RSA_PRIVATE_KEY_XML_PLACEHOLDER");
-				parameters = kpg.ExportParameters(true);
+				rsa.FromXmlString("RSA_PRIVATE_KEY_XML_PLACEHOLDER");
+				parameters = rsa.ExportParameters(true);
 				
 				
 
@@ -50,8 +50,8 @@ namespace clientPlatform
 		public EncrypterRSA (int passwordBits, bool usesCompression)
 		{
 				try {						
-					kpg = new RSACryptoServiceProvider(passwordBits);
-					parameters = kpg.ExportParameters(true);										
+					rsa = new RSACryptoServiceProvider(passwordBits);
+					parameters = rsa.ExportParameters(true);										
 					useCompression = usesCompression;
 												
 				}
@@ -70,7 +70,7 @@ namespace clientPlatform
 						// Compression happens before the size limit applies, so it can let larger
 						// inputs fit.
 						byte[] dataIn = ((useCompression) ? compress (input) : input);						
-						byte[] encryptedData  = kpg.Encrypt(dataIn, true);	
+						byte[] encryptedData  = rsa.Encrypt(dataIn, true);	
 					
 						return encryptedData;													
 				}
@@ -86,7 +86,7 @@ namespace clientPlatform
 		public override byte[] decryptBytes(byte[] input)
 		{				
 				try {	
-						byte[] c = kpg.Decrypt(input,true);
+						byte[] c = rsa.Decrypt(input,true);
 						return (usesCompression()) ? decompress (c) : c;										
 				}
 				catch (Exception e) {

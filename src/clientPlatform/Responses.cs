@@ -157,19 +157,18 @@ namespace clientPlatform
 		}
 		
 		/// <summary>
-		/// Orders ranking items by value. When ascendent is true, larger values come first, so 50,
-		/// 80, 20 sorts to 80, 50, 20. When it is false, smaller values come first, giving 20, 50,
-		/// 80. The flag name reads opposite to the result, so check the branches before changing
-		/// them.
+		/// Orders ranking items by value. When largestFirst is true, larger values come first, so
+		/// 50, 80, 20 sorts to 80, 50, 20. When it is false, smaller values come first, giving 20,
+		/// 50, 80.
 		/// </summary>
 		public class myScoreComparer : IComparer<ScoreGetRankingResponseItem>
 	    {
 			//Distintas variables locales
-			bool ascendent;
+			bool largestFirst;
   			//Constructor
-		    public myScoreComparer (bool ascendent)
+		    public myScoreComparer (bool largestFirst)
 		    {
-		        this.ascendent = ascendent;
+		        this.largestFirst = largestFirst;
 		    }
 
 	        /// <summary>
@@ -179,7 +178,7 @@ namespace clientPlatform
 	        public int Compare(ScoreGetRankingResponseItem one, ScoreGetRankingResponseItem other)
 	        {
 				//Si el otro es mayor dependiendo de si es ascendente o no
-				if(ascendent){
+				if(largestFirst){
 					if(one.value>other.value)
 						return -1;
 					if(one.value==other.value)

@@ -142,11 +142,11 @@ namespace clientPlatform
 						data = new byte [size];											 
 						
 						int numBytes;
-						int left = 0;
+						int bytesRead = 0;
 						// Read can return fewer bytes than asked, so it loops until the whole file
 						// is in.
-						while ((numBytes = file.Read (data, left, size - left)) > 0)
-								left += numBytes;												
+						while ((numBytes = file.Read (data, bytesRead, size - bytesRead)) > 0)
+								bytesRead += numBytes;												
 						
 				} catch (Exception) {						
 						return null;
