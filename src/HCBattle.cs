@@ -341,7 +341,7 @@ public class HCBattle : HUDController
 			while(time < 1.0f) {
 				_finalexp = (int)Mathf.Lerp(_initexp, _initexp + m_earnedExp, time);
 				// The displayed money total is capped at 999999.
-				_finalmoney = (int)Mathf.Lerp(_initmoney, Mathf.Clamp(_initmoney + m_earnedMoney, 0, 999999), time);
+				_finalmoney = (int)Mathf.Lerp(_initmoney, Mathf.Clamp(_initmoney + m_earnedMoney, 0, HCHeader.MAX_ODDS), time);
 
 				_counterexp = (int)Mathf.Lerp(m_earnedExp, 0, time);
 				_countermoney = (int)Mathf.Lerp(m_earnedMoney, 0, time);
@@ -350,7 +350,7 @@ public class HCBattle : HUDController
 				yield return new WaitForSeconds(Time.deltaTime);
 				if(time > 1.0f) {
 					_finalexp = _initexp + m_earnedExp;
-					_finalmoney = Mathf.Clamp(_initmoney + m_earnedMoney, 0, 999999);
+					_finalmoney = Mathf.Clamp(_initmoney + m_earnedMoney, 0, HCHeader.MAX_ODDS);
 					_counterexp = 0;
 					_countermoney = 0;
 				}
@@ -405,7 +405,7 @@ public class HCBattle : HUDController
 		m_actualLevel++;
 		
 		// Each level-up shows a reward of 5 diamonds.
-		m_earnedDiamond = 5;
+		m_earnedDiamond = Settings.DIAMONDS_WIN_FOR_LEVEL;
 
 		Level_Label.text = LangText.GetText("LA_LEVEL") + " " + m_actualLevel.ToString();
 		

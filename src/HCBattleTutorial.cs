@@ -160,8 +160,8 @@ public class HCBattleTutorial : HUDController
                 case 1:
                     // Arguments are (value, min, max), as in HCOptions; accelerometer runs from 0.3
                     // down to 0.01, so a lower setting places the knob further along the slider.
-                    SetSliderPosition(Sensitivity_Button, Settings.Sensitivity, 50f, 150f);
-                    SetSliderPosition(Accelerometer_Button, Settings.Accelerometer, 0.3f, 0.01f);
+                    SetSliderPosition(Sensitivity_Button, Settings.Sensitivity, Settings.MIN_JOY_SENSITIVITY, Settings.MAX_JOY_SENSITIVITY);
+                    SetSliderPosition(Accelerometer_Button, Settings.Accelerometer, Settings.MIN_ACC_SENSITIVITY, Settings.MAX_ACC_SENSITIVITY);
                     break;
                 case 2:
                     // Shifts the sliders down 10 units on step 2; this runs on every ShowBox(true)
@@ -391,7 +391,7 @@ public class HCBattleTutorial : HUDController
         float _percentCurrent = HCOptions.getPercentCurrent(_max,
                                                           _min,
                                                           button.transform.FindChild("ManagerSlider").localPosition.x);
-        if (button == Accelerometer_Button) { Settings.Accelerometer = Mathf.Lerp(0.3f, 0.01f, _percentCurrent); }
-        else if (button == Sensitivity_Button) { Settings.Sensitivity = Mathf.Lerp(50, 150, _percentCurrent); }
+        if (button == Accelerometer_Button) { Settings.Accelerometer = Mathf.Lerp(Settings.MIN_ACC_SENSITIVITY, Settings.MAX_ACC_SENSITIVITY, _percentCurrent); }
+        else if (button == Sensitivity_Button) { Settings.Sensitivity = Mathf.Lerp(Settings.MIN_JOY_SENSITIVITY, Settings.MAX_JOY_SENSITIVITY, _percentCurrent); }
     }
 }

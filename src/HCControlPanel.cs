@@ -384,14 +384,14 @@ public class HCControlPanel : HUDController
             m_changeZoom = false;
             // Zooming out moves the player to the start position at scale 20. Zooming in moves to
             // the zoom position at scale 45. Both take 1.0 for the transition.
-            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charStartPosition, new Vector3(20.0f, 20.0f, 20.0f), 1.0f);
+            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charStartPosition, Vector3.one * HCManager.NORMAL_SCALE, 1.0f);
             StartCoroutine(m_zoomCoroutine);
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomOut") as AudioClip, 0.5f, false, 1.0f, false, true);
         }
         else
         {
             m_changeZoom = true;
-            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charZoomPosition, new Vector3(45.0f, 45.0f, 45.0f), 1.0f);
+            m_zoomCoroutine = TransformToPosition(m_player.transform, HCManager.s_charZoomPosition, Vector3.one * HCManager.ZOOMED_SCALE, 1.0f);
             StartCoroutine(m_zoomCoroutine);
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomIn") as AudioClip, 0.5f, false, 1.0f, false, true);
         }

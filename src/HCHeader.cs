@@ -799,7 +799,7 @@ public class HCHeader : HUDController
             m_changeZoom = false;
             HCManager.s_playerIsZoomed = false;
 
-            StartCoroutine( TransformToPosition( m_player.transform, HCManager.s_charStartPosition, Vector3.one * 20f, 1f ) );
+            StartCoroutine( TransformToPosition( m_player.transform, HCManager.s_charStartPosition, Vector3.one * HCManager.NORMAL_SCALE, 1f ) );
 
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomOut") as AudioClip, 0.5f, false, 1, false, true);
         }
@@ -808,7 +808,7 @@ public class HCHeader : HUDController
             m_changeZoom = true;
             HCManager.s_playerIsZoomed = true;
             
-            StartCoroutine( TransformToPosition( m_player.transform, HCManager.s_charZoomPosition, Vector3.one * 45f, 1f ) );
+            StartCoroutine( TransformToPosition( m_player.transform, HCManager.s_charZoomPosition, Vector3.one * HCManager.ZOOMED_SCALE, 1f ) );
 
             AudioManager.SetAudioPlay(null, Resources.Load("Audio/SFX/Menu FX/Buttons/ZoomIn") as AudioClip, 0.5f, false, 1, false, true);
         }
@@ -1020,8 +1020,8 @@ public class HCHeader : HUDController
     /// </summary>
     public bool CanPlayOnline()
     {
-        if ((Settings.s_EnerGLeft    >= 15
-            || Settings.s_EnerGPremiumLeft >= 15 
+        if ((Settings.s_EnerGLeft    >= Settings.ENERG_TO_PLAY
+            || Settings.s_EnerGPremiumLeft >= Settings.ENERG_TO_PLAY 
             || Settings.s_DayPass 
             || Settings.s_WeekendPass))
         {
@@ -1241,7 +1241,7 @@ public class HCHeader : HUDController
     /// from 0 up to hookLength-1, and returns a random room from the first level that has any. It
     /// returns null if no level in that range has a room or if hookLength is 0 or less.
     /// </summary>
-    RoomInfo FindRoom(int hookLength = 1000)
+    RoomInfo FindRoom(int hookLength = HOOK_MAX_LENGTH)
     {
         int playerLevel = m_player.GetOnlineLevel();        
         

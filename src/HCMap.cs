@@ -326,7 +326,7 @@ public class HCMap : HUDController
             {
                 if (TerritoryConquest == territory.Name)
                 {
-                    m_player.transform.localScale = new Vector3(3, 3, 3);
+                    m_player.transform.localScale = Vector3.one * HCManager.MAP_SCALE;
                     if (WonBattle)
                     {
                         // A battle won against a rival's boss counts as a defeated faction.

@@ -617,7 +617,7 @@ public class HCOdd23 : HUDController
 
             }
             // Avoid negative numbers and keeps max 6 digits
-            int finalMoney = Mathf.Clamp((isPlayer? m_player.Money : m_opponentMoney) + money, 0, 999999);
+            int finalMoney = Mathf.Clamp((isPlayer? m_player.Money : m_opponentMoney) + money, 0, HCHeader.MAX_ODDS);
             int intimoney = isPlayer ? m_player.Money : m_opponentMoney;
             // Steps the displayed balance toward the target each frame; past 0.8 it jumps straight
             // to the final value so it lands exactly.

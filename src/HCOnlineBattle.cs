@@ -616,7 +616,7 @@ public class HCOnlineBattle : HCBattle
         bool can = val > 0 ?  true:false;
         // The diamond price is the item value divided by 235 and rounded up. Value 500 costs 3,
         // value 235 costs 1, value 0 costs 0.
-        int priceSecondary = Mathf.CeilToInt(m_player.CurrentSecondary.Value / 235f);
+        int priceSecondary = Mathf.CeilToInt(m_player.CurrentSecondary.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
         string str = can ? priceSecondary.ToString() + "  [ ":"-";
                 
         Secondary_Button.SetTextArray(new string[]{str});
@@ -627,7 +627,7 @@ public class HCOnlineBattle : HCBattle
     {
         int val =  m_player.m_playercontroller.m_useSupport;
         bool can = val > 0 ?  true:false;
-        int priceSupport = Mathf.CeilToInt(m_player.CurrentSupport.Value / 235f);
+        int priceSupport = Mathf.CeilToInt(m_player.CurrentSupport.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
         string str = can ? priceSupport.ToString() + "  [ ":"-";
                 
         Support_Button.SetTextArray(new string[]{str});
@@ -650,7 +650,7 @@ public class HCOnlineBattle : HCBattle
         // Setting the count to 0 makes SetSecondaryButton disable the button, which prevents a
         // second purchase.
         m_player.m_playercontroller.m_useSecondary = 0;
-        int priceSecondary = Mathf.CeilToInt(m_player.CurrentSecondary.Value / 235f);
+        int priceSecondary = Mathf.CeilToInt(m_player.CurrentSecondary.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
 
         StartCoroutine(LerpPlayerMoney(0,-priceSecondary));
         SetSecondaryButton();
@@ -662,7 +662,7 @@ public class HCOnlineBattle : HCBattle
     public void BuySupport()
     {
         m_player.m_playercontroller.m_useSupport = 0;
-        int priceSupport = Mathf.CeilToInt(m_player.CurrentSupport.Value / 235f);
+        int priceSupport = Mathf.CeilToInt(m_player.CurrentSupport.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
         
         StartCoroutine(LerpPlayerMoney(0,-priceSupport));
         SetSupportButton();
@@ -690,7 +690,7 @@ public class HCOnlineBattle : HCBattle
 
             Item secondary = m_player.CurrentSecondary;
             int val =  m_player.m_playercontroller.m_useSecondary;
-            int priceSecondary = Mathf.CeilToInt(secondary.Value / 235f);
+            int priceSecondary = Mathf.CeilToInt(secondary.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
             
             // The confirmation popup opens only when the refill is possible and affordable.
             // Otherwise, a lack of diamonds opens the not-enough popup.
@@ -718,7 +718,7 @@ public class HCOnlineBattle : HCBattle
             m_quickStore = true;
             Item support = m_player.CurrentSupport;
             int val =  m_player.m_playercontroller.m_useSupport;
-            int priceSupport = Mathf.CeilToInt(support.Value / 235f);
+            int priceSupport = Mathf.CeilToInt(support.Value / Item.PREMIUM_CURRENCY_MULTIPLIER);
             
             if(val > 0 && Settings.s_diamonds >= priceSupport)
             {
@@ -781,10 +781,10 @@ public class HCOnlineBattle : HCBattle
         {
             // Balances are clamped to 0..999999 money and 0..99999 diamonds. The earned totals add
             // the clamped change, not the requested one.
-            int finalMoney = Mathf.Clamp(m_player.Money + moneyToAdd,0,999999);
+            int finalMoney = Mathf.Clamp(m_player.Money + moneyToAdd,0,HCHeader.MAX_ODDS);
             int intimoney = m_player.Money;
             
-            int finalDiamontes = Mathf.Clamp(Settings.s_diamonds + diamondToAdd,0,99999);
+            int finalDiamontes = Mathf.Clamp(Settings.s_diamonds + diamondToAdd,0,HCHeader.MAX_DIAMONDS);
             int initDiamontes = Settings.s_diamonds;
             
             m_earnedMoney += finalMoney - intimoney;

@@ -68,8 +68,8 @@ public class HCOnlineCharacter : HUDController
                         // A pack whose reward would push diamonds past 99999 or money past 999999
                         // is refused with a limit popup instead of being bought. The currency
                         // placeholder is filled with "[" for diamonds and "{" for money.
-                        if ( ( bundlePack.GetBuffsType() == BundlePack.BuffsType.DIAMOND && bundlePack.GetReward() + Settings.s_diamonds > 99999 ) ||
-                            ( bundlePack.GetBuffsType() == BundlePack.BuffsType.MONEY && bundlePack.GetReward() + m_player.Money > 999999 ) ) {
+                        if ( ( bundlePack.GetBuffsType() == BundlePack.BuffsType.DIAMOND && bundlePack.GetReward() + Settings.s_diamonds > HCHeader.MAX_DIAMONDS ) ||
+                            ( bundlePack.GetBuffsType() == BundlePack.BuffsType.MONEY && bundlePack.GetReward() + m_player.Money > HCHeader.MAX_ODDS ) ) {
                             StartCoroutine( Popup.Alert( Popup.AlertType.Simple,
                                 LangText.GetText( "MSG_MONEY_LIMIT_REACHED" ).Replace( "_CURRENCY_", ( bundlePack.GetBuffsType() == BundlePack.BuffsType.DIAMOND ? "[" : "{" ) ),
                                 0, bundlePack.GetStringFormat() ) );

@@ -171,7 +171,7 @@ public class HCOptions : HUDController
                 // The calibrate range is reversed, so the far end of the track gives the smaller
                 // value (0.01) and the near end gives 0.3. SetPositionSliders must use the same
                 // 0.3 and 0.01 bounds.
-                m_accelerometer = Mathf.Lerp(0.3f, 0.01f, sliderPosition);
+                m_accelerometer = Mathf.Lerp(Settings.MIN_ACC_SENSITIVITY, Settings.MAX_ACC_SENSITIVITY, sliderPosition);
                 break;
 
             case "FX_Slider":
@@ -187,7 +187,7 @@ public class HCOptions : HUDController
                 break;
 
             case "Sensitivity_Slider":
-                m_sensitivity = Mathf.Lerp(50, 150, sliderPosition);
+                m_sensitivity = Mathf.Lerp(Settings.MIN_JOY_SENSITIVITY, Settings.MAX_JOY_SENSITIVITY, sliderPosition);
                 break;
 
             default:
@@ -234,10 +234,10 @@ public class HCOptions : HUDController
 
     private void SetPositionSliders()
     {
-		setLocalPositionManagerSlider(Calibrate_Slider, Settings.Accelerometer, 0.3f, 0.01f);
+		setLocalPositionManagerSlider(Calibrate_Slider, Settings.Accelerometer, Settings.MIN_ACC_SENSITIVITY, Settings.MAX_ACC_SENSITIVITY);
 		setLocalPositionManagerSlider(FX_Slider, Settings.SFXVolume, 0, 1);
 		setLocalPositionManagerSlider(Music_Slider, Settings.MusicVolume, 0, 1);
-		setLocalPositionManagerSlider(Sensitivity_Slider, Settings.Sensitivity, 50, 150);
+		setLocalPositionManagerSlider(Sensitivity_Slider, Settings.Sensitivity, Settings.MIN_JOY_SENSITIVITY, Settings.MAX_JOY_SENSITIVITY);
 	}
 
     private void setLocalPositionManagerSlider(ButtonMesh button, float settingValue, float settingValueMin, float settingValueMax)

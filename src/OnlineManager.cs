@@ -582,7 +582,7 @@ public class OnlineManager : DuelManager
         // The body stops colliding while it fades out.
         character.transform.collider.enabled = false;
 
-        m_battlecontroller.StartCoroutine( m_battlecontroller.Fade( character.transform, HUDController.m_FadingType.OUT, 0, 2f, 1f, 0f, 1f, "_TintColor" ) );
+        m_battlecontroller.StartCoroutine( m_battlecontroller.Fade( character.transform, HUDController.m_FadingType.OUT, 0, DEATH_TIME, 1f, 0f, 1f, "_TintColor" ) );
 
         yield return new WaitForSeconds( 1.5f );
 

@@ -294,7 +294,7 @@ public class Settings : MonoBehaviour
         // one more in the list, (5 - (6 - 1)) * 12 = 0. With one left, (5 - 0) * 12 = 60.
         s_percentFactionsDefeats = (TOTAL_FACTIONS - (HCMap.GetFactionsList().Count - 1)) * 12;
         // Territory conquest is all-or-nothing: 0 below 25 territories, otherwise 5 points.
-        s_percentConquestTerritory = StatList[6].Value < 25 ? 0 : PERCENT_CONQUEST_TERRITORY_MAX;
+        s_percentConquestTerritory = StatList[6].Value < ACHIVIEMENT_DESERT_WALKER ? 0 : PERCENT_CONQUEST_TERRITORY_MAX;
         
         float AchivimentsCount = 0;
 		// Each of these five achievements adds 1 point, so the achievements term ranges from 0 to
@@ -306,9 +306,9 @@ public class Settings : MonoBehaviour
 		AchivimentsCount += (StatList[4].Value >= ACHIVIEMENT_LUCKY_SEVEN) ? 1 : 0;
 
         s_percentAchiviements = AchivimentsCount;
-        s_percentBaseWeapons = weaponsCount >= ItemSelector.s_weaponsBaseList.Count ? 5 : 0;
-		s_percentBaseArmours = armoursCount >= ItemSelector.s_armoursList.Count ? 5 : 0;
-		s_percentBaseItems = itemsCount >= ItemSelector.s_aestheticItemsList.Count ? 10 : 0;
+        s_percentBaseWeapons = weaponsCount >= ItemSelector.s_weaponsBaseList.Count ? PERCENT_BASE_WEAPONS_MAX : 0;
+		s_percentBaseArmours = armoursCount >= ItemSelector.s_armoursList.Count ? PERCENT_BASE_ARMOURS_MAX : 0;
+		s_percentBaseItems = itemsCount >= ItemSelector.s_aestheticItemsList.Count ? PERCENT_BASE_ITEMS_MAX : 0;
         s_percentBaseOddgun = StatList[5].Value < 1 ? 0 : 1;
         s_percentBaseOdd23 = StatList[21].Value < 5 ? 0 : PERCENT_BASE_ODD23_MAX;
         s_percentBaseBottles = StatList[22].Value < 5 ? 0 : PERCENT_BASE_BOTTLES_MAX;
