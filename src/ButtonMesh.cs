@@ -357,7 +357,7 @@ public class ButtonMesh : MonoBehaviour {
     /// </summary>
     public Vector3 DragFunction(Vector3 position, Vector3 touchPosition, float multiplier)
     {
-        Vector3 scrollBar = Camera.mainCamera.WorldToScreenPoint(position);
+        Vector3 screenPoint = Camera.mainCamera.WorldToScreenPoint(position);
         Vector3 delta;
         bool touchMoved = false;
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
@@ -366,8 +366,8 @@ public class ButtonMesh : MonoBehaviour {
             {
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {
-                    delta = touchPosition - scrollBar;
-                    scrollBar = scrollBar + (delta * multiplier);
+                    delta = touchPosition - screenPoint;
+                    screenPoint = screenPoint + (delta * multiplier);
                     touchMoved = true;
                 }
             }
@@ -376,14 +376,14 @@ public class ButtonMesh : MonoBehaviour {
         // second time.
         if (!touchMoved && Input.GetMouseButton(0))
         {
-            delta = touchPosition - scrollBar;
-            scrollBar = scrollBar + (delta * multiplier);
+            delta = touchPosition - screenPoint;
+            screenPoint = screenPoint + (delta * multiplier);
         }
         Vector3 final;
         // The screen point is turned back into world space at the object's depth from the camera,
         // less the near clip distance.
         float atZ = position.z - Camera.mainCamera.transform.position.z;
-        final = Camera.mainCamera.ScreenToWorldPoint(new Vector3(scrollBar.x, scrollBar.y, atZ - Camera.mainCamera.nearClipPlane));
+        final = Camera.mainCamera.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, atZ - Camera.mainCamera.nearClipPlane));
         return final;
 
 
@@ -392,14 +392,14 @@ public class ButtonMesh : MonoBehaviour {
     public Vector3 DragFunction3D(Transform transform, Vector3 touchPosition, float multiplier)
     {
         Vector3 delta = new Vector3(0, 0, 0);
-        Vector3 scrollBar = Vector3.zero;
+        Vector3 screenPoint = Vector3.zero;
         if (DuelManager.GetDuelManager() && DuelManager.s_eventMode != HCMap.EventMode.Game)
         {
-            scrollBar = Player.GetPlayer(false).m_playercontroller.m_HUDcamera.WorldToScreenPoint(transform.position);
+            screenPoint = Player.GetPlayer(false).m_playercontroller.m_HUDcamera.WorldToScreenPoint(transform.position);
         }
         else
         {
-            scrollBar = Camera.mainCamera.WorldToScreenPoint(transform.position);
+            screenPoint = Camera.mainCamera.WorldToScreenPoint(transform.position);
         }
         bool touchMoved = false;
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
@@ -408,16 +408,16 @@ public class ButtonMesh : MonoBehaviour {
             {
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {
-                    delta = touchPosition - scrollBar;
-                    scrollBar = scrollBar + (delta * multiplier);
+                    delta = touchPosition - screenPoint;
+                    screenPoint = screenPoint + (delta * multiplier);
                     touchMoved = true;
                 }
             }
         }
         if (!touchMoved && Input.GetMouseButton(0))
         {
-            delta = touchPosition - scrollBar;
-            scrollBar = scrollBar + (delta * multiplier);
+            delta = touchPosition - screenPoint;
+            screenPoint = screenPoint + (delta * multiplier);
         }
         Vector3 final = Vector3.zero;
         if (DuelManager.GetDuelManager())
@@ -425,12 +425,12 @@ public class ButtonMesh : MonoBehaviour {
 	       	// The result is placed just past the near clip plane of the chosen camera, so depth
 	       	// comes from the plane and not from the object.
 	       	final = Player.GetPlayer(false).m_playercontroller.m_HUDcamera.ScreenToWorldPoint(
-                new Vector3(scrollBar.x, scrollBar.y, Camera.mainCamera.nearClipPlane + 0.01f));
+                new Vector3(screenPoint.x, screenPoint.y, Camera.mainCamera.nearClipPlane + 0.01f));
 	    }
         else
         {
             final = Camera.mainCamera.ScreenToWorldPoint(
-               new Vector3(scrollBar.x, scrollBar.y, Camera.mainCamera.nearClipPlane + 0.01f));
+               new Vector3(screenPoint.x, screenPoint.y, Camera.mainCamera.nearClipPlane + 0.01f));
 
         }
         return final;

@@ -348,25 +348,25 @@ public class Character : Photon.MonoBehaviour
 		TextAsset names = Resources.Load ("ProjectAssets/Misc/Names/names") as TextAsset;
 		TextAsset last = Resources.Load ("ProjectAssets/Misc/Names/last") as TextAsset;
 		
-		var lines1 = new List<string>();
+		var firstNames = new List<string>();
 		foreach(string line in names.text.Split(new char[]{ ' '}, System.StringSplitOptions.RemoveEmptyEntries))  // split on spaces
 		{
 			if(line!=" ")
 			{
-				lines1.Add (line);
+				firstNames.Add (line);
 			}
 		}
 		
-		var lines2 = new List<string>();
+		var lastNames = new List<string>();
 		foreach(string line in last.text.Split(new char[]{ ' '}, System.StringSplitOptions.RemoveEmptyEntries))  // split on spaces
 		{
 			if(line!=" ")
 			{
-				lines2.Add (line);
+				lastNames.Add (line);
 			}
 		}
 
-		string characterName = lines1[Random.Range (0, lines1.Count)] + " " + lines2[Random.Range (0, lines2.Count)];
+		string characterName = firstNames[Random.Range (0, firstNames.Count)] + " " + lastNames[Random.Range (0, lastNames.Count)];
 
 		if(characterName.Length>nameLength)
 		{

@@ -182,7 +182,7 @@ public class HCBattle : HUDController
 		
 		int baseMoney = 2000;
 		// Mathf.Lerp clamps its t, so levels above 50 give 1.0 and Luck above 100 gives 2.1.
-		float playerLevel = Mathf.Lerp(0.1f, 1.0f, player.Level / 50.0f);
+		float levelFactor = Mathf.Lerp(0.1f, 1.0f, player.Level / 50.0f);
 		// Boss modes use a flat 2 instead of the enemy count.
 		float mode = DuelManager.s_eventMode == HCMap.EventMode.BossDuel || (DuelManager.s_eventMode == HCMap.EventMode.FinalBoss) ? 2.0f : DuelManager.GetDuelManager().GetEnemyCounter();
 		float luck = Mathf.Lerp(0.8f, 2.1f, player.Luck / 100.0f);
@@ -190,7 +190,7 @@ public class HCBattle : HUDController
 		
 		// At level 25, Luck 50, boss mode and perfect: 2000*0.55*2*1.45*1.2 = 3828, rounded up.
 		return Mathf.CeilToInt(
-			(baseMoney * playerLevel) *
+			(baseMoney * levelFactor) *
 			mode *
 			luck *
 			perfected

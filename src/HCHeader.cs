@@ -869,19 +869,19 @@ public class HCHeader : HUDController
     /// </summary>
     private void SetGameLeft()
     {
-        float _speed = HCOptions.getPercentCurrent(0, (float)Settings.s_maxEnerG, (float)Settings.s_EnerGLeft);
-        _speed = Mathf.Lerp(0, 1, _speed);
-        HUDController.ProgressBar(GameLeftBoxColorBar.transform, _speed);
+        float energyProgress = HCOptions.getPercentCurrent(0, (float)Settings.s_maxEnerG, (float)Settings.s_EnerGLeft);
+        energyProgress = Mathf.Lerp(0, 1, energyProgress);
+        HUDController.ProgressBar(GameLeftBoxColorBar.transform, energyProgress);
 
-        float _speed2 = 0;
+        float premiumEnergyProgress = 0;
         if (Settings.s_DayPass || Settings.s_WeekendPass)
-            _speed2 = 1;
+            premiumEnergyProgress = 1;
         else
         {
-            _speed2 = HCOptions.getPercentCurrent(0, (float)Settings.s_maxEnerGPremium, (float)Settings.s_EnerGPremiumLeft);
-            _speed2 = Mathf.Lerp(0, 1, _speed2);
+            premiumEnergyProgress = HCOptions.getPercentCurrent(0, (float)Settings.s_maxEnerGPremium, (float)Settings.s_EnerGPremiumLeft);
+            premiumEnergyProgress = Mathf.Lerp(0, 1, premiumEnergyProgress);
         }
-        HUDController.ProgressBar(GameLeftOnlineBoxColorBar.transform, _speed2);
+        HUDController.ProgressBar(GameLeftOnlineBoxColorBar.transform, premiumEnergyProgress);
     }
 
     private void PlayOnline()

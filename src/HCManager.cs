@@ -179,19 +179,19 @@ public class HCManager : UniversalManager
             if (s_currentMenuMode != HCManager.ModeState.None)
             {
                 // Flurry - BEGIN
-                float fur = Settings.StatList[0].Value;
+                float gameTimeSeconds = Settings.StatList[0].Value;
                 // GAM_Time is taken as seconds and formatted as hh:mm.ss, so 3725 seconds gives
                 // "01:02.05". Hours are not wrapped, so 100 hours gives "100".
-                int h = (int)(fur / (60 * 60));
-                int m = (int)((fur / (60)) % 60);
-                int s = (int)(fur % 60);
-                string mm = h.ToString("00") + ":" + m.ToString("00") + "." + s.ToString("00");
+                int h = (int)(gameTimeSeconds / (60 * 60));
+                int m = (int)((gameTimeSeconds / (60)) % 60);
+                int s = (int)(gameTimeSeconds % 60);
+                string gameTime = h.ToString("00") + ":" + m.ToString("00") + "." + s.ToString("00");
 
                 Dictionary<string, string> flurryParams = new Dictionary<string, string>();
                 flurryParams.Add("Level", Player.GetPlayer(false).Level.ToString());
                 flurryParams.Add("Money", Player.GetPlayer(false).Money.ToString());
                 flurryParams.Add("Diamonds", Settings.s_diamonds.ToString());
-                flurryParams.Add("Game Time", mm);
+                flurryParams.Add("Game Time", gameTime);
 
                 // The event name is "Screen View: " followed by the enum name, so renaming a
                 // ModeState value changes the name of the analytics event.

@@ -847,7 +847,7 @@ public class HCOdd23 : HUDController
     private void GetScore(bool IsPlayer)
     {
         List<GameObject> cartas = IsPlayer ? m_playerHand : m_opponentHand;
-        int converter = 0;
+        int aceCount = 0;
         int valor = 0;
 
         //Convert "A" to 11
@@ -860,7 +860,7 @@ public class HCOdd23 : HUDController
             // Check cards
             if (card == "A-")
             {
-                converter++;
+                aceCount++;
             }
             else if (card == "J-" || card == "K-" || card == "Q-")
             {
@@ -874,7 +874,7 @@ public class HCOdd23 : HUDController
         }
         // Aces are added after the other cards, each counting 11 while the total stays at 23 or
         // below, otherwise 1. Example: 9 plus two aces gives 20, then 21.
-        for (int f = 0; f < converter; f++)
+        for (int f = 0; f < aceCount; f++)
         {
             if (valor + 11 <= 23)
             {

@@ -199,10 +199,10 @@ public class HCOptions : HUDController
     {
         // The world-space bounds are also reversed here, so a hit on the right edge maps to 0. The
         // subtraction at the knob placement then turns that into the correct knob position.
-        float m_max = button.transform.position.x - button.collider.bounds.size.x / 2;
-        float m_min = button.transform.position.x + button.collider.bounds.size.x / 2;
+        float leftEdgeX = button.transform.position.x - button.collider.bounds.size.x / 2;
+        float rightEdgeX = button.transform.position.x + button.collider.bounds.size.x / 2;
 
-        float sliderPosition = getPercentCurrent(m_max, m_min,
+        float sliderPosition = getPercentCurrent(leftEdgeX, rightEdgeX,
             button.m_hitPoint.x + button.GetComponent<BoxCollider>().center.x*button.transform.localScale.x);
 
         float objectPosition = Mathf.Lerp(- OFFSET_LOCAL_X_SLIDER, OFFSET_LOCAL_X_SLIDER, sliderPosition);

@@ -94,11 +94,11 @@ public class LangText {
 				
 			foreach (XmlElement itemElem in dataXml) {
 
-				string r,t;
-				r = (itemElem).GetAttribute("ID");
-				t = (itemElem).GetAttribute("Text");
+				string id, text;
+				id = (itemElem).GetAttribute("ID");
+				text = (itemElem).GetAttribute("Text");
 				
-				_returnedData.Add(r, t);
+				_returnedData.Add(id, text);
 			}
 		}
 		return _returnedData;

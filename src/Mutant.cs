@@ -90,8 +90,8 @@ public class Mutant : NonPlayer {
                 }
             }
 
-            Object[] partcs = Resources.LoadAll("Audio/SFX/Battle FX/Impacts/NonPlayer/Headshot");
-            AudioManager.SetAudioPlay(this.gameObject, partcs[Random.Range(0, partcs.Length-1)] as AudioClip, 1.0f, false, 1.0f, true, false);
+            Object[] headshotSounds = Resources.LoadAll("Audio/SFX/Battle FX/Impacts/NonPlayer/Headshot");
+            AudioManager.SetAudioPlay(this.gameObject, headshotSounds[Random.Range(0, headshotSounds.Length-1)] as AudioClip, 1.0f, false, 1.0f, true, false);
             
             // The stat list can be empty, so it is checked before index 2 is used.
             if( Settings.StatList.Count > 0 )

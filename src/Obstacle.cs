@@ -63,8 +63,8 @@ public class Obstacle : Character {
 
             if( damage > 0 )
             {
-                Object[] partcs = Resources.LoadAll("Audio/SFX/Battle FX/Ricochet");
-                AudioManager.SetAudioPlay(this.gameObject, partcs[Random.Range(0, partcs.Length-1)] as AudioClip,1.0f, false, 1.0f, true);
+                Object[] ricochetSounds = Resources.LoadAll("Audio/SFX/Battle FX/Ricochet");
+                AudioManager.SetAudioPlay(this.gameObject, ricochetSounds[Random.Range(0, ricochetSounds.Length-1)] as AudioClip,1.0f, false, 1.0f, true);
             }
             return damage;
         }

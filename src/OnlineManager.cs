@@ -596,8 +596,8 @@ public class OnlineManager : DuelManager
         }
         else
         {
-            NonPlayer op = character.GetComponent<NonPlayer>();
-            EnemiesList.Remove( op );
+            NonPlayer np = character.GetComponent<NonPlayer>();
+            EnemiesList.Remove( np );
         }
 
         TBMaticTM.ClearChar( character );

@@ -1145,17 +1145,17 @@ public class Platform : UniversalGUI
 		{
 			m_actualWorkArea = LerpRect (m_actualWorkArea, m_workArea);
 
-			float width2 = m_actualWorkArea.width*0.25f;
-			float width1 = m_actualWorkArea.width*0.75f;
+			float sidebarWidth = m_actualWorkArea.width*0.25f;
+			float contentWidth = m_actualWorkArea.width*0.75f;
 			
-			GUILayout.BeginArea(new Rect(m_actualWorkArea.x, m_actualWorkArea.y, width2, m_actualWorkArea.height), GUI.skin.box);
+			GUILayout.BeginArea(new Rect(m_actualWorkArea.x, m_actualWorkArea.y, sidebarWidth, m_actualWorkArea.height), GUI.skin.box);
 			GUILayout.BeginVertical();
 			GUILayout.BeginHorizontal();
 			
-			GUILayout.Label(m_avatar, GUILayout.Height(width2*0.5f), GUILayout.Width(width2*0.5f));
+			GUILayout.Label(m_avatar, GUILayout.Height(sidebarWidth*0.5f), GUILayout.Width(sidebarWidth*0.5f));
 			GUILayout.BeginVertical();
 			
-			if(GUILayout.Button("", GUI.skin.FindStyle("SettingsButton"), GUILayout.Width(width2*0.5f), GUILayout.Height(width2*0.5f)))
+			if(GUILayout.Button("", GUI.skin.FindStyle("SettingsButton"), GUILayout.Width(sidebarWidth*0.5f), GUILayout.Height(sidebarWidth*0.5f)))
 			{
 				Initialize();
 				UpdateProfileScreen();
@@ -1166,7 +1166,7 @@ public class Platform : UniversalGUI
 			
 			if(GUILayout.Button(m_activeMenu.Equals(MenuOptions.Highscores) ? m_leaderboardsWhiteTexture : m_leaderboardsBlackTexture, 
 			                    m_activeMenu.Equals(MenuOptions.Highscores) ? GUI.skin.FindStyle("ActiveLabel") : GUI.skin.FindStyle("InactiveLabel"), 
-			                    GUILayout.Width(width2), GUILayout.Height(m_actualWorkArea.height*0.15f)))
+			                    GUILayout.Width(sidebarWidth), GUILayout.Height(m_actualWorkArea.height*0.15f)))
 			{	
 				m_askLeaderboards = true;
 				m_scrollPosition = Vector2.zero;
@@ -1178,7 +1178,7 @@ public class Platform : UniversalGUI
 			}
 			if(GUILayout.Button(m_activeMenu.Equals(MenuOptions.Achievements) ? m_achiviementsWhiteTexture : m_achiviementsBlackTexture, 
 			                    m_activeMenu.Equals(MenuOptions.Achievements) ? GUI.skin.FindStyle("ActiveLabel") : GUI.skin.FindStyle("InactiveLabel"), 
-			                    GUILayout.Width(width2), GUILayout.Height(m_actualWorkArea.height*0.15f)))
+			                    GUILayout.Width(sidebarWidth), GUILayout.Height(m_actualWorkArea.height*0.15f)))
 			{	
 				m_askAchievements = true;
 				m_gettedAchieves = false;
@@ -1192,12 +1192,12 @@ public class Platform : UniversalGUI
 			GUILayout.EndVertical();
 			GUILayout.EndArea();
 			
-			GUILayout.BeginArea(new Rect(m_actualWorkArea.x + width2, m_actualWorkArea.y, width1, m_actualWorkArea.height*0.9f), GUI.skin.FindStyle("GreyBox"));
+			GUILayout.BeginArea(new Rect(m_actualWorkArea.x + sidebarWidth, m_actualWorkArea.y, contentWidth, m_actualWorkArea.height*0.9f), GUI.skin.FindStyle("GreyBox"));
 			ShowMenu();
 			GUILayout.EndArea();
 			
-			GUILayout.BeginArea(new Rect(m_actualWorkArea.x + width2, m_actualWorkArea.y + m_actualWorkArea.height*0.9f, width1, m_actualWorkArea.height*0.1f));
-			if(GUILayout.Button(LangText.GetText("MORE_GAMES"), GUI.skin.FindStyle("BottomBar"), GUILayout.Width(width1), GUILayout.Height(m_actualWorkArea.height*0.1f)))
+			GUILayout.BeginArea(new Rect(m_actualWorkArea.x + sidebarWidth, m_actualWorkArea.y + m_actualWorkArea.height*0.9f, contentWidth, m_actualWorkArea.height*0.1f));
+			if(GUILayout.Button(LangText.GetText("MORE_GAMES"), GUI.skin.FindStyle("BottomBar"), GUILayout.Width(contentWidth), GUILayout.Height(m_actualWorkArea.height*0.1f)))
 			{
 				if(Application.platform == RuntimePlatform.IPhonePlayer)
 				{
@@ -1606,14 +1606,14 @@ public class Platform : UniversalGUI
 
 	private void UpdateProfile()
 	{
-		float width15 = m_actualWorkArea.width*0.3f;
-		float width16 = m_actualWorkArea.width*0.4f;
-		float width17 = m_actualWorkArea.width*0.4f;
-		float width18 = m_actualWorkArea.width*0.15f;
-		float width19 = m_actualWorkArea.width*0.1f;
+		float labelWidth = m_actualWorkArea.width*0.3f;
+		float nickFieldWidth = m_actualWorkArea.width*0.4f;
+		float pickerWidth = m_actualWorkArea.width*0.4f;
+		float leftMargin = m_actualWorkArea.width*0.15f;
+		float labelGap = m_actualWorkArea.width*0.1f;
 		
-		float height20 = m_actualWorkArea.height*0.1f;
-		float height19 = m_actualWorkArea.height*0.05f;
+		float rowHeight = m_actualWorkArea.height*0.1f;
+		float rowSpacing = m_actualWorkArea.height*0.05f;
 
 		m_actualWorkArea = LerpRect (m_actualWorkArea, m_workArea);
 
@@ -1659,38 +1659,38 @@ public class Platform : UniversalGUI
 		GUILayout.BeginArea(new Rect(m_actualWorkArea.x, m_actualWorkArea.y + m_actualWorkArea.height*0.4f, m_actualWorkArea.width, m_actualWorkArea.height*0.5f), GUI.skin.box);
 		
 		GUILayout.BeginVertical();
-		GUILayout.Space(height19);
+		GUILayout.Space(rowSpacing);
 		
 		// ------------ CODENAME ------------
 		
 		GUILayout.BeginHorizontal();
-		GUILayout.Space(width18);
+		GUILayout.Space(leftMargin);
 		
 		GUILayout.Label(LangText.GetText("NICK"), m_errorNick?GUI.skin.FindStyle("LabelDarkError"):GUI.skin.FindStyle("LabelDark"), 
-		                GUILayout.Width(width15), GUILayout.Height(height20));
-		GUILayout.Space(width19);
+		                GUILayout.Width(labelWidth), GUILayout.Height(rowHeight));
+		GUILayout.Space(labelGap);
 		
 		// The field caps input at NICK_LENGTH, and every character outside letters, digits,
 		// underscore and space is stripped on each pass.
-		m_nickU = GUILayout.TextField(m_nickU, NICK_LENGTH, GUILayout.Width(width16), GUILayout.Height(height20));
+		m_nickU = GUILayout.TextField(m_nickU, NICK_LENGTH, GUILayout.Width(nickFieldWidth), GUILayout.Height(rowHeight));
 		m_nickU = Regex.Replace(m_nickU, @"[^a-zA-Z0-9_ ]", string.Empty);
 		
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 
-		GUILayout.Space(height19);
+		GUILayout.Space(rowSpacing);
 		
 		// ------------ COUNTRY ------------
 		
 		GUILayout.BeginHorizontal();
-		GUILayout.Space(width18);
+		GUILayout.Space(leftMargin);
 		
 		GUILayout.Label(LangText.GetText("COUNTRY"), m_errorCountry?GUI.skin.FindStyle("LabelButtonError"):GUI.skin.FindStyle("LabelButton"), 
-		                GUILayout.Width(width15), GUILayout.Height(height20));
-		GUILayout.Space(width19);
+		                GUILayout.Width(labelWidth), GUILayout.Height(rowHeight));
+		GUILayout.Space(labelGap);
 		
 		GUILayout.Label("", GUI.skin.button,
-		                GUILayout.Width(width17), GUILayout.Height(height20));
+		                GUILayout.Width(pickerWidth), GUILayout.Height(rowHeight));
 		if(Event.current.type == EventType.repaint )
 		{
 			m_countryButtonRect =  GUILayoutUtility.GetLastRect();
@@ -1702,19 +1702,19 @@ public class Platform : UniversalGUI
 		
 		GUILayout.EndHorizontal();
 
-		GUILayout.Space(height19);
+		GUILayout.Space(rowSpacing);
 		
 		// ------------ REGION ------------
 		
 		GUILayout.BeginHorizontal();
-		GUILayout.Space(width18);
+		GUILayout.Space(leftMargin);
 		
 		GUILayout.Label(LangText.GetText("REGION"), m_errorCountry?GUI.skin.FindStyle("LabelButtonError"):GUI.skin.FindStyle("LabelButton"), 
-		                GUILayout.Width(width15), GUILayout.Height(height20));
-		GUILayout.Space(width19);
+		                GUILayout.Width(labelWidth), GUILayout.Height(rowHeight));
+		GUILayout.Space(labelGap);
 		
 		GUILayout.Label("", GUI.skin.button,
-		                GUILayout.Width(width17), GUILayout.Height(height20));
+		                GUILayout.Width(pickerWidth), GUILayout.Height(rowHeight));
 		if(Event.current.type == EventType.repaint )
 		{
 			m_regionButtonRect =  GUILayoutUtility.GetLastRect();
@@ -1735,7 +1735,7 @@ public class Platform : UniversalGUI
 		
 		GUILayout.EndHorizontal();
 
-		GUILayout.Space(height19);
+		GUILayout.Space(rowSpacing);
 
 		GUILayout.EndVertical();
 

@@ -519,7 +519,7 @@ public class ScrollList : ButtonMesh {
         progressBar.localScale = Vector3.one;
         progressBar.GetComponent<MeshRenderer>().material.mainTexture = progressTex;
         float positionX = progressBar.position.x;
-        float localPosY = progressBar.localPosition.z;
+        float localPosZ = progressBar.localPosition.z;
 
         float initialX = positionX - progressBar.collider.bounds.size.x/2f;
 
@@ -534,7 +534,7 @@ public class ScrollList : ButtonMesh {
 
         // Puts back the local z read before the world-space move.
         Vector3 pos = progressBar.localPosition;
-        pos.z = localPosY;
+        pos.z = localPosZ;
         progressBar.localPosition = pos;
     }
 

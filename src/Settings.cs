@@ -889,12 +889,12 @@ public class Settings : MonoBehaviour
         int hours = (dateTime.Hour - oldDateTime.Hour);
         int minutes = (dateTime.Minute - oldDateTime.Minute);
 
-        long process = days * 1440 + hours * 60 + minutes;
+        long elapsedMinutes = days * 1440 + hours * 60 + minutes;
 
         // Rounds up, so any positive elapsed fraction gives at least one point. For example, 1
         // minute * 0.4 = 0.4, which becomes 1. A negative difference gives a zero or negative
         // result, and the caller clamps it.
-        energ = Mathf.CeilToInt(process * ENERG_PER_MINUTE);
+        energ = Mathf.CeilToInt(elapsedMinutes * ENERG_PER_MINUTE);
 
         return energ;
     }

@@ -499,9 +499,9 @@ public class TBMaticTM : MonoBehaviour {
 
     public bool CompressTexture(int index)
     {
-        var text = m_textureBlenderMaticTM_RenderPlanes[index] as Texture2D;
+        var texture = m_textureBlenderMaticTM_RenderPlanes[index] as Texture2D;
         // Only slots filled with a Texture2D work here; an empty slot throws.
-        text.Compress(false);
+        texture.Compress(false);
         return true;
     }
 
