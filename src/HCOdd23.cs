@@ -103,7 +103,7 @@ public class HCOdd23 : HUDController
     public static void LaunchFirstPlay()
     {
         // Uses the first HCOdd23 found in the scene, so exactly one is expected.
-        HCOdd23 hc = (HCOdd23)FindSceneObjectsOfType(typeof(HCOdd23))[0] as HCOdd23;
+        HCOdd23 hc = (HCOdd23)FindSceneObjectsOfType(typeof(HCOdd23))[0];
         hc.ShowBetPanel(true);
     }
     //--------
@@ -119,7 +119,7 @@ public class HCOdd23 : HUDController
     /// </summary>
     IEnumerator LoadAllStuff()
     {
-        manager = (DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0] as DuelManager;
+        manager = (DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0];
         m_deckNames = AtlasReader.GetTexturesInAtlas("GUICards");
         // AtlasReader adds a "Void" frame to every atlas; it is no card.
         m_deckNames.Remove("Void");

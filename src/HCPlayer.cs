@@ -190,13 +190,11 @@ public class HCPlayer : HUDController{
 				case "Joystick_Directions": StartCoroutine(LaunchAiming()); break;
 						
 				case "Lose_Button":
-					DuelManager trap = (DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0];
-					trap.GameOver(false, DuelManager.s_earnedMoney);
+					((DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0]).GameOver(false, DuelManager.s_earnedMoney);
 					break;
 
 				case "Win_Button":
-					DuelManager trap2 = (DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0];
-					trap2.GameOver(true, DuelManager.s_earnedMoney);
+					((DuelManager)FindSceneObjectsOfType(typeof(DuelManager))[0]).GameOver(true, DuelManager.s_earnedMoney);
 					break;
 				}
 
@@ -1044,7 +1042,7 @@ public class HCPlayer : HUDController{
 			
 			player.BodySkin.Play("Shoot");
 			
-			Vector3 position = Camera.mainCamera.ScreenPointToRay((Vector2)new Vector2(Screen.width / 3.5f, Screen.height / 0.5f)).origin;
+			Vector3 position = Camera.mainCamera.ScreenPointToRay(new Vector2(Screen.width / 3.5f, Screen.height / 0.5f)).origin;
 			Vector3 destination = Camera.mainCamera.transform.forward + new Vector3(0f,0f,1000f);
 			Ray ray = new Ray(position,destination - position);
 			

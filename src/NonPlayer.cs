@@ -306,7 +306,7 @@ public class NonPlayer : Character {
     
     public virtual void AnimDeath(bool headshot = false)
     {
-        Transform deathpoint = transform.FindChild("DeathPoint") as Transform;
+        Transform deathpoint = transform.FindChild("DeathPoint");
 
         StopAllCoroutines();
         if (headshot)

@@ -288,7 +288,7 @@ public class Player : Character {
 		}
 		// The cast to int happens after the division, so the ratio is truncated. For example,
 		// (3+1)/(1+1) = 2 adds 2*Level, while any ratio under 1 adds nothing.
-		level += Level *(int)(((float)Settings.StatList[17].Value + 1) /( (float)Settings.StatList[18].Value + 1)); 
+		level += Level *(int)((Settings.StatList[17].Value + 1) /( Settings.StatList[18].Value + 1)); 
 		return level;
 	}
 

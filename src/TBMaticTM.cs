@@ -61,7 +61,7 @@ public class TBMaticTM : MonoBehaviour {
 	{
 		if(s_textureBlenderMaticTM==null){
             // Takes the first instance in the scene; with none present this throws an index error.
-            s_textureBlenderMaticTM = (TBMaticTM)GameObject.FindSceneObjectsOfType(typeof(TBMaticTM))[0] as TBMaticTM;
+            s_textureBlenderMaticTM = (TBMaticTM)GameObject.FindSceneObjectsOfType(typeof(TBMaticTM))[0];
         }
         return s_textureBlenderMaticTM;
 	}

@@ -27,22 +27,22 @@ public class UniversalManager : Photon.MonoBehaviour
         // never gets a second one.
         if ( FindSceneObjectsOfType( typeof( Popup ) ).Length == 0 )
         {
-            Popup pop = new GameObject( "PopUp" ).AddComponent<Popup>();
+            new GameObject( "PopUp" ).AddComponent<Popup>();
         }
 
         if ( FindSceneObjectsOfType( typeof( AudioManager ) ).Length == 0 )
         {
-            AudioManager pop = new GameObject( "AudioManager" ).AddComponent<AudioManager>();
+            new GameObject( "AudioManager" ).AddComponent<AudioManager>();
         }
 
         if ( FindSceneObjectsOfType( typeof( Settings ) ).Length == 0 )
         {
-            Settings pop = new GameObject( "Settings" ).AddComponent<Settings>();
+            new GameObject( "Settings" ).AddComponent<Settings>();
         }
         
         if ( FindSceneObjectsOfType( typeof( PluginManager ) ).Length == 0 )
         {
-            PluginManager pop = new GameObject( "PluginManager" ).AddComponent<PluginManager>();
+            new GameObject( "PluginManager" ).AddComponent<PluginManager>();
         }
 
         // Battle and Online scenes sort transparent objects by perspective distance. Every other
