@@ -727,8 +727,7 @@ public class Character : Photon.MonoBehaviour
     public bool CheckItem(Item item)
     {
         // A slot counts as empty when it is null or has both ID 0 and Level 0.
-        bool returnvalue = item == null ? false : item.ID == 0 && item.Level == 0 ? false : true;
-        return returnvalue;
+        return item == null ? false : item.ID == 0 && item.Level == 0 ? false : true;
     }
     #endregion
 

@@ -1154,9 +1154,7 @@ public class HCInventoryCharacter : HUDController {
 		
 		string disableString = baseString + (unlocked?(premium?"_Premium":""):(premium?"_Premium_Disable":"_Disable"));
 		string enableString = baseString + (premium? "_Premium":"");
-		string chosedString = equipped? enableString:disableString;
-		
-		return chosedString;
+		return equipped? enableString:disableString;
 	}
 	
 	private void LaunchSureBuyPopUp(){

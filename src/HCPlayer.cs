@@ -1237,8 +1237,6 @@ public class HCPlayer : HUDController{
 	{
 		// This throws if no HCPlayer is in the scene and returns the first one if there are
 		// several.
-		HCPlayer _hcplayer = (HCPlayer)FindSceneObjectsOfType(typeof(HCPlayer))[0];
-		
-		return _hcplayer;
+		return (HCPlayer)FindSceneObjectsOfType(typeof(HCPlayer))[0];
 	}
 }

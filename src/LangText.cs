@@ -169,8 +169,6 @@ public class LangText {
 
 	public static Rect GetScreenRect(Rect workArea, Rect rect){
 
-		Rect newRect = new Rect(workArea.x + rect.x, workArea.y + rect.y, rect.width , rect.height); 
-
-		return newRect;
+		return new Rect(workArea.x + rect.x, workArea.y + rect.y, rect.width , rect.height); 
 	}
 }

@@ -77,8 +77,7 @@ public class TextBox : UniversalGUI {
         y1 = ((Screen.height - 1) * y1) / 100;
         y2 = ((Screen.height - 1) * y2) / 100;
 
-        Vector4 boxFinalCoord = new Vector4(x1, y1, x2, y2);
-        return boxFinalCoord;
+        return new Vector4(x1, y1, x2, y2);
     }
 
     public override void OnGUI() {

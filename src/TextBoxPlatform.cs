@@ -87,9 +87,7 @@ public class TextBoxPlatform : MonoBehaviour
         y1 = (s_workArea.height * y1 / 100);
         y2 = (s_workArea.height * y2 / 100);
 
-        Vector4 vector4 = new Vector4(x1, y1, x2, y2);
-
-        return vector4;
+        return new Vector4(x1, y1, x2, y2);
     }
 
     /// <summary>

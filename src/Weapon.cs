@@ -279,9 +279,7 @@ public class Weapon : Item
 
 		// Example: a Rifle (cap 175) with Power 50 and Level 0 gives 88+10 = 98, times
 		// ownerlevel_plus, rounded up.
-		int result = Mathf.CeilToInt(Mathf.Clamp(damage+levelDamage,1.0f,highRange)*ownerlevel_plus);
-
-		return result;		
+		return Mathf.CeilToInt(Mathf.Clamp(damage+levelDamage,1.0f,highRange)*ownerlevel_plus);
 	}
 
 	int GetMaxDamage()
