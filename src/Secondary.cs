@@ -130,7 +130,7 @@ public class Secondary : Item
 
 	public void Throw()
 	{
-		startposition = transform.position+offsetposition; //QuickFix		
+		startposition = transform.position+offsetposition;
 		// The projectile is created once and reused; later throws only reposition it, show it and
 		// make it non-kinematic again.
 		if(_3Dobject == null)
