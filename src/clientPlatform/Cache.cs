@@ -182,8 +182,7 @@ namespace clientPlatform
 			//Si ha caducado la borramos
 			if (value.ttl.CompareTo (DateTime.Now) < 0) {//De igual manera esto es <
 				// An expired entry is removed on read, so stale values are never returned.
-				int index= usedTable.IndexOfKey (value.usedT);
-				deleteByUsedIndex (index);
+				deleteByUsedIndex (usedTable.IndexOfKey (value.usedT));
 				return valueForNot;
 			}
 			
@@ -194,7 +193,6 @@ namespace clientPlatform
 			int indexUsed= usedTable.IndexOfKey (value.usedT);
 			
 			//Actualizamos
-			((item)valueTable[key]).usedT= DateTime.Now;
 			value.usedT= DateTime.Now;
 			
 			

@@ -31,7 +31,7 @@ namespace clientPlatform
 
 			XmlDocument doc = new XmlDocument ();
 			// Throws NullReferenceException on meta.text if the resource is absent.
-			TextAsset meta = (TextAsset)Resources.Load ("PlatformResources/countries") as TextAsset;
+			TextAsset meta = (TextAsset)Resources.Load ("PlatformResources/countries");
 			
 			using (XmlReader reader = XmlReader.Create (new StringReader(meta.text))) {
 
@@ -45,8 +45,7 @@ namespace clientPlatform
 				XmlNodeList countriesList = ((XmlElement)countriesRoot [0]).GetElementsByTagName ("country");
 				
 				foreach (XmlElement oneElement in countriesList) {
-					string name = oneElement.GetAttribute ("name");
-					countries [i++] = name;
+					countries [i++] = oneElement.GetAttribute ("name");
 				}
 				
 				
