@@ -100,10 +100,6 @@ namespace clientPlatform
         {
             //Accedemos a los datos del parámetros.
             Action<T> action = parameters[0] as Action<T>;
-            object peticion = parameters[1];
-            string url = parameters[2] as string;
-            // Only the exact string "true" counts as buffered.
-            bool buffer = (parameters[3] as string == "true") ? true : false;
             T server_response;
             try
             {
@@ -168,13 +164,11 @@ namespace clientPlatform
         {
             //Comenzamos a pedir token.
             isAskingForNewUser = true;
-            //Accedemos al gameToken de la aplicación.
-            string game = Constants.gameToken;
             //Creamos la petición de nuevo token.
             UserCreateRequest request = new UserCreateRequest();
             // A null login token is passed because no account exists yet. The game token alone
             // identifies the caller.
-            yield return StartCoroutine(httpHand.doRequest<T>(newUserHandler<T>, JsonWriter.Serialize(request), "https://platform.example/api/v1/createUser", game, null, false, parameters));
+            yield return StartCoroutine(httpHand.doRequest<T>(newUserHandler<T>, JsonWriter.Serialize(request), "https://platform.example/api/v1/createUser", Constants.gameToken, null, false, parameters));
 
         }
 
@@ -266,15 +260,7 @@ namespace clientPlatform
         private void load()
         {
             // A null result means no stored token, and the first request will create a user.
-            string loadresult = fileManager.load();
-            if (loadresult != null)
-            {
-                myAccount = loadresult;
-            }
-            else
-            {
-                myAccount = null;
-            }
+            myAccount = fileManager.load();
         }
 
         //Guarda la cuenta de usuario en el fichero.
