@@ -96,9 +96,7 @@ namespace clientPlatform
 						memoryStream.Close();			
 						cs.Close();
 						
-						data = concat(iv ,data);						
-						
-						return data;
+						return concat(iv ,data);
 					}catch(Exception)
 					{
 						// Any failure yields null, so callers of the Base64 wrappers get an
@@ -140,9 +138,7 @@ namespace clientPlatform
 					memoryStream.Close();			
 					cs.Close();
 					
-					byte[] dataOut = (usesCompression()) ? decompress(aux) : aux;			
-					
-					return dataOut;
+					return (usesCompression()) ? decompress(aux) : aux;
 						
 			}
 		

@@ -42,8 +42,7 @@ namespace clientPlatform
 			{
 					UTF8Encoding enc = new UTF8Encoding();
 					byte [] clearBytes = enc.GetBytes(input);				
-					byte[] bytesOut = encryptBytes (clearBytes); 	
-					return Convert.ToBase64String(bytesOut);		
+					return Convert.ToBase64String(encryptBytes (clearBytes));		
 			}
 			
 			 
@@ -57,8 +56,7 @@ namespace clientPlatform
 					UTF8Encoding enc = new UTF8Encoding();
 						
 					byte[] bytes = Convert.FromBase64String(input);	
-					byte[] decrypted = decryptBytes(bytes);	
-					return enc.GetString(decrypted); 
+					return enc.GetString(decryptBytes(bytes)); 
 					
 			}
 			

@@ -70,9 +70,7 @@ namespace clientPlatform
 						// Compression happens before the size limit applies, so it can let larger
 						// inputs fit.
 						byte[] dataIn = ((useCompression) ? compress (input) : input);						
-						byte[] encryptedData  = rsa.Encrypt(dataIn, true);	
-					
-						return encryptedData;													
+						return rsa.Encrypt(dataIn, true);													
 				}
 				catch(Exception e)
 				{	
