@@ -121,9 +121,8 @@ namespace clientPlatform
 			public override void Sort ()
 			{
 				// A fresh comparer each time is fine because it holds no state.
-				myLeaderNamesComparer c = new myLeaderNamesComparer();
 				// Sorts in place. Callers holding this list see the new order.
-				leaderboards.Sort(c);
+				leaderboards.Sort(new myLeaderNamesComparer());
 			}
 			
 		}
@@ -246,9 +245,8 @@ namespace clientPlatform
 			public override void Sort(){
 				// Takes the current ascendent value, so set it before calling Sort. Sorting again
 				// after changing the flag reverses the order.
-				myScoreComparer c = new myScoreComparer(this.ascendent);
 				// rankingSlice is sorted in place. The player fields above are not touched.
-				rankingSlice.Sort(c);
+				rankingSlice.Sort(new myScoreComparer(this.ascendent));
 			}
     	    
     	}
@@ -315,10 +313,9 @@ namespace clientPlatform
 				}
 				//Ordena la lista
 			    public override void Sort(){
-					myAchieveComparer c = new myAchieveComparer();
 					// Sorts achievements in place by goalPosition. myAchievements and total are
 					// not recalculated.
-					achievements.Sort(c);
+					achievements.Sort(new myAchieveComparer());
 				}
 	    	
 	    }
