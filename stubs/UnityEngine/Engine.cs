@@ -464,7 +464,7 @@ namespace UnityEngine
                 if (!c.activeInHierarchy) continue;
                 foreach (Component cc in c.m_components.ToArray()) OnComponentAdded(cc);
             }
-            return go != null ? (Object)root : map[comp];
+            return go != null ? root : map[comp];
         }
 
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)

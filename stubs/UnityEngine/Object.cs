@@ -276,8 +276,7 @@ namespace UnityEngine
                 MethodInfo m = Engine.FindMethod(c.GetType(), methodName, true);
                 if (m == null) continue;
                 found = true;
-                ParameterInfo[] ps = m.GetParameters();
-                Engine.Invoke(c, m, ps.Length == 0 ? null : new object[] { value });
+                Engine.Invoke(c, m, m.GetParameters().Length == 0 ? null : new object[] { value });
             }
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");

@@ -89,9 +89,7 @@ namespace UnityEngine
             }
             if (tMax < 0f) return false;
             float tHit = tMin >= 0f ? tMin : 0f;
-            Vector3 worldHit = ray.origin + ray.direction * 0f;
-            Vector3 localHit = o + d * tHit + center;
-            worldHit = transform.TransformPoint(localHit);
+            Vector3 worldHit = transform.TransformPoint(o + d * tHit + center);
             distance = (worldHit - ray.origin).magnitude;
             Vector3 n = Vector3.zero;
             if (axis == 0) n = new Vector3(-Math.Sign(dd[0]), 0f, 0f);
