@@ -96,8 +96,7 @@ public static class Program
             case "tap":
                 GameObject target = FindActive(arg);
                 if (target == null) { Console.WriteLine("host: no active object named " + arg); return; }
-                Camera cam = Camera.main;
-                Vector3 screen = cam.WorldToScreenPoint(target.transform.position);
+                Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
                 Input.Tap(new Vector2(screen.x, screen.y));
                 Frames(2);
                 break;
