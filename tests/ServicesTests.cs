@@ -9,7 +9,7 @@ using PlatformStandIn;
 using UnityEngine;
 using Xunit;
 using static clientPlatform.Responses;
-using Type = AtlasResources.AtlasType;
+using AtlasType = AtlasResources.AtlasType;
 
 /// <summary>
 /// The shared services as their callers drive them: the achievement tracker and its banner, the
@@ -479,7 +479,7 @@ public class ServicesTests : MapTestBase
         // An empty slot shows nothing: the blank corner of the generic atlas.
         Assert.Equal(Corner(0, 0, 1), UV(tm.m_charPlaceholder.CurrentBodyArmour.transform));
         Assert.False(TBMaticTM.IsRendering());
-        Assert.Equal(0, (int)tm.m_textureBlenderMaticTM_Camera.cullingMask);
+        Assert.Equal(0, tm.m_textureBlenderMaticTM_Camera.cullingMask);
     }
 
     // ---- scene builders ----
@@ -520,7 +520,7 @@ public class ServicesTests : MapTestBase
     {
         ButtonMesh button = Button(name, at);
         button.gameObject.AddComponent<MeshFilter>();
-        button.m_atlasType = Type.Generic;
+        button.m_atlasType = AtlasType.Generic;
         button.m_textureName = texture;
         return button;
     }
