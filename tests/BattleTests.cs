@@ -16,10 +16,10 @@ public class BattleTests : EngineTestBase
 {
     const string PREFABS = "ProjectAssets/Prefabs/";
     // Static, so the map's tests can fight a battle with the same builders and hands.
-    internal static DuelManager m_manager;
-    internal static Player m_player;
-    internal static HCPlayer m_hud;
-    internal static HCBattle m_battle;
+    internal static DuelManager s_manager;
+    internal static Player s_player;
+    internal static HCPlayer s_hud;
+    internal static HCBattle s_battle;
 
     // ---- the battle scene and its prefabs ----
 
@@ -37,9 +37,9 @@ public class BattleTests : EngineTestBase
         Engine.LoadScene("Battle");
         Engine.Frame();
         // What the saved game gives the player (DataBase.LoadPlayer reads it from the save).
-        for (IEnumerator equip = ItemSelector.LoadPlayerEquip(m_player); equip.MoveNext();) { }
-        m_manager.SetUp(mode, "DesertWalkers", "Dune", "Home", Territory.Type.Desert, 0);
-        RunUntil(ready ?? (() => m_player.Active), 20f);
+        for (IEnumerator equip = ItemSelector.LoadPlayerEquip(s_player); equip.MoveNext();) { }
+        s_manager.SetUp(mode, "DesertWalkers", "Dune", "Home", Territory.Type.Desert, 0);
+        RunUntil(ready ?? (() => s_player.Active), 20f);
     }
 
     /// <summary>Registers the Battle scene and its prefabs, its player carrying these items (id, level).</summary>
@@ -68,51 +68,51 @@ public class BattleTests : EngineTestBase
 
         Engine.AddScene("Battle", () =>
         {
-            m_player = Figure(Dressed<Player>("Player", Vector3.zero), 0.61f);
-            m_player.Level = level;
-            m_player.Health = m_player.CurrentHealth = health;
-            m_player.Speed = m_player.Aim = m_player.Precision = m_player.Luck = m_player.Reload = 50;
-            m_player.CanReload = m_player.CanAimMode = true;
-            foreach (int[] item in items) m_player.Inventory.Add(new[] { item[0], item[1], 1 });
+            s_player = Figure(Dressed<Player>("Player", Vector3.zero), 0.61f);
+            s_player.Level = level;
+            s_player.Health = s_player.CurrentHealth = health;
+            s_player.Speed = s_player.Aim = s_player.Precision = s_player.Luck = s_player.Reload = 50;
+            s_player.CanReload = s_player.CanAimMode = true;
+            foreach (int[] item in items) s_player.Inventory.Add(new[] { item[0], item[1], 1 });
             Camera cam = MainCamera();
             cam.orthographic = false;
-            cam.transform.parent = m_player.transform;
+            cam.transform.parent = s_player.transform;
             cam.transform.localPosition = Vector3.zero;
             cam.gameObject.AddComponent<Animation>();
             cam.gameObject.AddComponent<BloomAndLensFlares>();
             Transform rig = new GameObject("WeaponRenderer").transform;
             rig.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.1f);
-            rig.parent = m_player.transform;
-            m_player.CurrentWeapon.transform.parent = rig;
-            m_player.CurrentWeapon.gameObject.AddComponent<Animation>();
-            m_player.CurrentWeapon.gameObject.AddComponent<MeshRenderer>();
-            m_player.CurrentWeapon.gameObject.AddComponent<Sprite>().FPS = 12;
-            m_player.CurrentWeapon.GetComponent<Sprite>().XmlAnimData = new TextAsset("<Animations><Animation Name=\"Idle\" TextureID=\"0\" StartFrame=\"0\" EndFrame=\"0\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/><Animation Name=\"Shoot\" TextureID=\"0\" StartFrame=\"1\" EndFrame=\"1\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/></Animations>");
-            HideFloor floor = Child<HideFloor>(m_player, "HideFloor");
+            rig.parent = s_player.transform;
+            s_player.CurrentWeapon.transform.parent = rig;
+            s_player.CurrentWeapon.gameObject.AddComponent<Animation>();
+            s_player.CurrentWeapon.gameObject.AddComponent<MeshRenderer>();
+            s_player.CurrentWeapon.gameObject.AddComponent<Sprite>().FPS = 12;
+            s_player.CurrentWeapon.GetComponent<Sprite>().XmlAnimData = new TextAsset("<Animations><Animation Name=\"Idle\" TextureID=\"0\" StartFrame=\"0\" EndFrame=\"0\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/><Animation Name=\"Shoot\" TextureID=\"0\" StartFrame=\"1\" EndFrame=\"1\" Rows=\"1\" Columns=\"2\" NumLoops=\"1\"/></Animations>");
+            HideFloor floor = Child<HideFloor>(s_player, "HideFloor");
             floor.transform.localPosition = new Vector3(0f, -4f, 10f);
-            floor.player = m_player;
+            floor.player = s_player;
             floor.gameObject.AddComponent<Rigidbody>().useGravity = false;
-            m_player.CurrentSecondary.offsetposition = new Vector3(0f, 0f, 1f);
-            m_player.CurrentSecondary.gameObject.AddComponent<LineRenderer>();
-            m_player.CurrentSecondary.gameObject.AddComponent<ParabolicMovement>().pointObject = Engine.BuildPrefab(() => { GameObject p = new GameObject("Point"); p.AddComponent<MeshRenderer>(); return p; });
+            s_player.CurrentSecondary.offsetposition = new Vector3(0f, 0f, 1f);
+            s_player.CurrentSecondary.gameObject.AddComponent<LineRenderer>();
+            s_player.CurrentSecondary.gameObject.AddComponent<ParabolicMovement>().pointObject = Engine.BuildPrefab(() => { GameObject p = new GameObject("Point"); p.AddComponent<MeshRenderer>(); return p; });
 
-            m_hud = Hud<HCPlayer>(new GameObject("HCPlayer"));
-            m_hud.transform.position = new Vector3(0f, 0.25f, 1f);
-            m_hud.m_active = false;
-            m_player.m_playercontroller = m_hud;
-            m_hud.m_player = m_player;
-            m_hud.Arrows_Joystick.name = "Joystick_Directions";
-            m_hud.Arrows_Joystick.m_reactive = false;
-            m_hud.Arrows_Joystick.m_dragObject = Child<Transform>(m_hud.Arrows_Joystick, "Stick").gameObject;
-            m_hud.Buttons.AddComponent<BoxCollider>();
-            m_hud.Joystick.AddComponent<BoxCollider>();
-            m_hud.AimModeBar.gameObject.AddComponent<BoxCollider>();
-            m_hud.AimModeClusters = new[] { Child<MeshRenderer>(m_hud.AimModeBar, "Cluster") };
-            m_battle = Hud<HCBattle>(new GameObject("HCBattle"));
-            m_battle.transform.position = new Vector3(0f, -0.45f, 1f);
-            m_battle.YouWin.gameObject.AddComponent<Sprite>();
-            m_battle.TapToContinueBox.gameObject.AddComponent<Animation>();
-            m_battle.TapToContinue_Button.transform.parent = m_battle.TapToContinueBox;
+            s_hud = Hud<HCPlayer>(new GameObject("HCPlayer"));
+            s_hud.transform.position = new Vector3(0f, 0.25f, 1f);
+            s_hud.m_active = false;
+            s_player.m_playercontroller = s_hud;
+            s_hud.m_player = s_player;
+            s_hud.Arrows_Joystick.name = "Joystick_Directions";
+            s_hud.Arrows_Joystick.m_reactive = false;
+            s_hud.Arrows_Joystick.m_dragObject = Child<Transform>(s_hud.Arrows_Joystick, "Stick").gameObject;
+            s_hud.Buttons.AddComponent<BoxCollider>();
+            s_hud.Joystick.AddComponent<BoxCollider>();
+            s_hud.AimModeBar.gameObject.AddComponent<BoxCollider>();
+            s_hud.AimModeClusters = new[] { Child<MeshRenderer>(s_hud.AimModeBar, "Cluster") };
+            s_battle = Hud<HCBattle>(new GameObject("HCBattle"));
+            s_battle.transform.position = new Vector3(0f, -0.45f, 1f);
+            s_battle.YouWin.gameObject.AddComponent<Sprite>();
+            s_battle.TapToContinueBox.gameObject.AddComponent<Animation>();
+            s_battle.TapToContinue_Button.transform.parent = s_battle.TapToContinueBox;
 
             // The loading screen, the platform and the popups come from the scenes before (kept on load).
             if (Object.FindObjectOfType(typeof(Loading)) == null)
@@ -140,9 +140,9 @@ public class BattleTests : EngineTestBase
                 // A pooled enemy waits hidden, out of reach, until the battle takes it.
                 enemy.collider.enabled = body.enabled = false;
             }
-            m_manager = new GameObject("DuelManager").AddComponent<DuelManager>();
-            m_manager.player = m_player;
-            m_manager.m_battlecontroller = m_battle;
+            s_manager = new GameObject("DuelManager").AddComponent<DuelManager>();
+            s_manager.player = s_player;
+            s_manager.m_battlecontroller = s_battle;
         });
     }
 
@@ -241,12 +241,12 @@ public class BattleTests : EngineTestBase
     /// <summary>Pushes the stick toward the target, in short touches, until the sight is on it.</summary>
     static void Aim(Character target)
     {
-        ButtonMesh stick = m_hud.Arrows_Joystick;
+        ButtonMesh stick = s_hud.Arrows_Joystick;
         for (int i = 0; i < 200; i++)
         {
             Vector3 s = Camera.main.WorldToScreenPoint(target.transform.position);
             Vector2 d = new Vector2(s.x - Screen.width / 2f, s.y - Screen.height / 2f);
-            if (m_hud.Target == target && Mathf.Abs(d.x) < 6f && Mathf.Abs(d.y) < 6f) return;
+            if (s_hud.Target == target && Mathf.Abs(d.x) < 6f && Mathf.Abs(d.y) < 6f) return;
             Vector2 push = ScreenOf(stick) + new Vector2(Mathf.Clamp(d.x, -30f, 30f), Mathf.Clamp(d.y, -30f, 30f));
             Input.Press(push);
             Input.Release(push);
@@ -267,19 +267,19 @@ public class BattleTests : EngineTestBase
     static void Shake()
     {
         Input.Tilt(new Vector3(0.3f, 0f, 0f));
-        RunUntil(() => m_player.reloading, 2f);
+        RunUntil(() => s_player.reloading, 2f);
         Input.Tilt(Vector3.zero);
-        RunUntil(() => !m_player.reloading, 5f);
+        RunUntil(() => !s_player.reloading, 5f);
     }
 
     /// <summary>Aims and fires until the enemy falls, shaking to reload when the gun is empty.</summary>
     internal static void Kill(NonPlayer enemy)
     {
-        for (int i = 0; i < 30 && !enemy.IsDie && m_manager.GetEnemyList().Contains(enemy); i++)
+        for (int i = 0; i < 30 && !enemy.IsDie && s_manager.GetEnemyList().Contains(enemy); i++)
         {
-            if (m_player.CurrentWeapon.GetCurrentAmmo() == 0) Shake();
+            if (s_player.CurrentWeapon.GetCurrentAmmo() == 0) Shake();
             Aim(enemy);
-            Hold(m_hud.PrimaryWeapon_Button);
+            Hold(s_hud.PrimaryWeapon_Button);
         }
     }
 
@@ -317,23 +317,23 @@ public class BattleTests : EngineTestBase
     public void DuelWonRaisesMoneyExperienceAndVictories()
     {
         StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 5, 10 } });
-        m_player.Experience = m_player.GetEXPtoLevelUp(m_player.Level) - 1;
-        foreach (NonPlayer enemy in m_manager.GetEnemyList().ToArray()) Kill(enemy);
+        s_player.Experience = s_player.GetEXPtoLevelUp(s_player.Level) - 1;
+        foreach (NonPlayer enemy in s_manager.GetEnemyList().ToArray()) Kill(enemy);
         Engine.Run(12f);
 
         Assert.True(DuelManager.s_battleWin);
-        Assert.True(ShownMoney(m_battle) > m_player.Money);
-        Assert.True(m_battle.m_levelUp);
+        Assert.True(ShownMoney(s_battle) > s_player.Money);
+        Assert.True(s_battle.m_levelUp);
         Assert.Equal(1f, Settings.StatList[17].Value);
         Assert.Equal(0f, Settings.StatList[18].Value);
-        Assert.Equal(m_manager.GetEnemyCounter(), (int)Settings.StatList[19].Value);
+        Assert.Equal(s_manager.GetEnemyCounter(), (int)Settings.StatList[19].Value);
     }
 
     [Fact]
     public void DuelLostToTheEnemiesCountsADefeatOnly()
     {
         StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 } }, health: 1);
-        RunUntil(() => m_player.IsDie, 120f);
+        RunUntil(() => s_player.IsDie, 120f);
         Engine.Run(12f);
 
         Assert.False(DuelManager.s_battleWin);
@@ -354,52 +354,52 @@ public class BattleTests : EngineTestBase
     {
         // A boss of the player's level 30 outlasts the first shots of any weapon.
         StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { weapon, 1 } }, health: 100000, level: 30);
-        NonPlayer enemy = m_manager.GetEnemyList()[0];
-        int health = enemy.CurrentHealth, ammo = m_player.CurrentWeapon.GetMaxAmmo();
+        NonPlayer enemy = s_manager.GetEnemyList()[0];
+        int health = enemy.CurrentHealth, ammo = s_player.CurrentWeapon.GetMaxAmmo();
 
         // A shot now and then goes wide (the weapon's spread), so a few aimed shots are allowed.
         for (int i = 0; i < 3 && enemy.CurrentHealth == health; i++)
         {
             Aim(enemy);
-            Hold(m_hud.PrimaryWeapon_Button);
+            Hold(s_hud.PrimaryWeapon_Button);
         }
         Assert.True(enemy.CurrentHealth < health);
-        Assert.True(m_player.CurrentWeapon.GetCurrentAmmo() < ammo);
+        Assert.True(s_player.CurrentWeapon.GetCurrentAmmo() < ammo);
 
         Shake();
-        Assert.Equal(ammo, m_player.CurrentWeapon.GetCurrentAmmo());
+        Assert.Equal(ammo, s_player.CurrentWeapon.GetCurrentAmmo());
     }
 
     [Fact]
     public void HealPackHealsTheWoundedPlayer()
     {
         StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 80, 1 } }, health: 3000);
-        RunUntil(() => m_player.CurrentHealth < 2100, 120f);
-        int wounded = m_player.CurrentHealth;
+        RunUntil(() => s_player.CurrentHealth < 2100, 120f);
+        int wounded = s_player.CurrentHealth;
 
-        Hold(m_hud.Support_Button);
+        Hold(s_hud.Support_Button);
 
-        Assert.True(m_player.CurrentHealth > wounded);
-        Assert.False(m_player.OnRazor);
-        Assert.Equal(80, m_hud.m_useSupport);
+        Assert.True(s_player.CurrentHealth > wounded);
+        Assert.False(s_player.OnRazor);
+        Assert.Equal(80, s_hud.m_useSupport);
     }
 
     [Fact]
     public void ThrownAxeHurtsTheEnemyItHits()
     {
         StartBattle(HCMap.EventMode.BossDuel, new[] { new[] { 0, 1 }, new[] { 77, 1 } });
-        NonPlayer enemy = m_manager.GetEnemyList()[0];
+        NonPlayer enemy = s_manager.GetEnemyList()[0];
         // An enemy that keeps its ground (Xlimit 0: no wandering, no dodging).
         enemy.Xlimit = 0;
         Engine.Run(3f);
         Aim(enemy);
         int health = enemy.CurrentHealth;
 
-        Hold(m_hud.SecondaryWeapon_Button);
+        Hold(s_hud.SecondaryWeapon_Button);
         Engine.Run(1f);
 
         Assert.True(enemy.CurrentHealth < health);
-        Assert.Equal(77, m_hud.m_useSecondary);
+        Assert.Equal(77, s_hud.m_useSecondary);
     }
 
     [Fact]
@@ -408,16 +408,16 @@ public class BattleTests : EngineTestBase
         StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 0, 1 }, new[] { 74, 1 } });
         // With the sight lowered all the way, the least throw bursts some 140 ahead and 20 up:
         // one enemy stands under it, the other 110 beyond.
-        NonPlayer near = m_manager.GetEnemyList()[1], far = m_manager.GetEnemyList()[0];
+        NonPlayer near = s_manager.GetEnemyList()[1], far = s_manager.GetEnemyList()[0];
         near.transform.position = new Vector3(0f, 0f, 140f);
         far.transform.position = new Vector3(0f, 0f, 250f);
         int nearHealth = near.CurrentHealth, farHealth = far.CurrentHealth;
-        Vector2 down = ScreenOf(m_hud.Arrows_Joystick) + new Vector2(0f, -30f);
+        Vector2 down = ScreenOf(s_hud.Arrows_Joystick) + new Vector2(0f, -30f);
         Input.Press(down);
         Engine.Run(2f);
         Input.Release(down);
 
-        Hold(m_hud.SecondaryWeapon_Button);
+        Hold(s_hud.SecondaryWeapon_Button);
         Engine.Run(4f);
 
         Assert.True(near.CurrentHealth < nearHealth);
@@ -456,51 +456,51 @@ public class BattleTests : EngineTestBase
         Obstacle cover = (Obstacle)Object.FindObjectOfType(typeof(Obstacle));
         // The player leans the phone until standing right behind the cover.
         Input.Tilt(new Vector3(0f, cover.transform.position.x > 0f ? -0.5f : 0.5f, 0f));
-        RunUntil(() => m_hud.m_isHidden && Mathf.Abs(m_player.transform.position.x - cover.transform.position.x) < 1f, 5f);
+        RunUntil(() => s_hud.m_isHidden && Mathf.Abs(s_player.transform.position.x - cover.transform.position.x) < 1f, 5f);
         Input.Tilt(Vector3.zero);
-        RunUntil(() => m_player.transform.position.y < -5.9f, 1f);
+        RunUntil(() => s_player.transform.position.y < -5.9f, 1f);
         Engine.Run(0.5f);
-        int health = m_player.CurrentHealth;
+        int health = s_player.CurrentHealth;
 
         // Once the player is down behind it (and the bursts aimed before are over), the first
         // shot that lands hits the cover.
-        RunUntil(() => cover.CurrentHealth < cover.Health || m_player.CurrentHealth < health, 120f);
+        RunUntil(() => cover.CurrentHealth < cover.Health || s_player.CurrentHealth < health, 120f);
 
         Assert.True(cover.CurrentHealth < cover.Health);
-        Assert.Equal(health, m_player.CurrentHealth);
+        Assert.Equal(health, s_player.CurrentHealth);
     }
 
     [Fact]
     public void BattleTutorialTeachesLookingAimingAndThrowingThenStartsTheFirstBattle()
     {
         TutorialPrefabs();
-        StartBattle(HCMap.EventMode.Tutorial, new[] { new[] { 0, 1 }, new[] { 74, 1 } }, ready: () => m_manager.GetAllLoaded());
-        HCBattleTutorial hud = (HCBattleTutorial)m_manager.m_controller;
-        NonPlayer scarecrow = m_manager.GetEnemyList()[0];
+        StartBattle(HCMap.EventMode.Tutorial, new[] { new[] { 0, 1 }, new[] { 74, 1 } }, ready: () => s_manager.GetAllLoaded());
+        HCBattleTutorial hud = (HCBattleTutorial)s_manager.m_controller;
+        NonPlayer scarecrow = s_manager.GetEnemyList()[0];
         Settings.Sensitivity = 120f;
 
         Click("OK");
-        RunUntil(() => m_hud.m_active, 5f);
+        RunUntil(() => s_hud.m_active, 5f);
         // The knob stands where the slider reads back the saved value: 70% of the way to 150.
         Assert.Equal(0.58f - 0.7f * 1.16f, hud.Sensitivity_Button.transform.Find("ManagerSlider").localPosition.x, 3);
 
         Hold(hud.Next_Button);
         Click("OK");
-        RunUntil(() => m_hud.m_active, 5f);
+        RunUntil(() => s_hud.m_active, 5f);
         for (int i = 0; i < 10 && !hud.m_showTutorial; i++)
         {
             Aim(scarecrow);
-            Hold(m_hud.BulletTime_Button);
-            Hold(m_hud.PrimaryWeapon_Button);
+            Hold(s_hud.BulletTime_Button);
+            Hold(s_hud.PrimaryWeapon_Button);
         }
         Click("OK");
-        RunUntil(() => m_hud.m_active, 5f);
+        RunUntil(() => s_hud.m_active, 5f);
         Assert.Equal(3, HCBattleTutorial.s_tutorialIndex);
 
         for (int i = 0; i < 2; i++)
         {
-            Hold(m_hud.SecondaryWeapon_Button);
-            RunUntil(() => !m_player.CurrentSecondary.launched, 10f);
+            Hold(s_hud.SecondaryWeapon_Button);
+            RunUntil(() => !s_player.CurrentSecondary.launched, 10f);
         }
         Click("FIGHT");
         RunUntil(() => Object.FindObjectOfType(typeof(HCFirstBattle)) != null, 10f);
@@ -514,27 +514,27 @@ public class BattleTests : EngineTestBase
         // The first battle's HUD starts switched off; ControllerStart switches it on.
         Prefab(PREFABS + "GUI/Battle/Events/FirstBattle", g => g.AddComponent<HCFirstBattle>().m_active = false);
         StartBattle(HCMap.EventMode.FirstBattle, new[] { new[] { 2, 1 }, new[] { 80, 1 } });
-        NonPlayer enemy = m_manager.GetEnemyList()[0];
+        NonPlayer enemy = s_manager.GetEnemyList()[0];
 
         // The enemy's opening shot floors the player (a head hit, not the player's headshot).
         Click("OK");
         Assert.Equal(0f, Settings.StatList[2].Value);
-        Hold(m_hud.Support_Button);
-        Assert.True(m_player.CurrentHealth > 0);
+        Hold(s_hud.Support_Button);
+        Assert.True(s_player.CurrentHealth > 0);
 
         // A hit while the trigger is held disarms the enemy; after the popup the trigger is free.
         for (int i = 0; i < 5 && !enemy.m_isDisarmed; i++)
         {
             Aim(enemy);
-            Input.Press(ScreenOf(m_hud.PrimaryWeapon_Button));
+            Input.Press(ScreenOf(s_hud.PrimaryWeapon_Button));
             Engine.Run(0.3f);
             if (!enemy.m_isDisarmed) { Input.Release(); Engine.Run(0.5f); }
         }
         Click("OK");
-        Assert.Equal(ButtonMesh.ButtonState.OFF, m_hud.PrimaryWeapon_Button.GetButtonState());
+        Assert.Equal(ButtonMesh.ButtonState.OFF, s_hud.PrimaryWeapon_Button.GetButtonState());
         Input.Release();
 
-        for (int i = 0; i < 10 && m_player.CurrentWeapon.GetCurrentAmmo() > 0; i++) { Aim(enemy); Hold(m_hud.PrimaryWeapon_Button); }
+        for (int i = 0; i < 10 && s_player.CurrentWeapon.GetCurrentAmmo() > 0; i++) { Aim(enemy); Hold(s_hud.PrimaryWeapon_Button); }
         Click("OK");
         Kill(enemy);
         Engine.Run(12f);
@@ -556,7 +556,7 @@ public class BattleTests : EngineTestBase
         StartBattle(HCMap.EventMode.SaveHostages, new[] { new[] { 5, 10 } });
         Assert.True(DuelManager.s_countDownTimer > 0f);
 
-        Kill(m_manager.GetEnemyList()[0]);
+        Kill(s_manager.GetEnemyList()[0]);
         Engine.Run(12f);
 
         Assert.True(DuelManager.s_battleWin);
@@ -569,12 +569,12 @@ public class BattleTests : EngineTestBase
         Prefab(PREFABS + "GUI/Battle/Events/StealthMission", g => g.AddComponent<HCStealthMission>());
         StartBattle(HCMap.EventMode.StealthMission, new[] { new[] { 5, 10 } });
         Engine.Run(3f);
-        Assert.DoesNotContain(m_manager.GetEnemyList(), e => e.Active);
+        Assert.DoesNotContain(s_manager.GetEnemyList(), e => e.Active);
 
-        Hold(m_hud.PrimaryWeapon_Button);
+        Hold(s_hud.PrimaryWeapon_Button);
         Engine.Run(2f);
 
-        Assert.All(m_manager.GetEnemyList(), e => Assert.True(e.Active));
+        Assert.All(s_manager.GetEnemyList(), e => Assert.True(e.Active));
     }
 
     [Fact]
@@ -582,21 +582,21 @@ public class BattleTests : EngineTestBase
     {
         Prefab(PREFABS + "GUI/Battle/Events/Survival", g => g.AddComponent<HCSurvival>());
         StartBattle(HCMap.EventMode.Survival, new[] { new[] { 5, 10 } });
-        Assert.Single(m_manager.GetEnemyList());
-        m_player.CurrentHealth = m_player.Health / 2; // wounded in the waves before
+        Assert.Single(s_manager.GetEnemyList());
+        s_player.CurrentHealth = s_player.Health / 2; // wounded in the waves before
 
-        Kill(m_manager.GetEnemyList()[0]);
-        int health = m_player.CurrentHealth;
-        for (int i = 0; i < 300 && m_hud.m_active; i++)
+        Kill(s_manager.GetEnemyList()[0]);
+        int health = s_player.CurrentHealth;
+        for (int i = 0; i < 300 && s_hud.m_active; i++)
         {
-            health = m_player.CurrentHealth;
+            health = s_player.CurrentHealth;
             Engine.Frame();
         }
-        Assert.Equal(Math.Min(m_player.Health, health + m_player.Health / 4), m_player.CurrentHealth);
+        Assert.Equal(Math.Min(s_player.Health, health + s_player.Health / 4), s_player.CurrentHealth);
 
-        RunUntil(() => m_hud.m_active, 10f);
-        Assert.Equal(2, m_manager.GetEnemyList().Count);
-        Assert.All(m_manager.GetEnemyList(), e => Assert.True(e.Active));
+        RunUntil(() => s_hud.m_active, 10f);
+        Assert.Equal(2, s_manager.GetEnemyList().Count);
+        Assert.All(s_manager.GetEnemyList(), e => Assert.True(e.Active));
         Assert.False(DuelManager.s_battleWin);
     }
 }

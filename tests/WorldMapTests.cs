@@ -118,12 +118,12 @@ public class WorldMapTests : MapTestBase
         BattleTests.BattleScene(new int[0][]);
         BattleTests.TutorialPrefabs();
         Click(LangText.GetText("YES"));
-        BattleTests.RunUntil(() => BattleTests.m_manager.GetAllLoaded(), 20f);
+        BattleTests.RunUntil(() => BattleTests.s_manager.GetAllLoaded(), 20f);
         Assert.Equal("Battle", Application.loadedLevelName);
-        Assert.IsType<HCBattleTutorial>(BattleTests.m_manager.m_controller);
+        Assert.IsType<HCBattleTutorial>(BattleTests.s_manager.m_controller);
         Assert.Equal(1, DataBase.CountGames());
         // The battle's player is the one read back from the save.
-        Player fighter = BattleTests.m_player;
+        Player fighter = BattleTests.s_player;
         Assert.Equal("Bob", fighter.Name);
         Assert.Equal(chosen, fighter.currentClass);
         Assert.Equal(worn, fighter.Inventory.Select(item => item[0]).OrderBy(id => id).ToArray());
@@ -171,9 +171,9 @@ public class WorldMapTests : MapTestBase
         DataBase.SaveGame();
         Engine.AddScene("WorldMap", () => Scene(WorldMap));
         BattleTests.StartBattle(HCMap.EventMode.FactionBattle, new[] { new[] { 5, 10 } });
-        foreach (NonPlayer enemy in BattleTests.m_manager.GetEnemyList().ToArray()) BattleTests.Kill(enemy);
+        foreach (NonPlayer enemy in BattleTests.s_manager.GetEnemyList().ToArray()) BattleTests.Kill(enemy);
         Engine.Run(12f);
-        HCBattle results = BattleTests.m_battle;
+        HCBattle results = BattleTests.s_battle;
         Assert.True(DuelManager.s_battleWin);
         int money = BattleTests.ShownMoney(results);
         string level = results.Level_Label.text;
