@@ -204,7 +204,8 @@ public class AudioManager : MonoBehaviour
 	}
 
     /// <summary>
-    /// Returns the first channel not playing, with pitch and volume reset to 1.
+    /// Returns the first channel not playing, with pitch and volume reset to 1, or null when every
+    /// channel is playing.
     /// </summary>
     private AudioSource GetIdleAudio()
     {
