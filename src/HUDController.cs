@@ -271,9 +271,9 @@ public class HUDController : Photon.MonoBehaviour {
             {
                 if(keepAlpha)
                 {
-                    // keepAlpha reads existing vertex colours, so the mesh must already have one
-                    // colour per vertex.
-                    Color previousColor = mesh.colors[i];
+                    // keepAlpha reads existing vertex colours; vertices without one are treated
+                    // as white.
+                    Color previousColor = mesh.colors.GetLength(0) > i ? mesh.colors[i] : Color.white;
                     colors[i] = new Color(color.r,color.g,color.b,previousColor.a);
                 }else
                 colors[i] = color;
@@ -288,8 +288,9 @@ public class HUDController : Photon.MonoBehaviour {
         if (root.GetComponent<MeshFilter>() != null)
         {
             Mesh mesh = root.GetComponent<MeshFilter>().mesh;
-            // Returns the first vertex colour only, white when there is no MeshFilter.
-            color =  mesh.colors[0];
+            // Returns the first vertex colour only, white when there is no MeshFilter or no
+            // vertex colour.
+            color =  mesh.colors.GetLength(0) > 0 ? mesh.colors[0] : color;
         }
         return color;
     }
@@ -301,7 +302,7 @@ public class HUDController : Photon.MonoBehaviour {
             Color[] colors = new Color[mesh.vertexCount];
             for (int i = 0; i < colors.Length; i++)
             {
-                Color previousColor = mesh.colors[i];
+                Color previousColor = mesh.colors.GetLength(0) > i ? mesh.colors[i] : Color.white;
                 colors[i] = new Color(previousColor.r, previousColor.g, previousColor.b, alpha);
                 
             }
