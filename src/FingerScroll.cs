@@ -5,7 +5,7 @@ public class FingerScroll : MonoBehaviour
 {	
 	private static bool selected = false;
 	/// <summary>CAN SCROLL</summary>
-	public static void Scroll(Rect area, Vector2 scrollPos, float sensitivity, bool moveOnX, bool moveOnY)
+	public static void Scroll(Rect area, ref Vector2 scrollPos, float sensitivity, bool moveOnX, bool moveOnY)
 	{
 		if (!moveOnX && !moveOnY)
 			Debug.LogError(scrollPos + " error. Please specify at least one direction (X / Y)");
