@@ -35,6 +35,7 @@ public class HCBottleContest : HUDController
     public bool m_started = false;
     bool m_finish = false;
     bool m_goToWorld = false;
+    bool m_betPlaced = false;
 
     public void Start()
     {
@@ -50,8 +51,8 @@ public class HCBottleContest : HUDController
     {
         base.SetButtonAction(button);
 
-        // Bet-panel buttons only work before the round starts.
-        if (!m_started)
+        // Bet-panel buttons only work until the bet is placed.
+        if (!m_betPlaced)
         {
             foreach (ButtonMesh btn in m_buttonMeshList)
             {
@@ -278,6 +279,7 @@ public class HCBottleContest : HUDController
     {
         if (!m_goToWorld)
         {
+            m_betPlaced = true;
             ShowBetPanel(false);
             m_manager.m_battlecontroller.SetVisibleGetReady();
             AudioManager.SetAudioPlay(Camera.mainCamera.gameObject, Resources.Load("Audio/Dialogues/Events/GetReady") as AudioClip, 1, false, 1, false, false);

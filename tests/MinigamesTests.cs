@@ -216,6 +216,9 @@ public class MinigamesTests : EngineTestBase
 
         // One step up from the least bet (5% of the coins) of four up to 20%; then get ready,
         // draw, and the clock runs.
+        // Taps on the panel while the player gets ready change nothing.
+        Tap(hc.RightArrow_Button);
+        Tap(hc.Bet_Button);
         Tap(hc.RightArrow_Button);
         Tap(hc.Bet_Button, 5f);
         Assert.Equal(100, hc.m_playerBet);
