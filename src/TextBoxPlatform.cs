@@ -522,10 +522,9 @@ public class TextBoxPlatform : MonoBehaviour
                     }
                 }
 
-                GUIContent GUIContent = new GUIContent((string)buttonArray[(int)index]); 
                 // Scrolls so the target sits two rows below the top, e.g. index 5 with 40 pixel
                 // rows gives 120; for the first two rows the value is negative.
-                scrollPosition = new Vector2(0, GUI.skin.button.CalcHeight(GUIContent, s_workArea.width) * (index - 2));
+                scrollPosition = new Vector2(0, s_workArea.height * 0.1f * (index - 2));
                 Debug.LogWarning(scrollPosition);
             }
         }        
@@ -607,10 +606,8 @@ public class TextBoxPlatform : MonoBehaviour
         int i;
 
         //Necesitamos saber la altura total del botón para crear los areas invisibles.
-        GUIContent GUIContent = new GUIContent("asd");
-        // The height is measured on a sample text, so every row is assumed to be one line of the
-        // button style.
-        float buttonHeightSize = GUI.skin.button.CalcHeight(GUIContent, s_workArea.width);
+        // Each row is drawn a tenth of the work area high.
+        float buttonHeightSize = s_workArea.height * 0.1f;
 
         //Si estamos en Listbox, debemos recalcular la posición inicial.
         if (listBox)

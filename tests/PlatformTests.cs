@@ -267,6 +267,13 @@ public class PlatformTests : EngineTestBase
         TouchScreenKeyboard.Type("Rambo");
         Engine.Run(0.5f);
         Click(Drawn("button").First(r => r.text == ""));
+        Click("Portugal");
+        // Opened again, the country list starts two rows above Portugal, under a filler as high
+        // as the two rows it leaves out.
+        Click("Portugal");
+        List<GUIRecord> rows = Drawn("button").ToList();
+        int italy = rows.FindLastIndex(r => r.text == "Italy");
+        Assert.Equal(2 * rows[italy].rect.height, rows[italy - 1].rect.height);
         Click("Italy");
         Click("Lazio");
         Click("Sicily");
