@@ -69,6 +69,11 @@ public class UniversalManager : Photon.MonoBehaviour
     public static Vector2 CalculateDPIRatio()
     {
         float dpi = Screen.dpi;
+        // Screen.dpi is 0 when unknown; 30 is used then, as UniversalGUI does.
+        if ( dpi == 0 )
+        {
+            dpi = 30f;
+        }
         Vector2 screenResolution = new Vector2( Screen.width, Screen.height);
         return screenResolution / dpi;
     }
