@@ -215,8 +215,7 @@ public class MinigamesTests : EngineTestBase
         Engine.Run(4f);
 
         // One step up from the least bet (5% of the coins) of four up to 20%; then get ready,
-        // draw, and the clock runs.
-        // Taps on the panel while the player gets ready change nothing.
+        // draw, and the clock runs. Taps on the panel while the player gets ready change nothing.
         Tap(hc.RightArrow_Button);
         Tap(hc.Bet_Button);
         Tap(hc.RightArrow_Button);
